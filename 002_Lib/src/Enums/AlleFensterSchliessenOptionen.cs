@@ -1,0 +1,13 @@
+namespace Lib.Enums
+{
+    /// <summary>
+    /// Implicit numbering 0 to 3 in the declaration order.
+    /// </summary>
+    public enum AlleFensterSchliessenOptionen
+    {
+        ManuellEntscheiden,
+        AllesSpeichern,
+        NichtsSpeichern,
+        Abbrechen,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Lib.Enums
+{
+    public enum InfoTyp
+    {
+        Adresse = 0,
+        Gebäude = 1,
+        Wohnung = 2
+    }
+}

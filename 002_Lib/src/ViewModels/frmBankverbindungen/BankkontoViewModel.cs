@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using Lib.Annotations;
+using Lib.Model;
+
+namespace Lib.ViewModels.frmBankverbindungen
+{
+    /// <summary>
+    /// Read-only wrapper for showing a bank account in lists and combo boxes.
+    /// </summary>
+    public class BankkontoViewModel
+    {
+        [NotNull]
+        private readonly Bankkonto _bankkonto;
+
+        public BankkontoViewModel([NotNull] Bankkonto bankkonto)
+        {
+            _bankkonto = bankkonto;
+        }
+
+        public int Id => _bankkonto.Id;
+
+        public string GläubigerId => _bankkonto.GläubigerId;
+
+        [NotNull]
+        public string Bezeichnung => _bankkonto.DisplayTextohneSaldo ?? "";
+
+        public string DisplayText => _bankkonto.DisplayText;
+
+        public override string ToString()
+        {
+            return Bezeichnung;
+        }
+
+        [Browsable(false)]
+        [NotNull]
+        public Bankkonto Original => _bankkonto;
+
+        [NotNull]
+        public static List<BankkontoViewModel> GetCollection([NotNull] IEnumerable<Bankkonto> bankkontos)
+        {
+            List<BankkontoViewModel> conList = new List<BankkontoViewModel>();
+
+            // Null entries are skipped; an empty input gives an empty list.
+            foreach (Bankkonto model in bankkontos.Where(x => x != null))
+            {
+                conList.Add(new BankkontoViewModel(model));
+            }
+
+            return conList;
+        }
+    }
+}
