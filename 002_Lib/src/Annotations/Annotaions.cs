@@ -313,4 +313,60 @@ namespace Lib.Annotations
     public sealed class AspMvcEditorTemplateAttribute : Attribute
     {
     }
+
+    /// <summary>
+    /// The marked element may be null: check before use.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property |
+                    AttributeTargets.Delegate | AttributeTargets.Field | AttributeTargets.Event)]
+    public sealed class CanBeNullAttribute : Attribute
+    {
+    }
+
+    /// <summary>
+    /// The marked element is never null.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property |
+                    AttributeTargets.Delegate | AttributeTargets.Field | AttributeTargets.Event)]
+    public sealed class NotNullAttribute : Attribute
+    {
+    }
+
+    /// <summary>
+    /// The marked symbol is used implicitly (reflection, XAML, serialisation): not unused.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class UsedImplicitlyAttribute(ImplicitUseKindFlags useKindFlags, ImplicitUseTargetFlags targetFlags)
+        : Attribute
+    {
+        public UsedImplicitlyAttribute() : this(ImplicitUseKindFlags.Default, ImplicitUseTargetFlags.Default)
+        {
+        }
+
+        public UsedImplicitlyAttribute(ImplicitUseTargetFlags targetFlags) : this(ImplicitUseKindFlags.Default, targetFlags)
+        {
+        }
+
+        public ImplicitUseKindFlags UseKindFlags { get; } = useKindFlags;
+        public ImplicitUseTargetFlags TargetFlags { get; } = targetFlags;
+    }
+
+    /// <summary>
+    /// An attribute marked with this one makes the symbols that it marks count as used implicitly.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.GenericParameter)]
+    public sealed class MeansImplicitUseAttribute(ImplicitUseKindFlags useKindFlags, ImplicitUseTargetFlags targetFlags)
+        : Attribute
+    {
+        public MeansImplicitUseAttribute() : this(ImplicitUseKindFlags.Default, ImplicitUseTargetFlags.Default)
+        {
+        }
+
+        public MeansImplicitUseAttribute(ImplicitUseTargetFlags targetFlags) : this(ImplicitUseKindFlags.Default, targetFlags)
+        {
+        }
+
+        public ImplicitUseKindFlags UseKindFlags { get; } = useKindFlags;
+        public ImplicitUseTargetFlags TargetFlags { get; } = targetFlags;
+    }
 }
