@@ -1,14 +1,11 @@
 using Lib;
 using Lib.Annotations;
-using Lib.Collections.Factories;
-using Lib.DrabeVan;
 using Lib.Enums;
 using Lib.Extensions;
 using Lib.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Screen = Lib.Screen;
 
 namespace WpfControls
 {

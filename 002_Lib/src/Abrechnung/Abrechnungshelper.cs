@@ -6,6 +6,7 @@ using Lib.Extensions;
 using Lib.Helpers;
 using Lib.Model;
 using Lib.Parameters;
+using Umlageschlüsselart = Lib.Constants.UmlageschlüsselIds;
 
 namespace Lib.Abrechnung
 {
@@ -42,28 +43,24 @@ namespace Lib.Abrechnung
             var verbräuche = verbrauchHelper.GetVerbräuche(periode);
             foreach (var verbrauch in verbräuche)
             {
-                // Only the five listed keys add to the totals. The two average keys are matched
-                // but add nothing, and any other key is skipped through default.
+                // Only the five listed keys add to the totals; any other key is skipped through
+                // default.
                 switch (verbrauch.UmlageschlüsselId)
                 {
-                    case (int)Umlageschlüsselart.HeizkostenanteilVerbrauch:
+                    case (int)Umlageschlüsselart.HeizkostenVerbrauchseinheiten:
                         gesamt.HkVerbrauchseinheiten += verbrauch.Verbrauch;
                         break;
                     case (int)Umlageschlüsselart.Stromverbrauch:
                         gesamt.Stromverbrauch += verbrauch.Verbrauch;
                         break;
-                    case (int)Umlageschlüsselart.Kaltwasserverbrauch:
+                    case (int)Umlageschlüsselart.WasserverbrauchKalt:
                         gesamt.Kaltwasserverbrauch += verbrauch.Verbrauch;
                         break;
-                    case (int)Umlageschlüsselart.Warmwasserverbrauch:
+                    case (int)Umlageschlüsselart.WasserverbrauchWarm:
                         gesamt.Warmwasserverbrauch += verbrauch.Verbrauch;
                         break;
                     case (int)Umlageschlüsselart.Wärmezähler:
                         gesamt.Wärmezähler += verbrauch.Verbrauch;
-                        break;
-                    case (int)Umlageschlüsselart.WasserdurchschnittTausend:
-                        break;
-                    case (int)Umlageschlüsselart.KaltwasserDurchschnitt:
                         break;
                     default:
                         // Inside a switch within foreach, continue moves on to the next reading,
@@ -85,7 +82,7 @@ namespace Lib.Abrechnung
         {
             // Only VAT rows of type Buchungsperiode define the periods. Each one yields one period
             // entry per tenant, even when it has no bookings.
-            var mwstPerioden = perioden.FindAll(x => x?.MwstTypId == (int)MwstTyp.Buchungsperiode);
+            var mwstPerioden = perioden.FindAll(x => x?.MwstTypId == (int)MwstTypen.Voll);
             foreach (var mieter in mieters.Where(x => x != null))
             {
                 // Only income bookings marked as payments count. Claims and expense bookings never

@@ -9,6 +9,7 @@ using Lib.Helpers.Co2;
 using Lib.Manager;
 using Lib.Model;
 using Lib.Parameters;
+using Umlagekonto = Lib.Model.Umlagekonto;
 
 namespace Lib.Abrechnung
 {
@@ -83,6 +84,21 @@ namespace Lib.Abrechnung
             Umlagekontobestände = new UmlagekontobeständeManager(Database).SelectByPeriode(Periode);
         }
         #endregion
+
+        /// <summary>
+        /// Daten vervollständigen, prüfen und die Salden vorbereiten.
+        /// </summary>
+        public override bool DoWork()
+        {
+            KomplettiereData();
+            if (!DataOk())
+            {
+                return false;
+            }
+
+            SaldenVorbereiten(false);
+            return true;
+        }
 
         protected virtual ZählerverbrauchHelper GetZählerverbrauchHelper()
         {

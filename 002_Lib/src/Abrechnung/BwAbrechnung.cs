@@ -1,6 +1,5 @@
 using Lib.Abrechnung.Net;
 using Lib.Annotations;
-using Lib.Deckungserlöse;
 using Lib.DB;
 using Lib.Enums;
 using Lib.Helpers;
@@ -8,12 +7,13 @@ using Lib.Manager;
 using Lib.Model;
 using Lib.Parameters;
 using Lib.Reports.Einzelabrechnung;
-using Lib.Reports.ListLabel;
 using Lib.Tasks;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Umlagekonto = Lib.Model.Umlagekonto;
+using Bankkonto = Lib.Model.Bankkonto;
 
 
 

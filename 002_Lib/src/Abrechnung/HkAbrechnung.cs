@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Lib.Annotations;
-using Lib.Controls;
 using Lib.DB;
 using Lib.Enums;
 using Lib.Helpers;
 using Lib.Manager;
 using Lib.Model;
-using Lib.Reporting.Report;
-using LibWohngeld;
 
 namespace Lib.Abrechnung
 {

@@ -7,6 +7,7 @@ using Lib.Enums;
 using Lib.Helpers;
 using Lib.Manager;
 using Lib.Model;
+using BuBuchungstyp = Lib.Enums.Buchungstyp;
 
 namespace Lib.Abrechnung
 {

@@ -8,8 +8,7 @@ using Lib.Enums;
 using Lib.Helpers;
 using Lib.Manager;
 using Lib.Model;
-using Lib.Reporting.Report;
-using LibWohngeld;
+using Umlagekonto = Lib.Model.Umlagekonto;
 
 namespace Lib.Abrechnung
 {

@@ -10,6 +10,7 @@ using Lib.Reports.Einzelabrechnung;
 using Lib.Reports.Mieterabrechnung;
 using Lib.Tasks;
 using Lib.Annotations;
+using Slave = Lib.Reports.Einzelabrechnung.Slave;
 
 namespace Lib.Abrechnung
 {

@@ -148,7 +148,7 @@ namespace Lib.Abrechnung
             AbrechnungsperiodeType abrechnungsperiodeType, List<Abrechnungsperiode> abrechnungsperioden)
         {
             var neueAp = new List<Abrechnungsperiode>();
-            if (abrechnungsperiodeType == AbrechnungsperiodeType.Nebenkosten || abrechnungsperiodeType == AbrechnungsperiodeType.Gesamt)
+            if (abrechnungsperiodeType == AbrechnungsperiodeType.Nebenkosten || abrechnungsperiodeType == AbrechnungsperiodeType.NebenUndHeizkosten)
             {
                 // Find returns null when no active matching period exists, and the next line then
                 // throws; this aborts the run and DoWork rolls back.
@@ -175,7 +175,7 @@ namespace Lib.Abrechnung
             // 2023-12-31 gives 2024-01-01 to 2024-12-31. An existing period with that start date
             // is reused.
             if (abrechnungsperiodeType == AbrechnungsperiodeType.Nebenkosten ||
-                abrechnungsperiodeType == AbrechnungsperiodeType.Gesamt)
+                abrechnungsperiodeType == AbrechnungsperiodeType.NebenUndHeizkosten)
             {
                 var von = gebäude.AbrechnungsperiodeNebenkosten.Bis.AddDays(1);
                 var bis = gebäude.AbrechnungsperiodeNebenkosten.Bis.AddYears(1);

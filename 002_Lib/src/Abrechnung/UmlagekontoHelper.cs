@@ -6,6 +6,7 @@ using Lib.Enums;
 using Lib.Model;
 using Lib.Abrechnung.Net;
 using Lib.Extensions;
+using Umlagekonto = Lib.Model.Umlagekonto;
 
 namespace Lib.Abrechnung
 {

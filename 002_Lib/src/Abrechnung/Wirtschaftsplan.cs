@@ -10,6 +10,8 @@ using Lib.Helpers;
 using Lib.Enums;
 using Lib.Model;
 using Lib.Parameters;
+using Umlagekonto = Lib.Model.Umlagekonto;
+using Wohnung = Lib.Model.Wohnung;
 
 namespace Lib.Abrechnung
 {

@@ -371,7 +371,7 @@ public class DbDefinition
 
 
     public void AddRelation(string tabName, string columnName, string foreignTabName, string foreignColumnName,
-        string constraintName, bool ondeleteCascade)
+        string constraintName, bool ondeleteCascade = false)
     {
         var onDeleteStr = ondeleteCascade ? "ON DELETE CASCADE" : "";
 

@@ -20,6 +20,10 @@ namespace Lib.Enums
         Ausgabe = 0,
         Einnahme = 1,
         Sonderbuchung = 3,
+
+        // Debit postings (balance carry-over, expenses) are read under these names.
+        Sollstellung = Ausgabe,
+        Haben = Ausgabe,
     }
 
     /// <summary>

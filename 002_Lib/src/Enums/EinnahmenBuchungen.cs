@@ -9,7 +9,7 @@ namespace Lib.Enums
     {
         /// <summary>
         /// The doc comment says these are stored as an index, so keep the numbers. Sonstiges is -1,
-        /// rents are 0 to 3, owner items 10 to 11, payments 20 to 24.
+        /// rents are 0 to 3, owner items 10 to 11, payments 20 to 24, special levy kinds 25 to 28.
         /// </summary>
         Sonstiges = -1,
         Miete = 0,
@@ -23,7 +23,15 @@ namespace Lib.Enums
         Mahngebühr = 21,
         Sonderzahlung = 22,
         Sonderumlage = 23,
-        Bank = 24
+        Bank = 24,
+        [Description("Sonderumlage Warmwasser")]
+        SonderumlageWarmwasser = 25,
+        [Description("Sonderumlage Heizung")]
+        SonderumlageHeizung = 26,
+        [Description("Sonderumlage Sonstiges")]
+        SonderumlageSonstiges = 27,
+        [Description("Sonderumlage Erhaltungsrücklage")]
+        SonderumlageErhaltungsrücklage = 28
     }
     
     /// <summary>

@@ -11,7 +11,7 @@ namespace Lib.Enums
 		/// <summary>
 		/// Falls back to the enum member name when no Description attribute is set.
 		/// </summary>
-		public static string GetDescription([NotNull] Enum value)
+		public static string GetDescription([NotNull] this Enum value)
 		{
 			// GetField returns null for a value with no named member, such as a combined flag
 			// value, so this line throws for those.

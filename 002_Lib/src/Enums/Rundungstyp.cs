@@ -15,7 +15,9 @@ namespace Lib.Enums
         [Description("aufrunden")]
         Aufrunden = 1,
         [Description("abrunden")]
-        Abrunden = 2
+        Abrunden = 2,
+
+        Nein = NichtRunden
     }
 
     /// <summary>

@@ -11,7 +11,10 @@ namespace Lib.Enums
         CoreAlt = 0, // ab 30.10.2009
 
         [Description("Version 3.0 CORE (NEU)")]
-        CoreNeu = 1  // ab 02.11.2013
+        CoreNeu = 1,  // ab 02.11.2013
+
+        [Description("nicht angegeben")]
+        NichtAngegeben = 2
     }
 
     /// <summary>

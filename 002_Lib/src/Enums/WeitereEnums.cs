@@ -110,5 +110,14 @@ namespace Lib.Enums
         DatabaseAndDocuments = 11,
         Documents = 8,
         None = 16,
+
+        // Names under which the backup dialogs and the archive check use the same values.
+        EinzelneDatenbank = CurrentDatabase,
+        Datenbank = CurrentDatabase,
+        AlleDatenbanken = Database,
+        Databases = Database,
+        AlleDatenbankenUndDokumente = DatabaseAndDocuments,
+        DatenbankenUndDokumente = DatabaseAndDocuments,
+        Dokumente = Documents,
     }
 }

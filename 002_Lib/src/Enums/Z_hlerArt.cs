@@ -15,5 +15,14 @@ namespace Lib.Enums
         fortlaufend,
 
         anteile,
+
+        // Names under which the dialogs and helpers use the same three kinds.
+        verbrauch = resetbar,
+        Normal = resetbar,
+        Zähler = resetbar,
+        Kaltwasser = resetbar,
+        Kumuliert = fortlaufend,
+        Kostenumlage = anteile,
+        KostenUmlage = anteile,
     }
 }

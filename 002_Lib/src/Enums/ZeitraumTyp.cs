@@ -1,4 +1,3 @@
-using Lib.ExtensionMethods;
 
 namespace Lib.Enums
 {

@@ -163,6 +163,11 @@ namespace Lib.Extensions
             return VersionString.ErsteIstKleiner(str, another);
         }
 
+        public static bool ErsteGrößer(this string str, string another)
+        {
+            return VersionString.ErsteGrößer(str, another);
+        }
+
         public static string AbFirstNumber(this string str)
         {
             if (str == null)

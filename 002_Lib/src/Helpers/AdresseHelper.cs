@@ -5,7 +5,6 @@ using Lib.DB;
 using Lib.Manager;
 using Lib.Model;
 using Lib.ViewModels.frmAdresse;
-using Global = Lib.DB.Global;
 
 namespace Lib.Helpers
 {

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using CsvImportKontoauszüge = Lib.ViewModels.CsvImport.CsvImportKontoauszüge;
 
 namespace Lib.Helpers
 {

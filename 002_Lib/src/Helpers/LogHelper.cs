@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Lib.Parameters;
-using SevDataIO;
 
 namespace Lib.Helpers {
     public static class LogHelper {

@@ -8,6 +8,7 @@ using Lib.Extensions;
 using Lib.Manager;
 using Lib.Model;
 using Lib.Parameters;
+using Wohnung = Lib.Model.Wohnung;
 
 namespace Lib.Helpers {
     /// <summary>

@@ -1,5 +1,4 @@
 using Lib.Enums;
-using Lib.Global;
 #pragma warning disable IDE0130 // Namensspanne entspricht nicht der Ordnerstruktur.
 namespace Lib.Helpers
 {
@@ -11,9 +10,9 @@ namespace Lib.Helpers
         public static bool TerminplanerErlaubt()
         {
             return
-                Global.Global.AppSettings.Flavour == Flavour.LxhvPlus
-                || Global.Global.AppSettings.Flavour == Flavour.QuickImmoPlus
-                || (Settings.IsQuickimmo && Global.Global.RegSettings.IstTestVersion);
+                Global.AppSettings.Flavour == Flavour.LxhvPlus
+                || Global.AppSettings.Flavour == Flavour.QuickImmoPlus
+                || (Settings.IsQuickimmo && Global.RegSettings.IstTestVersion);
         }
     }
 }

@@ -1,5 +1,4 @@
 using Lib.Annotations;
-using Lib.Builder;
 using Lib.DB;
 using Lib.Manager;
 
@@ -25,10 +24,10 @@ namespace Lib.Helpers
                 if (wohnungCount > maxUnitCount)
                 {
                     // Trial users get a different text pointing to the unrestricted product line.
-                    if (Global.Global.RegSettings.IstTestVersion) // Testversion
+                    if (Global.RegSettings.IstTestVersion) // Testversion
                     {
                         msg =
-                            "Die von ihnen eingesetztes Software '" + Global.Global.AppSettings.AppName + "' " +
+                            "Die von ihnen eingesetztes Software '" + Global.AppSettings.AppName + "' " +
                             string.Format("kann im Testzeitraum maximal {0} Wohneinheiten verwalten.\n", maxUnitCount) +
                             string.Format("Die aktuelle Datenbank beinhaltet {0} Wohneinheiten. \n\n", wohnungCount) +
                             "Wir öffnen die Datenbank somit nur im Lese-Modus. \n" +
@@ -38,7 +37,7 @@ namespace Lib.Helpers
                     else
                     {
                         msg =
-                            "Die von ihnen eingesetztes Software '" + Global.Global.AppSettings.AppName + "' " +
+                            "Die von ihnen eingesetztes Software '" + Global.AppSettings.AppName + "' " +
                             string.Format("verwaltet maximal {0} Wohneinheiten.\n", maxUnitCount) +
                             string.Format("Die aktuelle Datenbank beinhaltet {0} Wohneinheiten. \n\n", wohnungCount) +
                             "Wir öffnen die Datenbank somit nur im Lese-Modus. \n" +
@@ -57,12 +56,12 @@ namespace Lib.Helpers
         /// </summary>
         private static int GetAnzahlErlaubt()
         {
-            if (Global.Global.RegSettings.IstTestVersion)
+            if (Global.RegSettings.IstTestVersion)
             {
                 return 50;
             }
 
-            return Global.Global.AppSettings.MaxUnitCount;
+            return Global.AppSettings.MaxUnitCount;
         }
     }
 }

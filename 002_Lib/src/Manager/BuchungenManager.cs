@@ -7,9 +7,7 @@ using Lib.Annotations;
 using Lib.DB;
 using Lib.Enums;
 using Lib.Extensions;
-using Lib.LV.Splitting;
 using Lib.Model;
-using Lib.Utils.Periode;
 
 namespace Lib.Manager
 {

@@ -39,7 +39,7 @@ namespace Lib.Manager
         {
             return new List<TabField>
             {
-                new TabField("Key_", DbType.String, true),
+                new TabField("Key_", DbType.String, true, false),
                 new TabField("Value_", DbType.String)
             };
         }

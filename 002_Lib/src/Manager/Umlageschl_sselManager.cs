@@ -5,7 +5,6 @@ using Lib.Annotations;
 using Lib.DB;
 using Lib.Enums;
 using Lib.Model;
-using Lib.Model.QBase;
 
 namespace Lib.Manager
 {

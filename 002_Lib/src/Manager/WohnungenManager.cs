@@ -230,7 +230,7 @@ namespace Lib.Manager
             return result;
         }
 
-        public List<Wohnung> SelectByGebäude(int gebäudeId, bool mitWohnungszahlen)
+        public List<Wohnung> SelectByGebäude(int gebäudeId, bool mitWohnungszahlen = false)
         {
 
             var sql = _getSelectSQL();

@@ -1,6 +1,5 @@
 #nullable enable
 using System;
-using App.Shared.Result;
 using Lib.ViewModels;
 
 namespace Lib.Model;

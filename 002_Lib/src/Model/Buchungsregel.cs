@@ -50,7 +50,7 @@ namespace Lib.Model
                 OnPropertyChanged();
                 // Handlers receive the new building id, and the value is already stored when they
                 // run.
-                GebäudeGeändert?.Invoke(this, new IntCancelEventArgs(_gebäudeId));
+                GebäudeGeändert?.Invoke(this, new IntCancelEventArgs(_gebäudeId, ""));
             }
         }
 

@@ -23,7 +23,7 @@ namespace Lib.Reports {
         /// Takes only the first address block; Land is set here but not by VerwalterZuweisen, where
         /// it keeps its prior value.
         /// </summary>
-        public void AdresseZuweisen(Adresse adresse) {
+        public void AdresseZuweisen(Lib.Model.Adresse adresse) {
             Firma         = adresse.Firma;
             Email         = adresse.Email1;
             Mobilfunk     = adresse.Mobil1;
@@ -38,7 +38,7 @@ namespace Lib.Reports {
             Steuernummer  = adresse.Steuernummer;
         }
 
-        public void VerwalterZuweisen(Verwalter verwalter) {
+        public void VerwalterZuweisen(Lib.Model.Verwalter verwalter) {
             Steuernummer  = verwalter.Steuernummer;
             Firma         = verwalter.Firma;
             Email         = verwalter.Email;

@@ -6,7 +6,6 @@ namespace Lib.Reports
     using Lib.Enums;
     using Lib.Extensions;
     using Lib.Model;
-    using Lib.Qi;
     using Lib.ViewModels;
 
     /// <summary>

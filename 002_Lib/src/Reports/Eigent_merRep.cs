@@ -15,12 +15,12 @@ namespace Lib.Reports
         [NotNull]
         private readonly Eigentümer _eigentümer;
         [NotNull]
-        private readonly Adresse _adresse;
+        private readonly Lib.Model.Adresse _adresse;
 
         public EigentümerRep([NotNull] Eigentümer eigentümer, string? zahlungsart)
         {
             _eigentümer = eigentümer;
-            _adresse = eigentümer.Adresse ?? new Adresse();
+            _adresse = eigentümer.Adresse ?? new Lib.Model.Adresse();
             // Unlike MieterRep, a null payment kind is kept as null here.
             Zahlungsart = zahlungsart;
         }

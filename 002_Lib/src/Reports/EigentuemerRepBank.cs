@@ -1,6 +1,5 @@
 using Lib.Annotations;
 using Lib.Model;
-using Lib.Model.ExportModels;
 using System;
 using Lib.Extensions;
 

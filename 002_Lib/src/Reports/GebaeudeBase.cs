@@ -1,5 +1,4 @@
 using Lib.Model;
-using Lib.Model.ExportModels;
 using System;
 using System.ComponentModel;
 using Lib.Annotations;
@@ -10,13 +9,13 @@ namespace Lib.Reports {
         /// <summary>
         /// The building passed in is held, not copied, so values reflect later changes to it.
         /// </summary>
-        public GebäudeBase([NotNull] Gebäude gebäude) {
+        public GebäudeBase([NotNull] Lib.Model.Gebäude gebäude) {
             Original = gebäude;
         }
 
         [Browsable(false)]
         [NotNull]
-        public Gebäude Original { get; }
+        public Lib.Model.Gebäude Original { get; }
 
         public int      Id          => Original.Id;
         /// <summary>

@@ -12,7 +12,7 @@ namespace Lib.Reports
         [NotNull]
         private readonly Mieter _mieter;
         [NotNull]
-        private readonly Adresse _adresse;
+        private readonly Lib.Model.Adresse _adresse;
 
         /// <summary>
         /// A missing address becomes an empty one and a null payment kind becomes an empty string.
@@ -20,7 +20,7 @@ namespace Lib.Reports
         public MieterRep([NotNull] Mieter mieter, string? zahlungsart)
         {
             _mieter = mieter;
-            _adresse = mieter.Adresse ?? new Adresse();
+            _adresse = mieter.Adresse ?? new Lib.Model.Adresse();
             Zahlungsart = zahlungsart ?? "";
         }
 

@@ -348,7 +348,7 @@ namespace Lib.Tasks
 			if (adresse != null)
 			{
 				AdressHelper helper = new AdressHelper(database);
-				MieterEigentümer liste = helper.GetMieterUndEigentümer(adresse.Id, datum);
+				Parameters.MieterUndEigentümer liste = helper.GetMieterUndEigentümer(adresse.Id, datum);
 				Eigentümer[] eigentümer = liste.Eigentümers.FindAll(x => x != null && x.Wohnung.GebäudeId == gebäudeId).ToArray();
 				List<Wohnung> wohnungen = new WohnungenManager(database).SelectByGebäude(gebäudeId, false);
 				foreach (Eigentümer eig in eigentümer)

@@ -12,6 +12,9 @@ using Lib.Manager;
 using Lib.Model;
 using Lib.Parameters;
 using Lib.Reports.Einzelabrechnung;
+using Wohnung = Lib.Model.Wohnung;
+using Umlagekonto = Lib.Model.Umlagekonto;
+using Bankkonto = Lib.Model.Bankkonto;
 
 namespace Lib.Tasks
 {

@@ -77,7 +77,7 @@ namespace Lib.Tasks
                     {
                         GläubigerId: var gid
                     }
-                    && nutzer.ZahlungsartId == (int)Zahlungsart.Lastschrift
+                    && nutzer.ZahlungsartId == (int)ZahlungsartEnum.Lastschrift
                     && gid == gläubigerId;
 
                 if (posten.Betrag < 0 || nutzer.IstLastschrift) {

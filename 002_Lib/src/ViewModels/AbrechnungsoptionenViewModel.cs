@@ -5,7 +5,6 @@ using Lib.Annotations;
 using Lib.Config;
 using Lib.DB;
 using Lib.Enums;
-using Lib.Helper;
 using Lib.Manager;
 using Lib.Model;
 using Lib.Tasks;

@@ -70,7 +70,7 @@ namespace Lib.ViewModels
     /// </summary>
     public bool DetailsVisible
     {
-      get => Typ != Enums.Beschluss.Beschlusstypen.None;
+      get => Typ != default(Enums.Beschluss.Beschlusstypen);
     }
 
     /// <summary>
@@ -171,7 +171,7 @@ namespace Lib.ViewModels
 
     private bool DataOk()
     {
-      if (Main.Typ == Enums.Beschluss.Beschlusstypen.None)
+      if (Main.Typ == default(Enums.Beschluss.Beschlusstypen))
         throw new ApplicationException("Wählen Sie bitte eine Art!");
 
       if (!Nummer.HasValue)
@@ -185,7 +185,7 @@ namespace Lib.ViewModels
       if (string.IsNullOrWhiteSpace(Main.Kurzbeschreibung))
         throw new ApplicationException("Die Kurzbeschreibung darf nicht leer sein");
 
-      if (Main.Zustand == BeschlussZustand.Vermerk.Unset)
+      if (Main.Zustand == default(Enums.Beschluss.Zustände))
         throw new ApplicationException("Wählen Sie bitte ein Vermerk!");
 
       // The number must be unique per building; the record itself is excluded by Id so editing

@@ -216,8 +216,8 @@ namespace Lib.ViewModels
 						Gebäude.Heizwert = Heizwert;
 						Gebäude.Brauchwassertemperatur = Brauchwassertemperatur;
 						// Without central hot-water preparation no distribution type is kept, and
-						// Unbekannt is stored instead.
-						Gebäude.WwVerteilungTyp = ZentraleWarmwasseraufbereitung ? Verteilung.GetWwVerteilungDb() : WwVerteilungDb.Unbekannt;
+						// Kein is stored instead.
+						Gebäude.WwVerteilungTyp = ZentraleWarmwasseraufbereitung ? Verteilung.GetWwVerteilungDb() : WwVerteilungDb.Kein;
 						BrennstoffUmlagekonto.BrennstoffId = Brennstoff?.Id;
         }
 
@@ -238,7 +238,7 @@ namespace Lib.ViewModels
 								throw new ApplicationException("Bitte wählen Sie ein Brennstoff aus");
 							}
 
-							if (Gebäude.WwVerteilungTyp == WwVerteilungDb.Unbekannt)
+							if (Gebäude.WwVerteilungTyp == WwVerteilungDb.Kein)
 							{
 								SelectedTab = 2;
 								throw new ApplicationException("Bitte wählen Sie eine Abrechnungsart aus");

@@ -11,7 +11,7 @@ using Lib.Model;
 using Lib.Tasks;
 using Lib.ViewModels;
 using Lib.ViewModels.frmAdresse;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using WpfControls.Forms;
 using WpfControls.Helpers;
 using WpfControls.ViewModels;

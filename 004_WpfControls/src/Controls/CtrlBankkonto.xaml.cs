@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Infragistics.Windows.Ribbon;
 using Lib;
-using Lib.Controls;
 using Lib.Enums;
 using Lib.Events;
 using Lib.Interfaces;
@@ -15,7 +14,7 @@ using Lib.Model;
 using Lib.Parameters;
 using Lib.Tasks;
 using Lib.ViewModels;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using WpfControls.Forms;
 using WpfControls.Helpers;
 using WpfElements;
@@ -513,7 +512,7 @@ namespace WpfControls.Controls
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Bus_Bankkonto);
+            Hilfe.Show(HilfeId.Bankkonto);
         }
 
         private void CtrlBankkonto_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

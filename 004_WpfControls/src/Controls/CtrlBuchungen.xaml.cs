@@ -19,7 +19,7 @@ using WpfControls.Forms.Buchungen;
 using WpfControls.Helpers;
 using WpfElements;
 using Cursors = System.Windows.Input.Cursors;
-using Hilfe = WpfControls.Forms.Hilfe;
+using Hilfe = WpfControls.Hilfe;
 
 namespace WpfControls.Controls
 {

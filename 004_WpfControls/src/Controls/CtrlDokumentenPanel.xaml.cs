@@ -7,7 +7,7 @@ using System.Windows.Input;
 using Lib.Enums;
 using Lib.Model;
 using Lib.ViewModels;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using WpfControls.Forms;
 using WpfElements;
 

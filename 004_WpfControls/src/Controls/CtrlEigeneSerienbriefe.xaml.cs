@@ -322,7 +322,7 @@ namespace WpfControls.Controls
 
         public void ShowHelp()
         {
-            Hilfe.Show(HilfeId.EigeneSerienbriefe);
+            Hilfe.Show(HilfeId.Serienbriefe);
         }
 
         private void UserControl_PreviewKeyDown(object sender, [NotNull] KeyEventArgs e)

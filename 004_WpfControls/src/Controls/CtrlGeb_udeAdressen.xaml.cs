@@ -109,7 +109,7 @@ namespace WpfControls.Controls {
         // static event.
         AdressauswahlMultiViewModel.AdresseAusgewählt += this.AdresseAusgewählt;
         Forms.DlgAdressAuswahlMulti.ShowMe(owner: Window.GetWindow(this),
-                                           adressenGeladen: new System.Collections.Generic.List<Lib.Model.Adresse>());
+                                           ausgenommen: new System.Collections.Generic.List<Lib.Model.Adresse>());
       } catch(Exception ex) {
         this.ShowException(ex: ex, caption: "Fehler");
       } finally {

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using Lib.DB;
 using Lib.Enums;
 using Lib.Events;
@@ -95,7 +95,7 @@ namespace WpfControls.Controls {
 
                 var report = new Lib.Manager.ReportManager(database: Lib.Global.Database).SelectByName(name: "Mieterhöhung", noTracking: true);
                 Helpers.ReportHelper.MieterhöhungDoWork(owner: Window.GetWindow(this), report: report,
-                                                 ohneDsNr: false, list: list);
+                                                 designMode: false, list: list);
               }
             }
           } else {

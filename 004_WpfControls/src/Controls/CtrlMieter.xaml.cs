@@ -117,11 +117,11 @@ namespace WpfControls.Controls {
       //Die WohnungId holen
       var wohnungId = this._model.Mieter?.WohnungId ?? 0;
 
-      var param = DlgVertragWechsel.GetVertragwechselParameter(owner: Window.GetWindow(this), nurStaffelmiete: false,
+      var param = DlgVertragWechsel.GetVertragwechselParameter(owner: Window.GetWindow(this), eigentümerWechsel: false,
                                                                wohnungId: wohnungId);
       if(param != null) {
         // Nothing changes when the dialog returns null, which happens on cancel.
-        this._model.DoMieterWechsel(param: param, gebäudeId: gebäudeId);
+        this._model.DoMieterWechsel(par: param, gebäudeId: gebäudeId);
       }
 
       Logger.IndentLevel--;
@@ -168,7 +168,7 @@ namespace WpfControls.Controls {
         // The tenant's current addresses are passed in as already loaded. The handler is detached
         // after the dialog only if the dialog does not throw; an exception leaves the static
         // subscription in place.
-        DlgAdressAuswahl.ShowMe(owner: Window.GetWindow(this), adressenGeladen: this._model.Adressen?.ToList());
+        DlgAdressAuswahl.ShowMe(owner: Window.GetWindow(this), ausgenommen: this._model.Adressen?.ToList());
         AdressauswahlViewModel.AdresseAusgewählt -= this.AdresseAusgewählt;
       }
       catch(Exception ex) {

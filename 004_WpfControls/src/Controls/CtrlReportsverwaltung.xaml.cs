@@ -431,7 +431,7 @@ namespace WpfControls.Controls
 
         private void ShowHelp()
         {
-            Hilfe.Show(Lib.Enums.HilfeId.Reportsverwaltung);
+            Hilfe.Show(Lib.Enums.HilfeId.ReportVerwaltung);
         }
 
         private void Ctrl_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -155,7 +155,7 @@ namespace WpfControls.Controls
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Stammdaten_Sidebar);
+            Hilfe.Show(HilfeId.StammdatenExplorer);
         }
 
         private void CtrlStammdatenExplorer_OnKeyUp(object sender, [NotNull] KeyEventArgs e)

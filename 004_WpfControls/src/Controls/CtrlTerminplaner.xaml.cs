@@ -15,7 +15,6 @@ using Lib.Events;
 using Lib.Interfaces;
 using Lib.Model;
 using Lib.ViewModels.ctrlTerminplaner;
-using Lib.ViewModels.Crm;
 using WpfElements;
 using WpfControls.Forms;
 
@@ -279,7 +278,7 @@ namespace WpfControls.Controls {
 
       private void ShowHelp() {
          try {
-            Hilfe.Show(HilfeId.CtrlTerminplaner);
+            Hilfe.Show(HilfeId.TerminplanerListe);
          } catch (Exception ex) {
             ShowException(ex);
          }

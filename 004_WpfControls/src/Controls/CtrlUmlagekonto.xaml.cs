@@ -573,7 +573,7 @@ namespace WpfControls.Controls
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Umlageflächenkonto);
+            Hilfe.Show(HilfeId.GebäudeUmlagekonten);
         }
 
         private void CtrlUmlagekonto_OnKeyDown(object sender, [NotNull]KeyEventArgs e)

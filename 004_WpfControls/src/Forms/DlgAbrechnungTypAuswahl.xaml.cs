@@ -83,7 +83,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Vorgaenge);
+            Hilfe.Show(HilfeId.Vorgänge);
         }
 
         private void DlgAbrechnungTypAuswahl_OnKeyDown(object sender, [NotNull] KeyEventArgs e)
@@ -102,9 +102,9 @@ namespace WpfControls.Forms
 
             public MyViewModel()
             {
-                // Auftrag is preselected, so pressing OK without a change returns
-                // ReportType.Auftrag.
-                AbrechnungTyp = AbrechnungstypAuswahl.Auftrag;
+                // Einzelabrechnung is preselected, so pressing OK without a change returns
+                // ReportType.Einzelabrechnung.
+                AbrechnungTyp = AbrechnungstypAuswahl.Einzelabrechnung;
             }
 
 
@@ -125,13 +125,13 @@ namespace WpfControls.Forms
 
                 switch (AbrechnungTyp)
                 {
-                    case AbrechnungstypAuswahl.Auftrag:
-                        return ReportType.Auftrag;
-                    case AbrechnungstypAuswahl.Lieferung:
-                        return ReportType.Lieferung;
-                    // Any value other than Auftrag or Lieferung maps to Rechnung.
+                    case AbrechnungstypAuswahl.Einzelabrechnung:
+                        return ReportType.Einzelabrechnung;
+                    case AbrechnungstypAuswahl.Kontrollabrechnung:
+                        return ReportType.Gesamtabrechnung;
+                    // Any value other than Einzelabrechnung or Kontrollabrechnung maps to Mieterabrechnung.
                     default:
-                        return ReportType.Rechnung;
+                        return ReportType.Mieterabrechnung;
                 }
             }
         }

@@ -634,7 +634,7 @@ namespace WpfControls.Forms
     {
       try
       {
-        Hilfe.Show(HilfeId.UmlagekontenZusatzinfo);
+        Hilfe.Show(HilfeId.Abrechnungsinformationen);
       }
       catch (Exception ex)
       {

@@ -5,7 +5,7 @@ using Lib.DB;
 using Lib.Enums;
 using Lib.Tasks;
 using Lib.ViewModels;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using WpfElements;
 
 namespace WpfControls.Forms
@@ -86,7 +86,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Lib.Tasks.Hilfe.Show(HilfeId.DlgSchlüsselAnlegen);
+            Hilfe.Show(HilfeId.AddSchlüssel);
         }
 
         private void DlgAddSchlüssel_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

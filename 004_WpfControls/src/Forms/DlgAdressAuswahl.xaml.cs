@@ -121,7 +121,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Lib.Tasks.Hilfe.Show(HilfeId.DlgAdressauswahl);
+            Hilfe.Show(HilfeId.AdressenSuchen);
         }
 
         private void DlgAdressAuswahl_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -95,7 +95,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Hilfe.Show(Lib.Enums.HilfeId.Vorgaenge);
+            Hilfe.Show(Lib.Enums.HilfeId.Vorgänge);
         }
 
         private void DlgAdressAuswahl_OnKeyDown(object sender, KeyEventArgs e)

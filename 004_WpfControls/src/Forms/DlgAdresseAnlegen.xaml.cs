@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Input;
 using Lib;
 using Lib.Enums;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using WpfElements;
 
 namespace WpfControls.Forms
@@ -63,7 +63,7 @@ namespace WpfControls.Forms
 
         void ShowHelp()
         {
-            Hilfe.Show(HilfeId.TM1320_AdresseAnlegen);
+            Hilfe.Show(HilfeId.AdresseAdresse);
         }
 
         #endregion help

@@ -8,7 +8,7 @@ using Lib.Enums;
 using Lib.Manager;
 using Lib.Model;
 using Lib.ViewModels;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using WpfControls.Helpers;
 using WpfElements;
 using Window = System.Windows.Window;

@@ -105,7 +105,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Hilfe.Show(Lib.Enums.HilfeId.Adressauswahl_Dialog);
+            Hilfe.Show(Lib.Enums.HilfeId.AdressenSuchen);
         }
 
         private void DlgAdressenSuchen_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Input;
 using Lib.DB;
 using Lib.Enums;
-using Lib.ExtensionMethods;
 using Lib.Events;
 using Lib.Manager;
 using Lib.Model;
@@ -164,7 +163,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Einstellungen_Aktwertigkeit);
+            Hilfe.Show(HilfeId.Aktivitätsarten);
         }
 
         private void DlgAktivitätsarten_OnKeyDown(object sender, KeyEventArgs e)

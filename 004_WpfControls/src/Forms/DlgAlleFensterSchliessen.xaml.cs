@@ -69,7 +69,7 @@ namespace WpfControls.Forms
 
         void ShowHelp()
         {
-            Hilfe.Show(HilfeId.AlleFensterSchliessenDialog);
+            Hilfe.Show(HilfeId.AlleFensterSchliessen);
         }
 
         #endregion help

@@ -52,7 +52,7 @@ namespace WpfControls.Forms
 
         void ShowHelp()
         {
-            Hilfe.Show(HilfeId.TM1110_Auftragsverteilung);
+            Hilfe.Show(HilfeId.Nichts);
         }
 
         #endregion help

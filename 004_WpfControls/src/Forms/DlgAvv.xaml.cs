@@ -90,7 +90,7 @@ namespace WpfControls.Forms
 
         void ShowHelp()
         {
-            Hilfe.Show(HilfeId.TM1110_Auftragsverteilung);
+            Hilfe.Show(HilfeId.Nichts);
         }
 
         private void DlgAvv_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

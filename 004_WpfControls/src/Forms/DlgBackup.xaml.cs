@@ -172,7 +172,7 @@ namespace WpfControls.Forms
 
         void ShowHelp()
         {
-            Hilfe.Show(HilfeId.TM2710_Datensicherung);
+            Hilfe.Show(HilfeId.BackupCreate);
         }
 
         #endregion help

@@ -88,7 +88,7 @@ namespace WpfControls.Forms
 
         void ShowHelp()
         {
-            Hilfe.Show(HilfeId.TM3083_Bankkonten);
+            Hilfe.Show(HilfeId.Bankkonto);
         }
 
         #endregion help

@@ -64,7 +64,7 @@ namespace WpfControls.Forms
       MessageBoxEx.ShowException((Window) this, ex, header);
     }
 
-    private void ShowHelp() => Hilfe.Show(HilfeId.Beschluss);
+    private void ShowHelp() => Hilfe.Show(HilfeId.BeschlussSammlung);
 
     private void DlgBeschluss_OnKeyDown(object? sender, [NotNull] KeyEventArgs e)
     {

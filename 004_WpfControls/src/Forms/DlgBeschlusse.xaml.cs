@@ -162,7 +162,7 @@ namespace WpfControls.Forms
       return beschlusseSortiert;
     }
 
-    private void ShowHelp() => Hilfe.Show(HilfeId.Beschlüsse);
+    private void ShowHelp() => Hilfe.Show(HilfeId.BeschlussSammlung);
 
     private void DlgBeschlusse_OnKeyDown(object? sender, [NotNull] KeyEventArgs e)
     {

@@ -152,7 +152,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Einzelwirtschaftsplan);
+            Hilfe.Show(HilfeId.Beschlusswerte);
         }
 
         private void DlgBeschlusswerte_OnKeyDown(object sender, [NotNull] System.Windows.Input.KeyEventArgs e)

@@ -137,7 +137,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Einzelwirtschaftsplan);
+            Hilfe.Show(HilfeId.Beschlusswerte);
         }
 
         private void Window_KeyDown(object sender, [NotNull] System.Windows.Input.KeyEventArgs e)

@@ -12,7 +12,6 @@ using Lib.Enums;
 using Lib.Events;
 using Lib.Manager;
 using Lib.Model;
-using Lib.Utils;
 using Lib.ViewModels;
 using WpfControls.Elements;
 using WpfElements;
@@ -193,7 +192,7 @@ namespace WpfControls.Forms
         {
             try
             {
-                Hilfe.Show(HilfeId.BrennstoffeVerwalten);
+                Hilfe.Show(HilfeId.Brennstoffe);
             }
             catch (Exception ex)
             {

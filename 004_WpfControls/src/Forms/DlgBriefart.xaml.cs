@@ -78,7 +78,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.BriefeverwaltungNeu);
+            Hilfe.Show(HilfeId.SerienbriefeNeu);
         }
 
         private void DlgBriefart_OnKeyDown(object sender, KeyEventArgs e)

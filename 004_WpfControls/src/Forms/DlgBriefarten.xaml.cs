@@ -126,7 +126,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.BriefeverwaltungNeu);
+            Hilfe.Show(HilfeId.SerienbriefeNeu);
         }
 
         private void DlgBriefarten_OnKeyDown(object sender, KeyEventArgs e)

@@ -85,7 +85,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {            
-            Hilfe.Show(HilfeId.Co2);
+            Hilfe.Show(HilfeId.Co2Dialog);
         }
 
 

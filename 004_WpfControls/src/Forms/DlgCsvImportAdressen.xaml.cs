@@ -152,7 +152,7 @@ namespace WpfControls.Forms
         {
             try
             {
-                Hilfe.Show(HilfeId.AdressenCsvImport);
+                Hilfe.Show(HilfeId.CsvImportAdressen);
             }
             catch (Exception ex)
             {

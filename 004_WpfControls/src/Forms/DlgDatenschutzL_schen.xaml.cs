@@ -99,7 +99,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Hilfe.Show(Lib.Enums.HilfeId.Datenschutzlöschen);
+            Hilfe.Show(Lib.Enums.HilfeId.RechtAufVergessen);
         }
 
         private void DlgDatenschutzLöschen_OnKeyDown(object sender, [NotNull] System.Windows.Input.KeyEventArgs e)

@@ -9,7 +9,7 @@ using Lib.Manager;
 using Lib.Model;
 using Lib.ViewModels;
 using WpfControls.Helpers;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using WpfElements;
 using Cursors = System.Windows.Input.Cursors;
 
@@ -90,7 +90,7 @@ namespace WpfControls.Forms
 
       private void ShowHelp()
       {
-         Hilfe.Show(HilfeId.Datensicherung);
+         Hilfe.Show(HilfeId.BackupCreate);
       }
 
       private void DlgDatensicherungerinnerung_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -56,7 +56,7 @@ namespace WpfControls.Forms
 
    private void ShowHelp()
       {
-         Hilfe.Show(HilfeId.Datensicherung);
+         Hilfe.Show(HilfeId.BackupCreate);
       }
 
       private void Dlg_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -207,7 +207,7 @@ namespace WpfControls.Forms
 
 		private void ShowHelp()
 		{
-			Hilfe.Show(HilfeId.EtagenUndObjekttypen);
+			Hilfe.Show(HilfeId.Etagen);
 		}
 
 		private void Dlg_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

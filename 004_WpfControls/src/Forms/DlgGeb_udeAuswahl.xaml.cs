@@ -104,7 +104,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            global::WpfControls.Hilfe.Show(HilfeId.GebäudeAuswahl);
+            global::WpfControls.Hilfe.Show(HilfeId.Gebäude);
         }
 
         private void Dlg_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

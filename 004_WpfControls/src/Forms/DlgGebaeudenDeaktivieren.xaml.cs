@@ -76,7 +76,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-	        Hilfe.Show(HilfeId.GebäudeAktivieren);
+	        Hilfe.Show(HilfeId.GebäudeAusblenden);
         }
 
         private void DlgGebäudenDeaktivieren_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

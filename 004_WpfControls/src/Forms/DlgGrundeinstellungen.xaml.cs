@@ -3,10 +3,8 @@ using System.IO;
 using System.Windows;
 using System.Windows.Input;
 using Lib.Annotations;
-using Lib.Database;
 using Lib.Enums;
 using Lib.ViewModels.dlgOptionen;
-using Lib.Wpf;
 using WpfElements;
 
 namespace WpfControls.Forms

@@ -90,7 +90,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.DlgGruppierung);
+            Hilfe.Show(HilfeId.Nichts);
         }
 
         private void Dlg_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

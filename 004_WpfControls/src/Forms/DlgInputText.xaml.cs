@@ -6,7 +6,6 @@ using Lib;
 using Lib.Annotations;
 using Lib.Enums;
 using Lib.ViewModels;
-using Lib.Wpf;
 using WpfElements;
 
 namespace WpfControls.Forms
@@ -108,7 +107,7 @@ namespace WpfControls.Forms
         #region private void ShowHelp()
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Berichte);
+            Hilfe.Show(HilfeId.ReportVerwaltung);
         }
         #endregion
 

@@ -126,7 +126,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            global::WpfControls.Hilfe.Show(Lib.Enums.HilfeId.Kautionen);
+            global::WpfControls.Hilfe.Show(Lib.Enums.HilfeId.KautiionVerwalten);
         }
 
         private void DlgKautionen_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

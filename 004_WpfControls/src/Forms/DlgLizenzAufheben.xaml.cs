@@ -83,7 +83,7 @@ namespace WpfControls.Forms
 
 		private void ShowHelp()
 		{
-			Hilfe.Show(Lib.Enums.HilfeId.Registrierung);
+			Hilfe.Show(Lib.Enums.HilfeId.Lizenz);
 		}
 
 		private void Dlg_OnKeyDown(object? sender, [NotNull] KeyEventArgs e)

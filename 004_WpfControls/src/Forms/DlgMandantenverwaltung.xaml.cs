@@ -135,7 +135,7 @@ namespace WpfControls.Forms
         }
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Mandanten);
+            Hilfe.Show(HilfeId.MandantenAuswahl);
         }
         private void DlgMandantenverwaltung_OnKeyDown(object sender, KeyEventArgs e)
         {

@@ -149,7 +149,7 @@ namespace WpfControls.Forms
         }
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Mieterhöhung);
+            Hilfe.Show(HilfeId.Mieterhöhungsassistent);
         }
         private void Dlg_OnKeyDown(object sender, [NotNull] KeyEventArgs e)
         {

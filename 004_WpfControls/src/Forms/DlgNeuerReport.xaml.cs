@@ -4,11 +4,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Lib;
 using Lib.Annotations;
-using Lib.Data;
 using Lib.Enums;
 using Lib.Manager;
 using Lib.ViewModels;
-using Lib.Wpf;
 using WpfElements;
 
 namespace WpfControls.Forms
@@ -107,7 +105,7 @@ namespace WpfControls.Forms
         #region private void ShowHelp()
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Berichte);
+            Hilfe.Show(HilfeId.ReportVerwaltung);
         }
         #endregion
 

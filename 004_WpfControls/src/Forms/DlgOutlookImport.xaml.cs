@@ -87,7 +87,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.OutlookImport);
+            Hilfe.Show(HilfeId.ImportOutlook);
         }
 
         /// <summary>

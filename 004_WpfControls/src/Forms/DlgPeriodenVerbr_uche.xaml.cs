@@ -24,7 +24,7 @@ namespace WpfControls.Forms
     {
         private readonly MyViewModel _model;
 
-        public static void ShowMe(Window owner, Wohnung wohnung)
+        public static void ShowMe(Window owner, Lib.Model.Wohnung wohnung)
         {
             var dlg = new DlgPeriodenVerbräuche(wohnung) { Owner = owner };
             dlg.ShowDialog();
@@ -34,7 +34,7 @@ namespace WpfControls.Forms
         /// The wait cursor covers loading the building, periods and consumptions in the view model
         /// constructor. The finally resets it even if loading throws.
         /// </summary>
-        public DlgPeriodenVerbräuche( Wohnung wohnung)
+        public DlgPeriodenVerbräuche( Lib.Model.Wohnung wohnung)
         {
             try
             {
@@ -145,7 +145,7 @@ namespace WpfControls.Forms
         {
             try
             {
-                Hilfe.Show(HilfeId.WohneneinheitPeriodenkomponenten);
+                Hilfe.Show(HilfeId.PeriodenVerbräuche);
             }
             catch (Exception ex)
             {
@@ -164,7 +164,7 @@ namespace WpfControls.Forms
         public class MyViewModel : BaseViewModel
         {
             private readonly Database _database;
-            private readonly Wohnung _wohnung;
+            private readonly Lib.Model.Wohnung _wohnung;
             private readonly Gebäude _gebäude;
             private readonly List<Periodeverbrauch> _removedList;
 
@@ -175,7 +175,7 @@ namespace WpfControls.Forms
             /// Order matters: the building must be loaded before its periods are filtered, and the
             /// periods before the consumptions are matched against them.
             /// </summary>
-            public MyViewModel(Wohnung wohnung)
+            public MyViewModel(Lib.Model.Wohnung wohnung)
             {
                 _removedList = new List<Periodeverbrauch>();
                 _database = Global.Database;

@@ -71,7 +71,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.QIPlus);
+            Hilfe.Show(HilfeId.Nichts);
         }
 
         private void Dlg_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -110,7 +110,7 @@ namespace WpfControls.Forms
 
       private void ShowHelp()
       {
-         Hilfe.Show(HilfeId.DruckenAdressen);
+         Hilfe.Show(HilfeId.AdressenDrucken);
       }
 
       private void DlgPrintAdressen_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -78,7 +78,7 @@ namespace WpfControls.Forms
  
         private void ShowHelp()
         {
-            global::WpfControls.Hilfe.Show(HilfeId.KontenauszügeDrucken);
+            global::WpfControls.Hilfe.Show(HilfeId.PrintBankkonto);
         }
 
         private void Dlg_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -136,7 +136,7 @@ namespace WpfControls.Forms
 
       private void ShowHelp()
       {
-         Hilfe.Show(HilfeId.DruckenGebäude);
+         Hilfe.Show(HilfeId.GebäudeDrucken);
       }
 
       private void DlgPrintGebäude_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

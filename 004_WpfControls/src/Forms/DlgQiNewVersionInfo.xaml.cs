@@ -64,7 +64,7 @@ namespace WpfControls.Forms
 
     private void ShowHelp()
     {
-      Hilfe.Show(HilfeId.DlgNewVersionInfo);
+      Hilfe.Show(HilfeId.Nichts);
     }
 
     private void Dlg_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -165,7 +165,7 @@ namespace WpfControls.Forms
 
       private void ShowHelp()
       {
-         Hilfe.Show(HilfeId.DlgRechnungen);
+         Hilfe.Show(HilfeId.ZahlungenRechnungen);
       }
 
       private void DlgRechnung_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -5,7 +5,6 @@ using Lib.Annotations;
 using Lib.Enums;
 using Lib.Helpers;
 using Lib.ViewModels;
-using Lib.Wpf;
 using WpfElements;
 
 namespace WpfControls.Forms
@@ -125,7 +124,7 @@ namespace WpfControls.Forms
         #region private void ShowHelp()
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Berichte);
+            Hilfe.Show(HilfeId.ReportVerwaltung);
         }
         #endregion
 

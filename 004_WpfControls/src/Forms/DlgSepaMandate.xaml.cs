@@ -301,7 +301,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.DlgSepaMandate);
+            Hilfe.Show(HilfeId.SepaMandate);
         }
 
         private void Window_KeyDown(object sender, [NotNull] KeyEventArgs e)

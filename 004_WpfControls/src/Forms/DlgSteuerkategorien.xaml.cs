@@ -153,7 +153,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.SteuerkategorienVerwaltung);
+            Hilfe.Show(HilfeId.UmlagekontoKategorien);
         }
 
         private void Dlg_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -116,7 +116,7 @@ namespace WpfControls.Forms
         {
             try
             {
-                Hilfe.Show(HilfeId.InputTermin);
+                Hilfe.Show(HilfeId.TerminplanerDetails);
             }
             catch (Exception ex)
             {
@@ -133,12 +133,12 @@ namespace WpfControls.Forms
             private DateTime _bisTag;
             private TimeSpan _bisZeit;
             private ObservableCollection<Gebäude> _gebäuden;
-            private ObservableCollection<Wohnung> _wohnungen;
+            private ObservableCollection<Lib.Model.Wohnung> _wohnungen;
             private Gebäude _gebäude;
-            private Wohnung _wohnung;
+            private Lib.Model.Wohnung _wohnung;
             private string _fensterTitle;
             private readonly Termin _terminOrig;
-            private readonly List<Wohnung> _wohnungenAll;
+            private readonly List<Lib.Model.Wohnung> _wohnungenAll;
             private TimeSpan _vonZeit;
             private bool _istErledigt;
             private readonly Database _database;
@@ -372,7 +372,7 @@ namespace WpfControls.Forms
             {
                 try
                 {
-                    Wohnungen = new ObservableCollection<Wohnung>(GetWohnungen(gebäude));
+                    Wohnungen = new ObservableCollection<Lib.Model.Wohnung>(GetWohnungen(gebäude));
                     Wohnung = Wohnungen[0];
                 }
                 catch (Exception e)
@@ -410,15 +410,15 @@ namespace WpfControls.Forms
                 return result;
             }
 
-            private List<Wohnung> GetWohnungen(Gebäude gebäude)
+            private List<Lib.Model.Wohnung> GetWohnungen(Gebäude gebäude)
             {
                 var result = gebäude != null
                     ? _wohnungenAll.FindAll(x => x.GebäudeId == gebäude.Id)
-                    : new List<Wohnung>();
+                    : new List<Lib.Model.Wohnung>();
                 // Collected termine list their flats in Details, so the first entry points there
                 // instead of offering all flats.
                 var allText = _terminOrig.IsSammelTermin ? "siehe Details" : "<Alle Wohnungen>";
-                result.Insert(0, new Wohnung {Bezeichnung = allText});
+                result.Insert(0, new Lib.Model.Wohnung {Bezeichnung = allText});
                 return result;
             }
 
@@ -447,7 +447,7 @@ namespace WpfControls.Forms
                 }
             }
 
-            public ObservableCollection<Wohnung> Wohnungen
+            public ObservableCollection<Lib.Model.Wohnung> Wohnungen
             {
                 get { return _wohnungen; }
                 set
@@ -460,7 +460,7 @@ namespace WpfControls.Forms
                 }
             }
 
-            public Wohnung Wohnung
+            public Lib.Model.Wohnung Wohnung
             {
                 get { return _wohnung; }
                 set

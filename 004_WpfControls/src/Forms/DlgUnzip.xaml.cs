@@ -184,7 +184,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.DatenAkpSichWiederherstellen);
+            Hilfe.Show(HilfeId.BackupRestore);
         }
 
         private void Dlg_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

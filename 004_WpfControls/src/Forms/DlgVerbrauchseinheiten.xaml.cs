@@ -9,12 +9,10 @@ using Infragistics.Windows.DataPresenter;
 using Lib;
 using Lib.DB;
 using Lib.Enums;
-using Lib.Eventlogs;
 using Lib.Events;
 using Lib.Manager;
 using Lib.Model;
 using Lib.ViewModels;
-using WpfApplication1.Elements;
 using WpfControls.Elements;
 using WpfElements;
 

@@ -8,7 +8,6 @@ using Lib.DB;
 using Lib.Enums;
 using Lib.Manager;
 using Lib.Model;
-using Lib.Model.MetaData;
 using Lib.Parameters;
 using Lib.ViewModels;
 
@@ -117,7 +116,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Vertragsübersicht);
+            Hilfe.Show(HilfeId.VertragsperiodenÄndern);
         }
 
         private void Dlg_OnKeyDown(object sender, [NotNull] System.Windows.Input.KeyEventArgs e)

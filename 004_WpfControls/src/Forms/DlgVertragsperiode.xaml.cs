@@ -68,7 +68,7 @@ namespace WpfControls.Forms
 
 		private void ShowHelp()
 		{
-			Hilfe.Show(HilfeId.MietErw_Vertragsperiode);
+			Hilfe.Show(HilfeId.VertragsperiodeÄndern);
 		}
 
 		private void DlgVertragsperiode_OnKeyDown(object? sender, [NotNull] KeyEventArgs e)

@@ -205,7 +205,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Lib.Tasks.Hilfe.Show(HilfeId.CtrlDateiVerwalter);
+            Hilfe.Show(HilfeId.Verwalter);
         }
 
         private void DlgVerwalter_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -84,7 +84,7 @@ namespace WpfControls.Forms
 
 		private void ShowHelp()
 		{
-			Hilfe.Show(HilfeId.Registrierung);
+			Hilfe.Show(HilfeId.Lizenz);
 		}
 
 		private void Dlg_OnKeyDown(object? sender, [NotNull] KeyEventArgs e)

@@ -2,14 +2,13 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using Lib;
-using Lib.DB_Core;
 using Lib.Enums;
 using Lib.Model;
 using Lib.Parameters;
 using Lib.Tasks;
 using Lib.ViewModels;
 using Lib.ViewModels.dlgWohnungAuswahl;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using WpfElements;
 
 namespace WpfControls.Forms
@@ -21,14 +20,14 @@ namespace WpfControls.Forms
     {
         private readonly WohnungauswahlViewModel _model;
 
-        public Wohnung AusgewähtleWohnung { get; private set; }
+        public Lib.Model.Wohnung AusgewähtleWohnung { get; private set; }
         public Gebäude AusgewählteGebäude { get; private set; }
 
         /// <summary>
         /// Returns null when the user cancels or picks no apartment, because the property is set
         /// only by OK.
         /// </summary>
-        public static Wohnung SelektiereWohnung(Window owner, int? gebäudeId, int? wohnungId, WohnungauswahlTyp wohnungauswahlTyp)
+        public static Lib.Model.Wohnung SelektiereWohnung(Window owner, int? gebäudeId, int? wohnungId, WohnungauswahlTyp wohnungauswahlTyp)
         {
             var dlg = new DlgWohnungAuswahl(gebäudeId, wohnungId, wohnungauswahlTyp) { Owner = owner };
             dlg.ShowDialog();
@@ -98,7 +97,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Lib.Tasks.Hilfe.Show(HilfeId.DlgWohnungsauswahl);
+            Hilfe.Show(HilfeId.WohnungAuswahl);
         }
 
         private void Dlg_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -104,7 +104,7 @@ namespace WpfControls.Forms
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.GebäudekontenHinzufügen);
+            Hilfe.Show(HilfeId.Gebäude);
         }
 
         private void Dlg_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

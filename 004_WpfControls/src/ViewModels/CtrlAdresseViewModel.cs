@@ -11,12 +11,11 @@ using Lib.Events;
 using Lib.Extensions;
 using Lib.Helpers;
 using Lib.Manager;
-using Lib.Mieter;
 using Lib.Model;
 using Lib.ViewModels;
 using Lib.ViewModels.frmAdresse;
+using AdresseViewModel = Lib.ViewModels.frmAdresse.AdresseViewModel;
 using WpfElements;
-using WpfElements.Annotations;
 using WpfElements.Enums;
 
 namespace WpfControls.ViewModels
@@ -393,14 +392,14 @@ namespace WpfControls.ViewModels
         {
             switch (SelectedTab)
             {
-                case AdresseTabs.Allgemein: return HilfeId.FrmAdresse_Allgemein;
-                case AdresseTabs.Kontakt: return HilfeId.FrmAdresse_Kontakt;
-                case AdresseTabs.Portal: return HilfeId.FrmAdresse_Portal;
-                case AdresseTabs.Bankkonten: return HilfeId.FrmAdresse_Bankkonten;
-                case AdresseTabs.Verträge: return HilfeId.FrmAdresse_Verträge;
-                case AdresseTabs.Weitere: return HilfeId.FrmAdresse_Weitere;
+                case AdresseTabs.Allgemein: return HilfeId.AdresseAdresse;
+                case AdresseTabs.Kontakt: return HilfeId.AdresseAdresse;
+                case AdresseTabs.Portal: return HilfeId.Nichts;
+                case AdresseTabs.Bankkonten: return HilfeId.AdresseBankverbindungen;
+                case AdresseTabs.Verträge: return HilfeId.AdresseObjekte;
+                case AdresseTabs.Weitere: return HilfeId.AdresseInfos;
                 // Unknown tabs fall back to the general help page.
-                default: return HilfeId.FrmAdresse_Allgemein;
+                default: return HilfeId.AdresseAdresse;
             }
         }
 

@@ -1,4 +1,4 @@
-using WpfControls.Annotations;
+using Lib.Annotations;
 using Lib.Model;
 using System;
 using System.Windows;

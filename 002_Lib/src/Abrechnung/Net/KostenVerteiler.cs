@@ -20,7 +20,7 @@ public class KostenVerteiler
     private List<Wohnung> Wohnungen { get; }
     private Periode Periode { get; }
     private bool Buchungsebene { get; }
-    public List<Umlagekonto> Umlagekonten { get; set; }
+    public List<Lib.Model.Umlagekonto> Umlagekonten { get; set; }
     public ZählerverbrauchHelper ZählerverbrauchHelper { get; }
 
     public KostenVerteiler(Periode periode, bool buchungsebene, ZählerverbrauchHelper zählerHelper)

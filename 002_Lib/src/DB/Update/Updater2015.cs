@@ -1,8 +1,6 @@
 using System;
 using System.Data;
-using Lib.Common;
 using Lib.Extensions;
-using Lib.Properties;
 
 namespace Lib.DB.Update
 {

@@ -1,10 +1,6 @@
 using System;
 using System.Data;
-using dlg;
-using Lib.Common;
 using Lib.Extensions;
-using Lib.OLD;
-using Lib.Properties;
 
 namespace Lib.DB.Update
 {

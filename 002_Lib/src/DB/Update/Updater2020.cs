@@ -1,5 +1,4 @@
 using System.Data;
-using Lib.OLD;
 
 namespace Lib.DB.Update
 {

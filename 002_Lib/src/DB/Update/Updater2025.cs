@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Globalization;
-using Lib.DB.Models;
 
 namespace Lib.DB.Update
 {

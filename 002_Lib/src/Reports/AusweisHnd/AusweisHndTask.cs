@@ -87,7 +87,7 @@ namespace Lib.Reports.AusweisHnd
                             Objekttyp = GetObjekttypBezeichnung(user, objekttyps)
                         },
                         Gebäude = new Gebäude(gebäude, gesamtWohnflaeche),
-                        Verwalter = new Verwalter(verwalter, new Bankkonto()),
+                        Verwalter = new Verwalter(verwalter, new Lib.Model.Bankkonto()),
                         Slave = slaveList,
                     };
 

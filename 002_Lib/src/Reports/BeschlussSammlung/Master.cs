@@ -1,4 +1,3 @@
-using Lib.Helpers.Details;
 using System;
 using System.Collections.Generic;
 

@@ -4,11 +4,16 @@ using System.Linq;
 using System.Text;
 using Lib.Annotations;
 using Lib.DB;
+using Lib.Enums;
 using Lib.Manager;
 using Lib.Model;
 
 namespace Lib.Reports.Einnahmenjournal
 {
+    using Adresse = Lib.Model.Adresse;
+    using Gebäude = Lib.Model.Gebäude;
+    using Systemdata = Lib.Model.Systemdata;
+
     public class EinnahmenjournalTask : BaseAbrechnungTask
     {
         [NotNull]
@@ -74,12 +79,12 @@ namespace Lib.Reports.Einnahmenjournal
             SystemdataManager systemdataManager = new SystemdataManager(db);
             Systemdata systemdata = systemdataManager.SelectById();
 
-            var list = buchungManager.SelectByGebäude(gebäudeId, optionen.Periode, istZahlung: true, nachBuchungsdatum: optionen.NachBuchungsdatum);
+            var list = buchungManager.SelectByGebäude(gebäudeId, optionen.Periode, nichtStorniert: true, nachBuchungsdatum: optionen.NachBuchungsdatum);
             var mieters = mieterManager.SelectByGebäude(gebäudeId);
             mieterManager.KomplettiereAdressen(mieters);
             var eigentümers = eigentümerManager.SelectByGebäude(gebäudeId);
             eigentümerManager.KomplettiereAdressen(eigentümers);
-            var wohnungs = wohnungManager.SelectByGebäude(gebäudeId, iseigentümer: true);
+            var wohnungs = wohnungManager.SelectByGebäude(gebäudeId, mitWohnungszahlen: true);
             var bankkontos = bankkontenManager.Select();
 
             var slaves = this.GetSlaves(list, eigentümers, wohnungs, bankkontos, mieters, optionen);
@@ -204,59 +209,59 @@ namespace Lib.Reports.Einnahmenjournal
 
             if (optionen.NoMiete)
             {
-                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != Einnahmeart.Miete);
+                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != (int)EinnahmeArt.Miete);
             }
 
             if (optionen.NoNebenkonsten)
             {
-                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != Einnahmeart.Nebenkosten);
+                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != (int)EinnahmeArt.Nebenkosten);
             }
 
             if (optionen.NoHeizkosten)
             {
-                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != Einnahmeart.Heizkosten);
+                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != (int)EinnahmeArt.Heizkosten);
             }
 
             if (optionen.NoGaragenmiete)
             {
-                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != Einnahmeart.Garage);
+                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != (int)EinnahmeArt.Garage);
             }
 
             if (optionen.NoHausgeld)
             {
-                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != Einnahmeart.Hausgeld);
+                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != (int)EinnahmeArt.Hausgeld);
             }
 
             if (optionen.NoZahlung)
             {
-                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != Einnahmeart.Zahlung);
+                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != (int)EinnahmeArt.Zahlung);
             }
 
             if (optionen.NoMahnung)
             {
-                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != Einnahmeart.Mahnung);
+                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != (int)EinnahmeArt.Mahngebühr);
             }
 
             if (optionen.NoSonderzahlung)
             {
-                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != Einnahmeart.Sonderzahlung);
+                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != (int)EinnahmeArt.Sonderzahlung);
             }
 
             if (optionen.NoSonderumlage)
             {
-                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != Einnahmeart.Sonderumlage);
+                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != (int)EinnahmeArt.Sonderumlage);
             }
 
             if (optionen.NoRücklagen)
             {
-                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != Einnahmeart.Rücklagen);
+                union1 = union1.Where(x => x?.Buchung?.Einnahmeart != (int)EinnahmeArt.Rücklage);
             }
             else if (optionen.GebäudekontoId != 0)
             {
                 // When a building account is chosen and reserves are not excluded, this keeps only
                 // reserve payments booked to that account, so every other payment kind drops out
                 // regardless of the other flags.
-                union1 = union1.Where(x => x?.Buchung?.Einnahmeart == Einnahmeart.Rücklagen && x.Buchung.GebäudekontoId == optionen.GebäudekontoId);
+                union1 = union1.Where(x => x?.Buchung?.Einnahmeart == (int)EinnahmeArt.Rücklage && x.Buchung.GebäudekontoId == optionen.GebäudekontoId);
             }
             
             // Sorting by flat number, then flat description, then name keeps each party's payments

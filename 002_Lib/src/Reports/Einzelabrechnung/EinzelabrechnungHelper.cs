@@ -11,6 +11,8 @@ using Lib.Parameters;
 
 namespace Lib.Reports.Einzelabrechnung
 {
+    using Umlagekonto = Lib.Model.Umlagekonto;
+
     public static class EinzelabrechnungHelper
     {
         /// <summary>

@@ -7,6 +7,8 @@ using Lib.Model;
 
 namespace Lib.Reports.Einzelwirtschaftsplan
 {
+    using Wohnung = Lib.Model.Wohnung;
+
     /// <summary>
     /// One preview row that compares a newly resolved payment with the one currently valid for a
     /// flat.

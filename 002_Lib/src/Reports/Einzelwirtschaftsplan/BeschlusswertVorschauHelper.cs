@@ -104,7 +104,7 @@ namespace Lib.Reports.Einzelwirtschaftsplan
             }
 
             // es kann auch mehrere Zuordnungen einer Umlagekonto auf ein Gebäudekonto geben. Also hier die addieren!
-            lst = lst.Where(x => x!=null).GroupBy(kosten => new bi<EinnahmeArt, int, int?>(kosten.Typ, kosten.WohnungId, kosten.GebäudekontoId))
+            lst = lst.Where(x => x!=null).GroupBy(kosten => new { kosten.Typ, kosten.WohnungId, kosten.GebäudekontoId })
                 .Select(g =>
                 {
                     if (g.Key == null) throw new NullReferenceException("g?.Key");

@@ -235,7 +235,7 @@ namespace Lib.Reports.Einzelwirtschaftsplan
                     Bezeichnung2 = _gesamt.Berechnungsergebnis.ToString("C")
                 };
                 result.Add(slave);
-                if (_optionen.Rundungstyp != Rundungstyp.Nein)
+                if (_optionen.Rundungstyp != Rundungstyp.NichtRunden)
                 {
                     slave = new Slave
                     {
@@ -330,7 +330,7 @@ namespace Lib.Reports.Einzelwirtschaftsplan
 
                 result.Add(slave);
 
-                if (_optionen.Rundungstyp != Rundungstyp.Nein)
+                if (_optionen.Rundungstyp != Rundungstyp.NichtRunden)
                 {
                     slave = new Slave
                     {
@@ -354,7 +354,7 @@ namespace Lib.Reports.Einzelwirtschaftsplan
         {
             if(_gesamt==null)
                 throw new NullReferenceException(nameof(_gesamt));
-            if (_optionen.Rundungstyp != Rundungstyp.Nein)
+            if (_optionen.Rundungstyp != Rundungstyp.NichtRunden)
             {
                 // Rounds the combined instalment to a multiple of Rundungszahl, up or down.
                 var gesamt = MathTools.Round(_gesamt.Berechnungsergebnis, _optionen.Rundungszahl, _optionen.Rundungstyp == Rundungstyp.Aufrunden);
@@ -434,7 +434,7 @@ namespace Lib.Reports.Einzelwirtschaftsplan
         private static string GetBezeichnungGerundet_([NotNull] WirtschaftpsplanOptionen opt, bool fürWindow)
         {
             string ergebnis;
-            if (opt.Rundungstyp == Rundungstyp.Nein)
+            if (opt.Rundungstyp == Rundungstyp.NichtRunden)
                 ergebnis = "Keine Rundung";
             else
             {

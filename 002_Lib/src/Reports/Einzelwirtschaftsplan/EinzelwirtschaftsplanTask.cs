@@ -12,6 +12,8 @@ using System.Linq;
 
 namespace Lib.Reports.Einzelwirtschaftsplan
 {
+   using Wirtschaftsplan = Lib.Abrechnung.Wirtschaftsplan;
+
    /// <summary>
    /// Builds the individual budget plan per owner: one Master per owner with at least one cost
    /// line, each line a Slave per allocation account.

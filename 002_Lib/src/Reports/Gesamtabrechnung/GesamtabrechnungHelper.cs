@@ -1,6 +1,5 @@
 using Lib.Abrechnung;
 using Lib.Annotations;
-using Lib.Helpers.Details;
 using Lib.Manager;
 using Lib.Parameters;
 using System;

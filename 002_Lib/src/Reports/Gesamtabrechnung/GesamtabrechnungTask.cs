@@ -1,10 +1,8 @@
 using Lib.Abrechnung;
 using Lib.DB;
 using Lib.Enums;
-using Lib.Helpers.Details;
 using Lib.Manager;
 using Lib.Parameters;
-using Lib.Reports.Mietereinwurf;
 using Lib.Tasks;
 using System;
 using System.Linq;

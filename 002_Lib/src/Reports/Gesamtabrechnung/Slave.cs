@@ -1,5 +1,4 @@
 using System;
-using Lib.Helpers.Details;
 
 namespace Lib.Reports.Gesamtabrechnung
 {

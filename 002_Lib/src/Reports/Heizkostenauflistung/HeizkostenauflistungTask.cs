@@ -10,6 +10,9 @@ using Lib.Parameters;
 
 namespace Lib.Reports.Heizkostenauflistung
 {
+    using Buchung = Lib.Model.Buchung;
+    using Umlagekonto = Lib.Model.Umlagekonto;
+
     /// <summary>
     /// Builds the heating-cost listing in three sections (costs, fuel purchases, consumption) and
     /// caches the result for GetTestData.

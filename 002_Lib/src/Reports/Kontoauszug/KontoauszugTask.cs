@@ -9,6 +9,8 @@ using Lib.Parameters;
 
 namespace Lib.Reports.Kontoauszug
 {
+  using Umlagekonto = Lib.Model.Umlagekonto;
+
   public class KontoauszugTask : BaseAbrechnungTask
   {
     [NotNull]

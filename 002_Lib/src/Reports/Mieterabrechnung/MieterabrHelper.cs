@@ -12,6 +12,8 @@ using System.Linq;
 
 namespace Lib.Reports.Mieterabrechnung
 {
+  using Umlagekonto = Lib.Model.Umlagekonto;
+
   public class MieterabrHelper
   {
     /// <summary>
@@ -279,7 +281,7 @@ namespace Lib.Reports.Mieterabrechnung
       List<Umlagekonto> relevanteUmlagekonten = GetRelevanteUmlagekonten(abrechnung);
       // Accounts are grouped by the highest VAT rate of their period; net amounts are summed per
       // rate, then VAT is added once per rate, so rounding matches the printed period blocks.
-      List<Mwst> mwsts = abrechnung.MwstsPeriode.FindAll(x => x?.MwstTypId == (int)MwstTyp.Unbekannt);
+      List<Mwst> mwsts = abrechnung.MwstsPeriode.FindAll(x => x?.MwstTypId == (int)MwstTypen.Voll);
       Dictionary<int, double> cumulated = new Dictionary<int, double>();
       foreach (Mwst mwst in mwsts)
       {
@@ -377,7 +379,7 @@ namespace Lib.Reports.Mieterabrechnung
     private static double GetSummeGewerblich(BwAbrechnung abrechnung, KostenPerioden kostenPerioden)
     {
       double ret = 0d;
-      List<Mwst> mwsts = abrechnung.MwstsPeriode.FindAll(x => x?.MwstTypId == (int)MwstTyp.Unbekannt);
+      List<Mwst> mwsts = abrechnung.MwstsPeriode.FindAll(x => x?.MwstTypId == (int)MwstTypen.Voll);
       Dictionary<int, double> cum = new Dictionary<int, double>();
 
       foreach (KostenPeriode kostenPeriode in kostenPerioden.List)
@@ -541,7 +543,7 @@ namespace Lib.Reports.Mieterabrechnung
           Typ = 10,
           Untertyp = (int)zeileTyp,
           Data = data,
-          Umlagekonto = new Umlagekonto(umlagekonto)
+          Umlagekonto = new Lib.Reports.Umlagekonto(umlagekonto)
         };
         ret.Add(slave);
       }

@@ -9,6 +9,10 @@ using System.Linq;
 
 namespace Lib.Reports.Mieterabrechnung
 {
+    using Bankkonto = Lib.Model.Bankkonto;
+    using Umlagekonto = Lib.Model.Umlagekonto;
+    using Verwalter = Lib.Model.Verwalter;
+
     /// <summary>
     /// Builds the per-tenant utility statements: one Master per tenant from GetGemeinschaftMieters,
     /// with its Slave lines, CO2 details, optional per-day tables and optional invoice numbers.
@@ -65,8 +69,8 @@ namespace Lib.Reports.Mieterabrechnung
             [Lib.Annotations.NotNull] DruckOptionen druckOptionen,
             [Lib.Annotations.NotNull] BwAbrechnung abrechnung)
         {
-            this.Logger.Log("MieterabrechnungTask.GetData_()");
-            this.Logger.IndentLevel += 1;
+            Logger.Log("MieterabrechnungTask.GetData_()");
+            Logger.IndentLevel += 1;
 
             // ---------------------------------------------------
             // Relevante Mieter ermitteln
@@ -211,7 +215,7 @@ namespace Lib.Reports.Mieterabrechnung
                 }
 
                 master.Mieter.Nachzahlung = MieterabrHelper.GetNachzahlung(mieter, abrechnung);
-                this.Logger.Log($"Mieter={master.Mieter}, Nachzahlung={master.Mieter.Nachzahlung}");
+                Logger.Log($"Mieter={master.Mieter}, Nachzahlung={master.Mieter.Nachzahlung}");
 
                 masterList.Add(master);
             }
@@ -233,9 +237,9 @@ namespace Lib.Reports.Mieterabrechnung
                 }
             }
 
-            this.Logger.IndentLevel -= 1;
-            this.Logger.Log("MieterabrechnungTask.GetData_()-finisch");
-            this.Logger.WriteLogs();
+            Logger.IndentLevel -= 1;
+            Logger.Log("MieterabrechnungTask.GetData_()-finisch");
+            Logger.WriteLogs();
             return masterList;
         }
 

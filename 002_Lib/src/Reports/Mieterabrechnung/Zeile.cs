@@ -1,6 +1,6 @@
 using System;
 
-namespace Lib.Reports.Mieterabrechnung
+namespace Lib.Reports
 {
     /// <summary>
     /// A generic text row with nine untyped fields; it is serializable like the other report rows.

@@ -8,6 +8,8 @@ using Lib.Model;
 
 namespace Lib.Reports.Mieterhoehung
 {
+    using Gebäude = Lib.Model.Gebäude;
+
     /// <summary>
     /// Builds rent increase letters; lookup lists are loaded once per run into fields and read by
     /// GetBankkonto.

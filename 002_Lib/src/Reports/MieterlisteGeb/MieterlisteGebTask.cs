@@ -8,6 +8,8 @@ using Lib.Model;
 
 namespace Lib.Reports.MieterlisteGeb
 {
+    using Gebäude = Lib.Model.Gebäude;
+
     /// <summary>
     /// Builds tenant lists with payment method and bank account, for one building or for all active
     /// buildings.

@@ -93,7 +93,7 @@ namespace Lib.Reports.OpListe
             {
                 // With nurFällige only items due today or earlier remain, e.g. an item due
                 // tomorrow is dropped.
-                opListe = opListe.FindAll(x => x is { FälligAm: <= DateTime.Today });
+                opListe = opListe.FindAll(x => x != null && x.FälligAm <= DateTime.Today);
             }
 
             //Mieter des aktuellen Gebäudes

@@ -12,6 +12,8 @@ using Lib.Parameters;
 
 namespace Lib.Reports.Personentage
 {
+    using Bankkonto = Lib.Model.Bankkonto;
+
     /// <summary>
     /// Builds occupant-day lists, one Master per occupant in a selected unit, and saves the result.
     /// </summary>

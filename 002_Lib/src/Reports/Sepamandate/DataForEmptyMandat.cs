@@ -6,10 +6,12 @@ using Lib.Enums;
 using Lib.Helpers;
 using Lib.Manager;
 using Lib.Model;
-using Lib.Model.BaseTypes;
 
 namespace Lib.Reports.Sepamandate
 {
+    using Adresse = Lib.Model.Adresse;
+    using Verwalter = Lib.Model.Verwalter;
+
     /// <summary>
     /// Builds a single mandate form with the payer and creditor filled in and IBAN/BIC left as
     /// blank lines to be written in by hand.

@@ -4,6 +4,8 @@ using Lib.Model;
 
 namespace Lib.Reports.Serienbriefe;
 
+using Adresse = Lib.Model.Adresse;
+
 /// <summary>
 /// Werden angezeigt im Serienbriefdesigner. Sollten mit denen von mrParamsReportgenerator.cs im realen Import übereinstimmen!!!
 /// </summary>

@@ -5,6 +5,8 @@ using Lib.Enums;
 
 namespace Lib.Reports.Serienbriefe
 {
+   using Adresse = Lib.Model.Adresse;
+
    /// <summary>
    /// Sample objects for template previews; the text values name their own field so each merge
    /// field can be spotted.

@@ -7,6 +7,8 @@ using Lib.ViewModels.FrmSonderumlagen;
 
 namespace Lib.Reports.Sonderumlage
 {
+    using Gebäude = Lib.Model.Gebäude;
+
     /// <summary>
     /// Builds the special levy list as one Master per building and saves it for layout design.
     /// </summary>

@@ -9,6 +9,9 @@ using Lib.ViewModels;
 
 namespace Lib.Reports.Textvorlagen
 {
+    using Adresse = Lib.Model.Adresse;
+    using Bankkonto = Lib.Model.Bankkonto;
+
     /// <summary>
     /// Builds form-letter rows, one Slave per address under a single Master; unlike the other tasks
     /// it never saves its result, and its test data is built in code.

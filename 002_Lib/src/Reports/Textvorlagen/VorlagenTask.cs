@@ -3,6 +3,8 @@ using Lib.Annotations;
 using Lib.Model;
 
 namespace Lib.Reports.Textvorlagen {
+	using Adresse = Lib.Model.Adresse;
+
 
 	public class Master {
 		public List<Slave> Slave { get; set; }

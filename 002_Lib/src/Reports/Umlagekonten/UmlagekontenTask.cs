@@ -7,6 +7,9 @@ using Lib.Manager;
 using Lib.Model;
 
 namespace Lib.Reports.Umlagekonten {
+	using Gebäude = Lib.Model.Gebäude;
+	using Umlagekonto = Lib.Model.Umlagekonto;
+
 	public class Master {
 		public string Bezeichnung { get; set; }
 		public List<Slave> Slave { get; set; }

@@ -8,10 +8,13 @@ using Lib.Extensions;
 using Lib.Helpers;
 using Lib.Manager;
 using Lib.Model;
-using Lib.Model.BaseTypes;
 
 namespace Lib.Reports.Vermögensbericht
 {
+    using Buchung = Lib.Model.Buchung;
+    using Gebäude = Lib.Model.Gebäude;
+    using Umlagekonto = Lib.Model.Umlagekonto;
+
     /// <summary>
     /// Builds the asset report for one building and period, grouping rows as reserves (Typ 10),
     /// receivables (20), liabilities (30) and other items (40).

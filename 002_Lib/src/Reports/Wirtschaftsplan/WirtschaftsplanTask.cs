@@ -7,6 +7,8 @@ using Lib.Manager;
 using Lib.Model;
 
 namespace Lib.Reports.Wirtschaftsplan {
+	using Gebäude = Lib.Model.Gebäude;
+
 	public class Master {
 		public string AppName { get; set; }
 		public GebäudeBase Gebäude { get; set; }

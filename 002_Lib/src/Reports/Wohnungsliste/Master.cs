@@ -2,7 +2,6 @@ namespace Lib.Reports.Wohnungsliste
 {
     using System;
     using System.Collections.Generic;
-    using Qi;
 
     /// <summary>
     /// Header of the flat list: one building with its rows.

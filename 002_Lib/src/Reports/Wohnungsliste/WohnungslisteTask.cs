@@ -7,6 +7,8 @@ using Lib.Manager;
 using Lib.Model;
 
 namespace Lib.Reports.Wohnungsliste {
+	using Bankkonto = Lib.Model.Bankkonto;
+	using Gebäude = Lib.Model.Gebäude;
 
 	/// <summary>
 	/// Builds apartment list and index card data per building: current tenant and owner, their bank

@@ -11,6 +11,8 @@ using Lib.Optionen;
 
 namespace Lib.Reports.Zählerübersicht
 {
+    using Gebäude = Lib.Model.Gebäude;
+
     /// <summary>
     /// Builds the cost-allocation report: one Master per building, apartment and contract role,
     /// holding only meters whose consumption type is Kostenumlage.

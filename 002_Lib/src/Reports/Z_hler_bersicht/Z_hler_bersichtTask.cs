@@ -11,6 +11,8 @@ using Lib.Optionen;
 
 namespace Lib.Reports.Zählerübersicht
 {
+    using Gebäude = Lib.Model.Gebäude;
+
     /// <summary>
     /// Builds the meter overview: like the cost-allocation report, but with selectable consumption
     /// types and optional building meters.

@@ -6,7 +6,6 @@ using System.Linq;
 using Lib.Annotations;
 using Lib.Manager;
 using Lib.Model;
-using Lib.Windows;
 
 namespace Lib.ViewModels.DataOverview
 {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using Lib.Annotations;
 using Lib.Model;
-using Lib.Windows;
 
 namespace Lib.ViewModels.DataOverview
 {

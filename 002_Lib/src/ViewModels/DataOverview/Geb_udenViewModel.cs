@@ -61,10 +61,10 @@ namespace Lib.ViewModels.DataOverview
             MieterManager.Deleted              += PersonManager_;
             MieterManager.Updated              += PersonManager_;
             MieterManager.Inserted             += PersonManager_;
-            MieterAdressenManager.Inserted     += PersonManager_;
-            MieterAdressenManager.Deleted      += PersonManager_;
-            EigentümerAdresseManager.Inserted  += PersonManager_;
-            EigentümerAdresseManager.Deleted   += PersonManager_;
+            MieteradressenManager.Inserted     += PersonManager_;
+            MieteradressenManager.Deleted      += PersonManager_;
+            EigentümeradressenManager.Inserted  += PersonManager_;
+            EigentümeradressenManager.Deleted   += PersonManager_;
         }
 
         private void RemoveEvents()
@@ -82,10 +82,10 @@ namespace Lib.ViewModels.DataOverview
             MieterManager.Deleted              -= PersonManager_;
             MieterManager.Updated              -= PersonManager_;
             MieterManager.Inserted             -= PersonManager_;
-            MieterAdressenManager.Inserted     -= PersonManager_;
-            MieterAdressenManager.Deleted      -= PersonManager_;
-            EigentümerAdresseManager.Inserted  -= PersonManager_;
-            EigentümerAdresseManager.Deleted   -= PersonManager_;
+            MieteradressenManager.Inserted     -= PersonManager_;
+            MieteradressenManager.Deleted      -= PersonManager_;
+            EigentümeradressenManager.Inserted  -= PersonManager_;
+            EigentümeradressenManager.Deleted   -= PersonManager_;
         }
 
         /// <summary>

@@ -6,7 +6,6 @@ using Lib.Abrechnung;
 using Lib.DB;
 using Lib.Manager;
 using Lib.Model;
-using Lib.Windows;
 
 namespace Lib.ViewModels.DataOverview {
     /// <summary>

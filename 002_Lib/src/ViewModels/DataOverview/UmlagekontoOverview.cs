@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using Lib.Annotations;
-using Lib.Windows;
 using Lib.Model;
 
 namespace Lib.ViewModels.DataOverview

@@ -5,7 +5,6 @@ using System.Linq;
 using Lib.Annotations;
 using Lib.Manager;
 using Lib.Model;
-using Lib.Windows;
 
 namespace Lib.ViewModels.DataOverview
 {

@@ -4,6 +4,7 @@ using Lib.Model;
 using Lib.Annotations;
 using Lib.DB;
 using Lib.Manager;
+using Lib.ViewModels.frmBankverbindungen;
 
 namespace Lib.ViewModels.Druck
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lib.Annotations;
-using Lib.Controls;
 using Lib.DB;
 using Lib.Enums;
 using Lib.Events;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using Lib.Manager.Serienbriefe;
 using Lib.Annotations;
-using Lib.Model.Core;
 using Lib.DB;
 using Lib.Enums;
 using Lib.Model.Serienbirefe;

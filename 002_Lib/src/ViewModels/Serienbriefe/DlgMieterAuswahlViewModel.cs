@@ -4,7 +4,6 @@ using System.Linq;
 using Lib.Annotations;
 using Lib.DB;
 using Lib.Manager;
-using Lib.Messaging;
 using Lib.Reports.Serienbriefe;
 
 namespace Lib.ViewModels.Serienbriefe

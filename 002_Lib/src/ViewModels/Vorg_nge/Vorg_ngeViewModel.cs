@@ -8,7 +8,6 @@ using Lib.DB;
 using Lib.Extensions;
 using Lib.Manager;
 using Lib.Model;
-using Lib.Ribbon;
 using Lib.ViewModels.ctrlTerminplaner;
 using Lib.ViewModels.frmBooking;
 

@@ -83,7 +83,7 @@ namespace Lib.ViewModels.ctrlTerminplaner
         private static List<Mieter> GetMietesrMitBankkonto(List<Mieter> pMieters, List<Bankkonto> bankkonten, List<SepaMandat> mandate)
         {
             //nur zu einzugende Mieter
-            var mietersEinzug = pMieters.FindAll(x => x.ZahlungsartId == (int)Zahlungsarten.Einzugsermächtigung);
+            var mietersEinzug = pMieters.FindAll(x => x.ZahlungsartId == (int)ZahlungsartEnum.Lastschrift);
 
             //SepaMandat anhängen wenn vorhanden
             var mieterGroup = mietersEinzug.GroupJoin(mandate,
@@ -106,7 +106,7 @@ namespace Lib.ViewModels.ctrlTerminplaner
         private static List<Eigentümer> GetEigentümersMitBankkonto(List<Eigentümer> pEigentümers, List<Bankkonto> bankkonten, List<SepaMandat> mandate)
         {
             //nur zu einzugende eigentümer
-            var eigentümersEinzug = pEigentümers.FindAll(x => x.ZahlungsartId == (int)Zahlungsarten.Einzugsermächtigung);
+            var eigentümersEinzug = pEigentümers.FindAll(x => x.ZahlungsartId == (int)ZahlungsartEnum.Lastschrift);
 
             //SepaMandat anhängen wenn vorhanden
             var eigentümerGroup = eigentümersEinzug.GroupJoin(mandate,

@@ -9,8 +9,6 @@ using Lib.DB;
 using Lib.Enums;
 using Lib.Manager;
 using Lib.Model;
-using Lib.Properties;
-using Tools.WinForm;
 
 namespace Lib.ViewModels.dlgDatenschutzLöschen;
 

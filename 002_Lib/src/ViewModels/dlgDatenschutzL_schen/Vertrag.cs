@@ -1,6 +1,5 @@
 using System;
 using Lib.Model;
-using Tools.WPF;
 
 namespace Lib.ViewModels.dlgDatenschutzLöschen;
 

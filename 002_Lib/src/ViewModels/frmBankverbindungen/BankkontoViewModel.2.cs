@@ -10,7 +10,7 @@ namespace Lib.ViewModels.frmBankverbindungen
     /// Read-only row for the bank account grid; Original is hidden from grid columns so the model
     /// object is not shown.
     /// </summary>
-    public class BankkontoViewModel
+    public partial class BankkontoViewModel
     {
         [NotNull] private readonly Bankkonto _bankkonto;
 

@@ -9,19 +9,9 @@ namespace Lib.ViewModels.frmBankverbindungen
     /// <summary>
     /// Read-only wrapper for showing a bank account in lists and combo boxes.
     /// </summary>
-    public class BankkontoViewModel
+    public partial class BankkontoViewModel
     {
-        [NotNull]
-        private readonly Bankkonto _bankkonto;
-
-        public BankkontoViewModel([NotNull] Bankkonto bankkonto)
-        {
-            _bankkonto = bankkonto;
-        }
-
         public int Id => _bankkonto.Id;
-
-        public string GläubigerId => _bankkonto.GläubigerId;
 
         [NotNull]
         public string Bezeichnung => _bankkonto.DisplayTextohneSaldo ?? "";
@@ -32,10 +22,6 @@ namespace Lib.ViewModels.frmBankverbindungen
         {
             return Bezeichnung;
         }
-
-        [Browsable(false)]
-        [NotNull]
-        public Bankkonto Original => _bankkonto;
 
         [NotNull]
         public static List<BankkontoViewModel> GetCollection([NotNull] IEnumerable<Bankkonto> bankkontos)

@@ -3,7 +3,6 @@ using Lib.Annotations;
 using Lib.Enums;
 using Lib.Model;
 using Lib.Parameters;
-using Lib.Utils;
 
 namespace Lib.ViewModels.frmBooking
 {

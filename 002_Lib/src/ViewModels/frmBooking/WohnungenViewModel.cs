@@ -1,7 +1,5 @@
 using System;
 using System.ComponentModel;
-using Lib.Properties;
-using Lib.Utils;
 
 namespace Lib.ViewModels.frmBooking
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Lib.Annotations;
 using Lib.Enums;
 using Lib.Model;
-using Lib.Utils;
 
 namespace Lib.ViewModels.frmBooking
 {

@@ -9,7 +9,6 @@ using Lib.Enums;
 using Lib.Events;
 using Lib.Model;
 using Lib.Manager;
-using Lib.Misc;
 using Lib.Tasks;
 using Lib.ViewModels.FrmSonderumlagen;
 

@@ -87,7 +87,7 @@ namespace Lib.ViewModels.frmDashboard
       {
         ProgressBezeichnung?.Invoke(this, new StringEventArgs(gebäude.BezeichnungMitNummer));
 
-        var abrechnungsoptionen = new Abrechnungsoptionen(gebäude.Id)
+        var abrechnungsoptionen = new Abrechnungsoptionen(gebäude.Id, true, null)
         {
           Abrechnungsperiode = periode
         };

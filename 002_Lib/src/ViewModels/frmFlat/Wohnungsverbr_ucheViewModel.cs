@@ -8,7 +8,6 @@ using Lib.Enums;
 using Lib.Events;
 using Lib.Manager;
 using Lib.Model;
-using Lib.Repositories;
 
 namespace Lib.ViewModels.frmFlat
 {

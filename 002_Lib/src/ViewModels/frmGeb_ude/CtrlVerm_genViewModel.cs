@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Lib.Annotations;
-using Lib.Base;
 using Lib.DB;
 using Lib.Enums;
 using Lib.Manager;

@@ -200,7 +200,7 @@ namespace Lib.ViewModels.frmPayments
 				{
 					return Rechnung?.EbankingSperrgrund;
 				}
-				case PaymentTyp.ÜberweisungMieter:
+				case PaymentTyp.ÜberweisungPerson:
 				{
 					return SepaZahlung?.EbankingSperrgrund;
 				}

@@ -132,7 +132,7 @@ namespace Lib.ViewModels.frmPayments
             var res = new List<Paymentgruppe>();
 
             // Invoices sharing recipient, supplier and IBAN are paid together as one group.
-            var gruppen = rechnungen.GroupBy(rechnung => new cc<string, string, string>(rechnung.Empfänger, rechnung.Lieferant, rechnung.Iban));
+            var gruppen = rechnungen.GroupBy(rechnung => new Tuple<string, string, string>(rechnung.Empfänger, rechnung.Lieferant, rechnung.Iban));
             foreach (var group in gruppen)
             {
                 var lr = group.ToList();
@@ -216,8 +216,8 @@ namespace Lib.ViewModels.frmPayments
             // A mandate never used before, or no mandate at all, requires a prenotification.
             if (payment.PaymentTyp == PaymentTyp.Lastschrift)
                 payment.Prenotifikation = zahlung.SepaMandat?.FirstUsageDate == null
-                        ? PrenotifikationTypen.Prenotification
-                        : PrenotifikationTypen.NoPrenotification;
+                        ? PrenotifikationTypen.JaDauer
+                        : PrenotifikationTypen.Nein;
 
             // Set last so property logic in Payment can tell initial setup from later user edits.
             payment.Constructed = true;

@@ -5,6 +5,7 @@ using Lib.Events;
 using Lib.Manager;
 using Lib.Model;
 using Lib.Tasks;
+using Lib.ViewModels.frmBankverbindungen;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -572,8 +573,8 @@ namespace Lib.ViewModels.frmSepaMandate
         [NotNull]
         private static List<ComboValue> GetComboStates(SepamandatState status)
         {
-            // Allowed moves: Aktiv to Erloschen or in correction, Inaktiv to Wartend or in
-            // correction, Wartend to in correction; any other status offers only itself.
+            // Allowed moves: Aktiv to Inaktiv or Ungültig, Inaktiv to Wartend or Ungültig, Wartend
+            // to Ungültig; any other status offers only itself.
             var list = new List<ComboValue>();
             var total = EnumHelper.GetListFromEnum(typeof(SepamandatState));
 
@@ -581,15 +582,15 @@ namespace Lib.ViewModels.frmSepaMandate
             switch (status)
             {
                 case SepamandatState.Aktiv:
-                    list.Add(total.Find(x => x?.Id == (int) SepamandatState.Erloschen));
-                    list.Add(total.Find(x => x?.Id == (int) SepamandatState.InFormalerKorekturBefindlich));
+                    list.Add(total.Find(x => x?.Id == (int) SepamandatState.Inaktiv));
+                    list.Add(total.Find(x => x?.Id == (int) SepamandatState.Ungültig));
                     break;
                 case SepamandatState.Inaktiv:
                     list.Add(total.Find(x => x?.Id == (int) SepamandatState.Wartend));
-                    list.Add(total.Find(x => x?.Id == (int) SepamandatState.InFormalerKorekturBefindlich));
+                    list.Add(total.Find(x => x?.Id == (int) SepamandatState.Ungültig));
                     break;
                 case SepamandatState.Wartend:
-                    list.Add(total.Find(x => x?.Id == (int) SepamandatState.InFormalerKorekturBefindlich));
+                    list.Add(total.Find(x => x?.Id == (int) SepamandatState.Ungültig));
                     break;
             }
 
@@ -705,7 +706,7 @@ namespace Lib.ViewModels.frmSepaMandate
         private  string GetZahlerKontoInhaber(string kontoInhaber)
         {
             if(_vertrag?.Adresse == null)
-                throw new NullReferenceException(nameof(_vertrag?.Adresse));
+                throw new NullReferenceException(nameof(_vertrag.Adresse));
 
             if (!string.IsNullOrWhiteSpace(kontoInhaber))
                 return kontoInhaber;

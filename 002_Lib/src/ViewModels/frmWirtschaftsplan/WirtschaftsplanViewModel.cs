@@ -234,7 +234,7 @@ public class WirtschaftsplanViewModel : BaseViewModel
         }
     }
 
-    public bool RundungszahlVisible => Rundungstyp != Rundungstyp.KaufmännischNull;
+    public bool RundungszahlVisible => Rundungstyp != Rundungstyp.NichtRunden;
 
     public Rundungszahl Rundungszahl
     {

@@ -578,10 +578,10 @@ namespace Lib.ViewModels.frmZahlunsverkehr
                 foreach (DateTime datum in daten)
                 {
                     List<TransferInfo>stafusDatum = stafus.FindAll(x => x != null && x.Ausführungsdatum == datum);
-                    // For SepacoreTyp.Dtaus, sequence type 0 and 1 go into separate files, and
+                    // For Sepacore.CoreAlt, sequence type 0 and 1 go into separate files, and
                     // type 1 is written only if type 0 succeeded. Other types write all entries of
                     // the date as type 1.
-                    if (bankkonto.SepacoreTyp == SepacoreTyp.Dtaus)
+                    if (bankkonto.SepacoreTyp == Sepacore.CoreAlt)
                     {
                         res = CreateLastschriften(path, bankkonto, datum, 0, stafusDatum.FindAll(x => x != null && x.SequenzTyp == 0), printBegleitzettel);
                         if (res)
@@ -1185,7 +1185,7 @@ namespace Lib.ViewModels.frmZahlunsverkehr
                 {
                     Lastschriften.ProcessLastschrift(info, _database, buchen, buchungshelper);
                 }
-                else if (payment.PaymentTyp == PaymentTyp.ÜberweisungGebühr)
+                else if (payment.PaymentTyp == PaymentTyp.ÜberweisungPerson)
                 {
                     Überweisungen.ProcessÜberweisungen(info, _database, buchen, buchungshelper);
                 }

@@ -1,11 +1,7 @@
 using Lib.Annotations;
 using Lib.DB;
 using Lib.Enums;
-using Lib.Interfaces.frmBankkontenVerwaltung;
-using Lib.Interfaces.frmMandatsverwaltung;
-using Lib.Interfaces.frmMieterVerwaltung.Decorators;
 using Lib.Manager;
-using Lib.Messaging;
 using Lib.Model;
 using Lib.Parameters;
 using Lib.Tasks;

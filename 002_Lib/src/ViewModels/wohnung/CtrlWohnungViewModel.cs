@@ -2,7 +2,6 @@ using Lib.DB;
 using Lib.Enums;
 using Lib.Helpers;
 using Lib.Manager;
-using Lib.Misc;
 using Lib.Model;
 using Lib.Tasks;
 using System;

@@ -7,7 +7,6 @@ using Lib.DB;
 using Lib.Enums;
 using Lib.Manager;
 using Lib.Model;
-using Lib.Tools;
 
 namespace Lib.ViewModels.wohnung
 {

@@ -6,10 +6,7 @@ using Lib;
 using Lib.Enums;
 using Lib.Interfaces;
 using Lib.Tasks;
-using Lib.Tasks.Data;
-using WpfControls.Annotations;
-using WpfControls.Controls.Planung;
-using WpfControls.Controls.Verwalter;
+using Lib.Annotations;
 using WpfElements;
 using MessageBox = WpfElements.MessageBoxEx;
 
@@ -66,7 +63,7 @@ namespace WpfControls.Controls.Dashboard
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Dashboard);
+            Hilfe.Show(HilfeId.CockpitDashboard);
         }
 
 

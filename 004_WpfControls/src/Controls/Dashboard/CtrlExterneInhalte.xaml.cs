@@ -8,7 +8,6 @@ using Lib.Annotations;
 using Lib.Interfaces;
 using Lib.Model;
 using Lib.Tasks;
-using Lib.Tasks.Data;
 using Lib.ViewModels;
 using Lib.ViewModels.frmDashboard;
 using WpfElements;

@@ -7,7 +7,7 @@ using Lib.ViewModels;
 using Lib.Tasks;
 using Lib.ViewModels.frmDashboard;
 using WpfElements;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Controls;

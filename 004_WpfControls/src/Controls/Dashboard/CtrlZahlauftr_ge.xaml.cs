@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Lib.Interfaces;
-using Lib.Tasks.Data;
 using Lib.ViewModels.frmDashboard;
 using WpfElements;
 using Lib.Annotations;

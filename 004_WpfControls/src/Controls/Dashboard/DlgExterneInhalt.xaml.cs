@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Lib;
 using Lib.Enums;
 using Lib.Tasks;
-using Lib.Tasks.Data;
 using Lib.ViewModels.frmDashboard;
 using Microsoft.Win32;
 using WpfElements;

@@ -10,11 +10,10 @@ using Lib.Model;
 using Lib.Tasks;
 using Lib.ViewModels;
 using Lib.ViewModels.DataOverview;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using WpfControls.Forms;
 using WpfControls.Helpers;
 using WpfElements;
-using WpfElements.Elements;
 
 // ReSharper disable AssignNullToNotNullAttribute
 
@@ -220,7 +219,7 @@ namespace WpfControls.Controls.Overview
 
         private void ShowHelp()
         {
-            Hilfe.Show(Lib.Enums.HilfeId.StammdatenAdressen);
+            Hilfe.Show(Lib.Enums.HilfeId.Adressen);
         }
 
         private void CtrlAdressen_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -6,7 +6,6 @@ using Infragistics.Windows.Ribbon;
 using Lib;
 using Lib.Annotations;
 using Lib.Enums;
-using Lib.Exceptions;
 using Lib.Interfaces;
 using Lib.Manager;
 using Lib.Model;
@@ -211,7 +210,7 @@ namespace WpfControls.Controls.Overview
 
         private void ShowHelp()
         {
-            Hilfe.Show(Lib.Enums.HilfeId.StammdatenBankkonten);
+            Hilfe.Show(Lib.Enums.HilfeId.Bankkonten);
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ using Lib.Parameters;
 using Lib.Tasks;
 using Lib.ViewModels;
 using Lib.ViewModels.DataOverview;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using WpfControls.Forms;
 using WpfControls.Helpers;
 using WpfElements;

@@ -13,7 +13,7 @@ using Lib.Manager;
 using Lib.Model;
 using Lib.ViewModels.DataOverview;
 using Lib.ViewModels.wohnung;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using WpfControls.Elements;
 using WpfControls.Forms;
 using WpfControls.Helpers;
@@ -374,7 +374,7 @@ namespace WpfControls.Controls.Overview
 
     private void ShowHelp()
     {
-      Hilfe.Show(HilfeId.GebäudeÜbersicht);
+      Hilfe.Show(HilfeId.Gebäude);
     }
 
     private void CtrlGebäuden_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

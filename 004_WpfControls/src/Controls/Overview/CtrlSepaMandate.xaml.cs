@@ -229,7 +229,7 @@ namespace WpfControls.Controls.Overview
 
     private void ShowHelp()
     {
-      Hilfe.Show(HilfeId.SepaMandateÜbersicht);
+      Hilfe.Show(HilfeId.SepaMandate);
     }
 
     private void CtrlSepaMandate_OnKeyUp(object sender, KeyEventArgs e)

@@ -11,7 +11,7 @@ using Lib.Interfaces;
 using Lib.Model;
 using Lib.Tasks;
 using Lib.ViewModels.DataOverview;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using WpfControls.Helpers;
 using WpfElements;
 
@@ -232,7 +232,7 @@ namespace WpfControls.Controls.Overview
 
     private void ShowHelp()
     {
-      Hilfe.Show(HilfeId.UmlageKontoÜbersicht);
+      Hilfe.Show(HilfeId.Umlagekonten);
     }
 
     private void CtrlUmlagekonten_OnKeyUp(object sender, KeyEventArgs e)

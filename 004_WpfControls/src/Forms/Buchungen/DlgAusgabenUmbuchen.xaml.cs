@@ -12,7 +12,7 @@ using Lib.Manager;
 using Lib.Model;
 using Lib.Tasks;
 using Lib.ViewModels;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using WpfElements;
 
 namespace WpfControls.Forms.Buchungen
@@ -96,7 +96,7 @@ namespace WpfControls.Forms.Buchungen
     {
       try
       {
-        Hilfe.Show(HilfeId.AUSGABEN_UMSCHICHTEN);
+        Hilfe.Show(HilfeId.AusgabenUmbuchen);
       }
       catch (Exception ex)
       {

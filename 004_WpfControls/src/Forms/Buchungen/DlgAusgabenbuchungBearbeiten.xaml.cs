@@ -80,7 +80,7 @@ public partial class DlgAusgabenbuchungBearbeiten
 
 	private void ShowHelp()
 	{
-		Hilfe.Show(HilfeId.Ausgabenbuchung);
+		Hilfe.Show(HilfeId.BuchenAusgaben);
 	}
 
 	private void DlgAusgabenbuchungBearbeiten_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -1,5 +1,5 @@
 using System.Windows;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using Lib.Events;
 using Lib.ViewModels.frmBuchungen;
 

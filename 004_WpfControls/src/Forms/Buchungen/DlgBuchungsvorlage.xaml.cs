@@ -15,7 +15,6 @@ using Lib.Model;
 using Lib.ViewModels;
 using Lib.ViewModels.frmBuchungen;
 using WpfControls.Elements;
-using WpfControls.Extensions;
 using WpfElements;
 
 namespace WpfControls.Forms.Buchungen
@@ -194,7 +193,7 @@ namespace WpfControls.Forms.Buchungen
     {
       try
       {
-        Hilfe.Show(Lib.Enums.HilfeId.Buchungsvorlage);
+        Hilfe.Show(Lib.Enums.HilfeId.BuchungsvorlageBearbeiten);
       }
       catch (Exception exception)
       {

@@ -11,6 +11,7 @@ using Lib.Events;
 using Lib.Manager;
 using Lib.Model;
 using Lib.Tasks;
+using Lib.ViewModels;
 using Lib.ViewModels.frmBuchungen;
 using WpfControls.Properties;
 using WpfElements;
@@ -231,7 +232,7 @@ namespace WpfControls.Forms.Buchungen
             #region Methods
             public HilfeId GetHilfeId()
             {
-                return IstBuchungsmodus ? HilfeId.Buchungsvorlagen_buchen : HilfeId.Buchungsvorlagen_verwalten;
+                return IstBuchungsmodus ? HilfeId.BuchungsvorlagenBuchen : HilfeId.BuchungsvorlagenVerwalten;
             }
 
             /// <summary>

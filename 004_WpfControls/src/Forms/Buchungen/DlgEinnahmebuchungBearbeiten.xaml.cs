@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using Lib.Enums;
 using Lib.Model;
 using Lib.ViewModels.frmBuchungen;
@@ -52,7 +52,7 @@ public partial class DlgEinnahmebuchungBearbeiten
 
 	private void ShowHelp()
 	{
-		Hilfe.Show(HilfeId.Einnahmebuchung);
+		Hilfe.Show(HilfeId.BuchenEinnahmen);
 	}
 
 	/// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using Lib.Enums;
 using Lib.ViewModels.frmBuchungen;
 using WpfElements;
@@ -58,7 +58,7 @@ public partial class DlgMahngebührAuswahl
 
 	private void ShowHelp()
 	{
-		Hilfe.Show(HilfeId.MahnungManuell);
+		Hilfe.Show(HilfeId.MahnStufen);
 	}
 
 	private void DlgMahngebührAuswahl_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

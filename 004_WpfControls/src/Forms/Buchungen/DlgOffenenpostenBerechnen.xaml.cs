@@ -63,7 +63,7 @@ public partial class DlgOffenenpostenBerechnen
 	private void ShowHelp()
 	{
 		// This uses the same help page as the print dialog for open items.
-		Hilfe.Show(HilfeId.PrintOffeneposten);
+		Hilfe.Show(HilfeId.BuchenOffeneposten);
 	}
 
 	private void DlgOffenenpostenBerechnen_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -64,7 +64,7 @@ namespace WpfControls.Forms.Buchungen
         private void ShowHelp()
         {
             // F1 opens the help topic for the expense journal and cash book.
-            Hilfe.Show(HilfeId.Ausgabenjournal_Kassenbuch);
+            Hilfe.Show(HilfeId.BuchungenAusgabenDrucken);
         }
 
         private void DlgPrintAusgaben_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

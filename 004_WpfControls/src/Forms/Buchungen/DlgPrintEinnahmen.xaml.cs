@@ -61,7 +61,7 @@ namespace WpfControls.Forms.Buchungen
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Einnahmejournal);
+            Hilfe.Show(HilfeId.BuchenEinnahmen);
         }
 
         private void DlgPrintEinnahmen_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

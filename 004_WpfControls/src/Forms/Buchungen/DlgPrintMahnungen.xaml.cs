@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using Lib;
 using Lib.Annotations;
-using Lib.Database;
 using Lib.Enums;
 using Lib.Reports;
 using Lib.Tasks;
@@ -99,7 +98,7 @@ namespace WpfControls.Forms.Buchungen
         
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Mahnverfahren);
+            Hilfe.Show(HilfeId.MahnErstellung);
         }
         private void DlgPrintMahnungen_OnKeyDown(object sender, [NotNull] KeyEventArgs e)
         {

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using Lib;
 using Lib.Annotations;
-using Lib.AppConfig;
 using Lib.Enums;
 using Lib.ViewModels.frmBuchungen;
 using WpfControls.Helpers;
@@ -62,7 +61,7 @@ public partial class DlgPrintOffeneposten
 
 	private void ShowHelp()
 	{
-		Hilfe.Show(HilfeId.PrintOffeneposten);
+		Hilfe.Show(HilfeId.BuchenOffeneposten);
 	}
 
 	private void DlgPrintOffeneposten_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

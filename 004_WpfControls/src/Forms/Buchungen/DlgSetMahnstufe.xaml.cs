@@ -52,7 +52,7 @@ public partial class DlgSetMahnstufe
 
 	private void ShowHelp()
 	{
-		Hilfe.Show(HilfeId.MahnungManuell);
+		Hilfe.Show(HilfeId.MahnStufen);
 	}
 
 	private void DlgSetMahnstufe_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -114,7 +114,7 @@ namespace WpfControls.Forms.Buchungen
         }
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Sonderumlagen);
+            Hilfe.Show(HilfeId.BuchenSonderumlagen);
         }
         private void DlgSonderumlagen_OnKeyDown(object sender, [NotNull] KeyEventArgs e)
         {

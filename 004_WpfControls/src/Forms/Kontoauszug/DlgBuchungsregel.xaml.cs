@@ -181,7 +181,7 @@ namespace WpfControls.Forms.Kontoauszug
 
     private void ShowHelp()
     {
-      Hilfe.Show(HilfeId.Buchungsregel);
+      Hilfe.Show(HilfeId.BuchenVorschrift);
     }
 
     private void DlgBuchungsregel_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -114,7 +114,7 @@ namespace WpfControls.Forms.Kontoauszug
         {
             // F1 is handled on the window's KeyDown, and Handled stops it from bubbling on to the
             // owner.
-            Hilfe.Show(HilfeId.HilfeBuchungsregelnListe);
+            Hilfe.Show(HilfeId.BuchenVorschrift);
         }
 
         private void DlgBuchungsregeln_OnKeyDown(object sender, [NotNull] System.Windows.Input.KeyEventArgs e)

@@ -120,7 +120,7 @@ namespace WpfControls.Forms.Kontoauszug
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.WerteAbgleich);
+            Hilfe.Show(HilfeId.ZahlungenKontoauszug);
         }
 
         private void DlgImportKontoauszügeDatei_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -5,7 +5,7 @@ using Lib.DB;
 using Lib.Enums;
 using Lib.Model;
 using Lib.ViewModels.dlgKontoauszugBuchen;
-using WpfControls.Annotations;
+using Lib.Annotations;
 using Mouse = System.Windows.Input.Mouse;
 
 namespace WpfControls.Forms.Kontoauszug
@@ -45,7 +45,7 @@ namespace WpfControls.Forms.Kontoauszug
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.WerteAbgleich);
+            Hilfe.Show(HilfeId.ZahlungenKontoauszug);
         }
 
         private void DlgKontoauszugBuchen_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

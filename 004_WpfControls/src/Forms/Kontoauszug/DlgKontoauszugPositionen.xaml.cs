@@ -390,7 +390,7 @@ namespace WpfControls.Forms.Kontoauszug
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.WerteAbgleich);
+            Hilfe.Show(HilfeId.ZahlungenKontoauszug);
         }
 
         private void DlgKontoauszugPositionen_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

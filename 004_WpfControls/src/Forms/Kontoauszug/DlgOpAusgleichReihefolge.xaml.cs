@@ -66,9 +66,26 @@ namespace WpfControls.Forms.Kontoauszug
       Close();
     }
 
+    /// <summary>
+    /// Moves the selected entry of the list named in Tag by the step in CommandParameter (-1 up, 1 down).
+    /// </summary>
+    private void BtnVerschieben_Click(object sender, RoutedEventArgs e)
+    {
+      var button = (System.Windows.Controls.Button)sender;
+      var listBox = (System.Windows.Controls.ListBox)button.Tag;
+      var list = (System.Collections.IList)listBox.ItemsSource;
+      int i = listBox.SelectedIndex;
+      int j = i + int.Parse((string)button.CommandParameter);
+      if (i < 0 || j < 0 || j >= list.Count) return;
+      var item = list[i];
+      list.RemoveAt(i);
+      list.Insert(j, item);
+      listBox.SelectedIndex = j;
+    }
+
     private void ShowHelp()
     {
-      Hilfe.Show(HilfeId.OPAusgleichReihenfolge);
+      Hilfe.Show(HilfeId.OptionenOpAusgleich);
     }
 
     private void DlgOpAusgleichReihefolge_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -94,7 +94,7 @@ namespace WpfControls.Forms.Kontoauszug
 
     private void ShowHelp()
     {
-      Hilfe.Show(HilfeId.IMPORT_KONTOAUSZUG);
+      Hilfe.Show(HilfeId.ZahlungenKontoauszug);
     }
 
     private void DlgSammelImport_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -103,7 +103,7 @@ namespace WpfControls.Forms.Kontoauszug
 
     private void ShowHelp()
     {
-      Hilfe.Show(HilfeId.SAMMELIMPORT_KONTEN);
+      Hilfe.Show(HilfeId.ZahlungenKontoauszug);
     }
 
     private void DlgSammelImportKonten_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

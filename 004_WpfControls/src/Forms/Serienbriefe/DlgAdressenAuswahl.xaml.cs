@@ -94,7 +94,7 @@ namespace WpfControls.Forms.Serienbriefe
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Serienbriefe_Adressauswahl_neu);
+            Hilfe.Show(HilfeId.SerienbriefeDrucken);
         }
 
         private void DlgAdressenAuswahl_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -97,7 +97,7 @@ public partial class DlgMieterAuswahl
 
     private void ShowHelp()
     {
-        Hilfe.Show(HilfeId.FormMieterAuswahlBetriebskosten);
+        Hilfe.Show(HilfeId.SerienbriefeDrucken);
     }
 
     private void DlgMieterAuswahl_OnKeyDown(object sender, [NotNull]KeyEventArgs e)

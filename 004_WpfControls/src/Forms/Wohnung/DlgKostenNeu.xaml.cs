@@ -79,7 +79,7 @@ namespace WpfControls.Forms.Wohnung
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.DlgWohnungsKosten);
+            Hilfe.Show(HilfeId.WohnungKosten);
         }
 
         private void DlgKostenNeu_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -49,7 +49,7 @@ namespace WpfControls.Forms.Wohnung
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.DlgWohnungsKosten);
+            Hilfe.Show(HilfeId.WohnungKosten);
         }
 
         private void BtnOk_OnClick(object sender, RoutedEventArgs e)

@@ -58,7 +58,7 @@ namespace WpfControls.Forms.Wohnung
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Wohnung_Bankkonten);
+            Hilfe.Show(HilfeId.WohnungKosten);
         }
 
         private void DlgRücklagekostenNeu_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

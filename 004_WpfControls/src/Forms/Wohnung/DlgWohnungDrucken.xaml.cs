@@ -45,7 +45,7 @@ namespace WpfControls.Forms.Wohnung
                 var druckOptionen = _model.GetDruckOptionen();
                 var reportName = _model.GetReportName();
                 var report = new ReportManager(Global.Database).SelectByName(reportName, true);
-                this.ProcessReport(report, false, druckOptionen);
+                ReportHelper.ProcessReport(this, report, false, druckOptionen);
             }
             catch (Exception ex)
             {
@@ -60,7 +60,7 @@ namespace WpfControls.Forms.Wohnung
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Hausverwaltung_Objekt_Listen);
+            Hilfe.Show(HilfeId.WohnungDrucken);
         }
 
         private void DlgWohnungDrucken_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -159,7 +159,7 @@ namespace WpfControls.Forms.Wohnung
 
         private void ShowHelp()
         {
-            Hilfe.Show(HilfeId.Wohnung_Zahlen);
+            Hilfe.Show(HilfeId.PersonenZahlen);
         }
 
         private void DlgPersonenzahlen_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -82,7 +82,7 @@ namespace WpfControls.Forms.Zählersachen
 
 		private void ShowHelp()
 		{
-			Hilfe.Show(_model.IstZähler ? HilfeId.ZählerListeDrucken : HilfeId.KostenumlagenDrucken);
+			Hilfe.Show(_model.IstZähler ? HilfeId.ZählerDrucken : HilfeId.KostenumlageDrucken);
 		}
 
 		private void DlgPrintZähler_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -52,7 +52,7 @@ public partial class DlgUmlageschlüssel
 
     private void ShowHelp()
     {
-        Hilfe.Show(HilfeId.FormUmlageschlüssel);
+        Hilfe.Show(HilfeId.KostenumlageSchlüssel);
     }
 
     private void DlgUmlageschlüssel_OnKeyDown(object sender, [NotNull]KeyEventArgs e)

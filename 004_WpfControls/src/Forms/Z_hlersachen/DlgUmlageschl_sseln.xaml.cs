@@ -104,7 +104,7 @@ public partial class DlgUmlageschlüsseln
 
     private void ShowHelp()
     {
-        Hilfe.Show(HilfeId.FormUmlageschlüsseln);
+        Hilfe.Show(HilfeId.KostenumlageSchlüsseln);
     }
 
     private void Dlg_OnKeyDown(object sender, [NotNull]KeyEventArgs e)

@@ -105,7 +105,7 @@ namespace WpfControls.Forms.Zählersachen
 
         private void ShowHelp()
         {
-            Hilfe.Show(_model.IstZähler ? HilfeId.ZählerDlg : HilfeId.Umlageschlüssel);
+            Hilfe.Show(_model.IstZähler ? HilfeId.Zähler : HilfeId.KostenumlageSchlüssel);
         }
 
         private void DlgZähler_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -97,7 +97,7 @@ namespace WpfControls.Forms.Zählersachen
 
     private void ShowHelp()
     {
-      Hilfe.Show(_model.IstZähler ? HilfeId.ZähleranzeigeHinzufügen : HilfeId.KostenumlagenAnteilHinzufügen);
+      Hilfe.Show(_model.IstZähler ? HilfeId.Zählerstand : HilfeId.KostenumlageAnteil);
     }
 
     private void DlgZählerstand_OnKeyDown(object sender, [NotNull] KeyEventArgs e)

@@ -36,8 +36,8 @@ namespace Lib.DB.Update._2016
 		{
 			return new List<TabField>
 			{
-				new TabField("Id", DbType.Int64, unique: true, notNull: true, identity: true),
-				new TabField("GebId", DbType.String, unique: true, notNull: false, identity: true),
+				new TabField("Id", DbType.Int64, true, true, true),
+				new TabField("GebId", DbType.String, true, false, true),
 				new TabField("GnrExtern", DbType.String),
 				new TabField("Bezeichnung", DbType.String),
 				new TabField("Strasse", DbType.String),

@@ -228,7 +228,7 @@ namespace Lib.DB.Update._2016
 		{
 			return new List<TabField>
 			{
-				new TabField("opID", DbType.String, unique: true, notNull: false, identity: true),
+				new TabField("opID", DbType.String, true, false, true),
 				new TabField("GebID", DbType.String),
 				new TabField("opKonto", DbType.String),
 				new TabField("opBetrag", DbType.Double),

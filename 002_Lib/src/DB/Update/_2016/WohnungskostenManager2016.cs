@@ -53,7 +53,7 @@ namespace Lib.DB.Update._2016
 		{
 			return new List<TabField>
 			{
-				new TabField("Id", DbType.Int32, unique: true, notNull: true, identity: true),
+				new TabField("Id", DbType.Int32, true, true, true),
 				new TabField("wkID", DbType.String),
 				new TabField("WngID", DbType.String),
 				new TabField("wkTyp", DbType.Int32),

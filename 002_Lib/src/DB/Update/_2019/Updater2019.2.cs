@@ -1,4 +1,3 @@
-using Lib.Settings;
 using System;
 using System.Collections.Generic;
 

@@ -8,6 +8,8 @@ using Lib.Model;
 
 namespace Lib.Reports.Datenschutz.Auskunft
 {
+    using Bankkonto = Lib.Model.Bankkonto;
+
     /// <summary>
     /// Builds the disclosure report, with one master per address that has at least one stored
     /// detail.

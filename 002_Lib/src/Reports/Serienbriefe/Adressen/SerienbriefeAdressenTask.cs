@@ -7,6 +7,8 @@ using Lib.Model;
 
 namespace Lib.Reports.Serienbriefe.Adressen
 {
+    using Adresse = Lib.Model.Adresse;
+
     /// <summary>
     /// Builds one mail-merge row per non-null address, pairing it with its main bank account and
     /// the manager's details.
@@ -58,11 +60,11 @@ namespace Lib.Reports.Serienbriefe.Adressen
         {
             var retList = new List<Slave>();
 
-            var adr = Sev.Mipaga.TestdataHelper.GetAdresse();
-            var bk = Sev.Mipaga.TestdataHelper.GetBankkonto1();
+            var adr = TestdataHelper.GetAdresse();
+            var bk = TestdataHelper.GetBankkonto1();
 
-            var verwalter = Sev.Mipaga.TestdataHelper.GetVerwalter();
-            var bkVerwalter = Sev.Mipaga.TestdataHelper.GetBankkontoVerwalter();
+            var verwalter = TestdataHelper.GetVerwalter();
+            var bkVerwalter = TestdataHelper.GetBankkontoVerwalter();
 
             var slave = new Slave(adr, bk, verwalter, bkVerwalter);
             retList.Add(slave);

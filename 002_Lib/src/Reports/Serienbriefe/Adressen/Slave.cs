@@ -1,10 +1,11 @@
 using System.ComponentModel;
 using Lib.Helpers;
 using Lib.Model;
-using Lib.Model.Base;
 
 namespace Lib.Reports.Serienbriefe.Adressen
 {
+    using Adresse = Lib.Model.Adresse;
+
     /// <summary>
     /// Wraps an address for mail merges and adds manager and bank account views built from the
     /// model objects.

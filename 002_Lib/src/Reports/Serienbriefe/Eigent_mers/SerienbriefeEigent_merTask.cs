@@ -6,13 +6,15 @@ using Lib.Annotations;
 using Lib.DB;
 using Lib.Manager;
 using Lib.Model;
-using Gebäude = Lib.Reports.Serienbriefe.Eigentümers.Gebäude;
-using Wohnung = Lib.Reports.Serienbriefe.Eigentümers.Wohnung;
+using Gebäude = Lib.Reports.Serienbriefe.Gebäude;
+using Wohnung = Lib.Reports.Serienbriefe.Wohnung;
 
 #endregion
 
 namespace Lib.Reports.Serienbriefe.Eigentümers
 {
+    using Adresse = Lib.Model.Adresse;
+
     /// <summary>
     /// Same shape as the tenant export, but for owners and their addresses.
     /// </summary>

@@ -11,6 +11,8 @@ using Eigentümer = Lib.Reports.Serienbriefe.Eigentümers.Eigentümer;
 
 namespace Lib.Reports.Serienbriefe.Eigentümers
 {
+    using Adresse = Lib.Model.Adresse;
+
     /// <summary>
     /// One mail-merge row for an owner; column names follow from the property names and attributes
     /// below.

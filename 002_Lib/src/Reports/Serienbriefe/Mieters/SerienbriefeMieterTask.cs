@@ -6,15 +6,18 @@ using Lib.Annotations;
 using Lib.DB;
 using Lib.Manager;
 using Lib.Model;
-using Gebäude = Lib.Reports.Serienbriefe.Mieters.Gebäude;
-using Wohnung = Lib.Reports.Serienbriefe.Mieters.Wohnung;
-using Verwalter = Lib.Reports.Serienbriefe.Mieters.Verwalter;
+using Lib.Parameters;
+using Gebäude = Lib.Reports.Serienbriefe.Gebäude;
+using Wohnung = Lib.Reports.Serienbriefe.Wohnung;
+using Verwalter = Lib.Reports.Serienbriefe.Verwalter;
 
 
 #endregion
 
 namespace Lib.Reports.Serienbriefe.Mieters
 {
+    using Adresse = Lib.Model.Adresse;
+
     /// <summary>
     /// Collects one merge row per tenant and address, for all tenants in the database.
     /// </summary>

@@ -10,6 +10,8 @@ using Lib.Model;
 
 namespace Lib.Reports.Serienbriefe.Mieters
 {
+    using Adresse = Lib.Model.Adresse;
+
     /// <summary>
     /// One mail-merge row for a tenant; the nested Lib-type properties become prefixed column
     /// groups.

@@ -1,4 +1,3 @@
-using Lib.ExtensionMethods;
 using System.ComponentModel;
 
 
