@@ -678,8 +678,7 @@ namespace Lib.DB
 			var true_ath = Database.GetConnectionString(pathToDatabase);
 			var neu_ath = Database.GetConnectionString(pdb);
 
-			System.Type jeType = Type.GetTypeFromProgID("JRO.JetEngine");
-			dynamic jet = Activator.CreateInstance(jeType);
+			var jet = new JRO.JetEngine();
 			jet.CompactDatabase(true_ath, neu_ath);
 
 			// The original is replaced only when the compacted copy exists; a leftover "_tmp" file

@@ -1,7 +1,7 @@
 namespace Lib.Enums
 {
     /// <summary>
-    /// Implicit numbering 0 to 3 in the declaration order.
+    /// Implicit numbering 0 to 4 in the declaration order.
     /// </summary>
     public enum AlleFensterSchliessenOptionen
     {
@@ -9,5 +9,6 @@ namespace Lib.Enums
         AllesSpeichern,
         NichtsSpeichern,
         Abbrechen,
+        NichtsAuswählen,
     }
 }

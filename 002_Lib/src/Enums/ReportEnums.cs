@@ -65,5 +65,6 @@ namespace Lib.Enums
         Mahnwesen = 11,
         Vermögensbericht = 12,
         Abrechnungsinformation = 13,
+        GeldkontoAbrechnung = 14,
     }
 }

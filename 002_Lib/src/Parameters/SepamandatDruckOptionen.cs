@@ -10,7 +10,13 @@ namespace Lib.Parameters
         {
             Alle = 0,
             Gedruckte = 1,
-            NichtGecruckte = 2
+            NichtGecruckte = 2,
+
+            // Names under which the print dialog and the report list choose the same lists.
+            Jahreslistung = Alle,
+            SepaBasislastschriften = Alle,
+            GedruckteListung = Gedruckte,
+            UngedruckteListung = NichtGecruckte
         }
 
         public int? MandatId { get; set; }

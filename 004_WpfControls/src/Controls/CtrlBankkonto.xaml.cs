@@ -343,7 +343,7 @@ namespace WpfControls.Controls
         /// <summary>
         /// A record that was never saved cannot be deleted. The user must confirm, and
         /// BankkontoHelper.BankkontoNotInUse must return true. Deletion is done by Update with
-        /// EditState.Delete, then the form closes without asking.
+        /// EditState.Deleted, then the form closes without asking.
         /// </summary>
         private void Delete()
         {
@@ -364,7 +364,7 @@ namespace WpfControls.Controls
 
                 if(BankkontoHelper.BankkontoNotInUse(Global.Database, vm))
                 {
-                    vm.EditState = EditState.Delete;
+                    vm.EditState = EditState.Deleted;
                     var manager = new BankkontenManager(Global.Database);
                     manager.Update(vm);
 

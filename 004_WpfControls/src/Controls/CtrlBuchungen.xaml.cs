@@ -236,17 +236,17 @@ namespace WpfControls.Controls
                 var gebäude = _model.Gebäude;
                 var win = Window.GetWindow(this);
 
-                // Umlagen prints for the selected Umlagekonto and Mahnwesen needs no selection.
+                // Ausgaben prints for the selected Umlagekonto and OffenePosten needs no selection.
                 // Every other tab needs a Konto and prints by its MieterId and EigentümerId.
                 switch (_model.SelectedTab)
                 {
-                    case BuchungenTabs.Umlagen:
+                    case BuchungenTabs.Ausgaben:
                         if (vm.Umlagekonto == null)
                             throw new ApplicationException("Umlagekonto ist nicht ausgewählt!");
 
                         DlgPrintAusgaben.ShowMe(win, gebäude.Id, vm.Umlagekonto.Id);
                         break;
-                    case BuchungenTabs.Mahnwesen:
+                    case BuchungenTabs.OffenePosten:
                         DlgPrintOffeneposten.ShowMe(win, gebäude.Id);
                         break;
                     default:
@@ -304,7 +304,7 @@ namespace WpfControls.Controls
         {
             try
             {
-                _model.SelectedTab = BuchungenTabs.Mahnwesen;
+                _model.SelectedTab = BuchungenTabs.OffenePosten;
                 DlgPrintMahnungen.ShowMe(Window.GetWindow(this), _model.Gebäude.Id);
             }
             catch (Exception ex)
@@ -317,9 +317,9 @@ namespace WpfControls.Controls
         {
             try
             {
-                // This switches to the Mahnwesen tab before the checks, so the user sees the list
+                // This switches to the OffenePosten tab before the checks, so the user sees the list
                 // that a selection is needed from.
-                _model.SelectedTab = BuchungenTabs.Mahnwesen;
+                _model.SelectedTab = BuchungenTabs.OffenePosten;
                 // With "Summe pro Konto" on, the rows are totals per account, not single open
                 // items, so there is no single item whose level could be changed.
                 if (_model.SummeProKonto)
@@ -339,7 +339,7 @@ namespace WpfControls.Controls
                 if (op != null)
                 {
                     DlgSetMahnstufe.ShowMe(Window.GetWindow(this), op);
-                    if (op.EditState != EditState.Add)
+                    if (op.EditState != EditState.New)
                     {
                         new OffenepostenManager(Global.Database).Update(op);
                     }
@@ -429,11 +429,11 @@ namespace WpfControls.Controls
                     throw new ApplicationException("Bitte erst eine Buchung auswählen");
                 }
 
-                // Umlagen and Einnahmen have their own edit dialogs. On every other tab only the
+                // Ausgaben and Einnahmen have their own edit dialogs. On every other tab only the
                 // booking text can be changed.
                 switch (_model.SelectedTab)
                 {
-                    case BuchungenTabs.Umlagen:
+                    case BuchungenTabs.Ausgaben:
                         EditAusgaben(buchung);
                         break;
 
@@ -473,7 +473,7 @@ namespace WpfControls.Controls
 
                     // Only entries that already exist are written back. An entry still in Add
                     // state is left to whoever saves it later.
-                    if (buchung.EditState != EditState.Add)
+                    if (buchung.EditState != EditState.New)
                     {
                         new BuchungenManager(Global.Database).Update(buchung);
                     }
@@ -491,16 +491,16 @@ namespace WpfControls.Controls
                 // The full income dialog opens only for entries with Einnahmeart -1 that are not
                 // reversed. Reversed entries and other income types can only have their text
                 // changed.
-                if (buchung.Einnahmeart == -1 && !buchung.Storniert)
+                if (buchung.Einnahmeart == EinnahmeArt.Sonstiges && !buchung.Storniert)
                 {
                     DlgEinnahmebuchungBearbeiten.EditBuchung(Window.GetWindow(this), buchung);
 
-                    if (buchung.EditState != EditState.Add)
+                    if (buchung.EditState != EditState.New)
                     {
                         // The entry had Einnahmeart -1 before the dialog, so reaching the else
                         // branch means the dialog changed the income type. A plain Update is then
                         // not enough, and the entry is reversed and booked again.
-                        if (buchung.Einnahmeart == -1)
+                        if (buchung.Einnahmeart == EinnahmeArt.Sonstiges)
                         {
                             new BuchungenManager(Global.Database).Update(buchung);
                         }
@@ -569,7 +569,7 @@ namespace WpfControls.Controls
                 if (buchungstext != null)
                 {
                     buchung.Buchungstext = buchungstext;
-                    if (buchung.EditState != EditState.Add)
+                    if (buchung.EditState != EditState.New)
                     {
                         new BuchungenManager(Global.Database).Update(buchung);
                     }
@@ -613,7 +613,7 @@ namespace WpfControls.Controls
                     var buchung = _model.GetBuchungFürEdit();
                     DlgAusgabenbuchungBearbeiten.EditBuchung(Window.GetWindow(this), buchung, mitWC);
 
-                    if (buchung.EditState != EditState.Add)
+                    if (buchung.EditState != EditState.New)
                     {
                         _model.SetBuchungFürEdit(buchung);
                     }

@@ -654,7 +654,7 @@ namespace WpfControls.Controls
 		{
 			try
 			{
-				AddGebäudeKonto(GebäudekontoTyp.Umlagekonto);
+				AddGebäudeKonto(GebäudekontoTyp.Gebäude);
 			}
 			catch (Exception ex)
 			{
@@ -666,7 +666,7 @@ namespace WpfControls.Controls
 		{
 			try
 			{
-				RemoveGebäudeKonto(GebäudekontoTyp.Umlagekonto);
+				RemoveGebäudeKonto(GebäudekontoTyp.Gebäude);
 			}
 			catch (Exception ex)
 			{
@@ -678,7 +678,7 @@ namespace WpfControls.Controls
 		{
 			try
 			{
-				AddGebäudeKonto(GebäudekontoTyp.Rücklagekonto);
+				AddGebäudeKonto(GebäudekontoTyp.Rücklage);
 			}
 			catch (Exception ex)
 			{
@@ -690,7 +690,7 @@ namespace WpfControls.Controls
 		{
 			try
 			{
-				RemoveGebäudeKonto(GebäudekontoTyp.Rücklagekonto);
+				RemoveGebäudeKonto(GebäudekontoTyp.Rücklage);
 			}
 			catch (Exception ex)
 			{
@@ -731,7 +731,7 @@ namespace WpfControls.Controls
 		{
 			try
 			{
-				DlgBankkonto.BankkontoAnlegen(Window.GetWindow(this));
+				DlgBankkonto.BankkontoAnlegen(Window.GetWindow(this), null, true);
 			}
 			catch (Exception ex)
 			{

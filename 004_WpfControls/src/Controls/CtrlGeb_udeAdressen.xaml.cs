@@ -93,11 +93,11 @@ namespace WpfControls.Controls {
     private void Model_FrageMessage(object sender, FrageEventArgs e) {
       // The YesNoCancel result is passed back as its integer value, so the view model has to
       // compare IntResult against MessageBoxResult values.
-      var result = MessageBoxEx.Show(window: Window.GetWindow(this),
-                                     messageBoxText: e.Message,
-                                     caption: e.Header,
-                                     button: MessageBoxButton.YesNoCancel,
-                                     icon: MessageBoxImage.Question);
+      var result = MessageBoxEx.Show(owner: Window.GetWindow(this),
+                                     message: e.Message,
+                                     title: e.Header,
+                                     buttons: MessageBoxButton.YesNoCancel,
+                                     image: MessageBoxImage.Question);
 
       e.IntResult = (int)result;
     }
@@ -136,7 +136,7 @@ namespace WpfControls.Controls {
     }
 
     private void ShowException(Exception ex, string caption = "Fehler") {
-      MessageBoxEx.ShowException(owner: Window.GetWindow(this), ex: ex, caption: caption);
+      MessageBoxEx.ShowException(owner: Window.GetWindow(this), ex: ex, title: caption);
     }
 
     private void DataGrid_OnMouseDoubleClick(object sender, MouseButtonEventArgs e) {

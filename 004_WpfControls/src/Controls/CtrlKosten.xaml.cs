@@ -72,12 +72,12 @@ namespace WpfControls.Controls {
             // The letter text is edited on the current cost record first, and if the user cancels,
             // nothing is printed.
             var ok = Forms.Wohnung.DlgMieterhöhungstext.UpdateMieterhöhung(owner: Window.GetWindow(this),
-                                                                    kosten: kostAktuell);
+                                                                    wohnungskosten: kostAktuell);
             if(ok) {
               // The letter goes to the first tenant of the apartment whose lease covers the date
               // the new rent takes effect. If no tenant matches, no message is shown and no letter
               // is produced.
-              var mieter = new Lib.Manager.MieterManager(database: Lib.Global.Database)
+              var mieter = new Lib.Manager.MieterManager(db: Lib.Global.Database)
                 .SelectByWohnung(wohnungId: this._model.WohnungId.Value)
                 .FirstOrDefault(t => t != null && t.Von <= kostAktuell.GültigAb && t.Bis >= kostAktuell.GültigAb);
               if(mieter != null) {
@@ -93,7 +93,7 @@ namespace WpfControls.Controls {
 
                 var list = new System.Collections.Generic.List<Lib.Model.Mieterhöhung> { mieterhöhung };
 
-                var report = new Lib.Manager.ReportManager(database: Lib.Global.Database).SelectByName(name: "Mieterhöhung", noTracking: true);
+                var report = new Lib.Manager.ReportManager(db: Lib.Global.Database).SelectByName(reportName: "Mieterhöhung", fillFileName: true);
                 Helpers.ReportHelper.MieterhöhungDoWork(owner: Window.GetWindow(this), report: report,
                                                  designMode: false, list: list);
               }
@@ -110,9 +110,9 @@ namespace WpfControls.Controls {
         }
 
         if(txt != null)
-          MessageBoxEx.Show(window: Window.GetWindow(this), messageBoxText: txt,
-                            caption: "Mieterhöhungsschreiben", button: MessageBoxButton.OK,
-                            icon: MessageBoxImage.Asterisk);
+          MessageBoxEx.Show(owner: Window.GetWindow(this), message: txt,
+                            title: "Mieterhöhungsschreiben", buttons: MessageBoxButton.OK,
+                            image: MessageBoxImage.Asterisk);
       }
       catch(Exception ex) {
         this.ShowException(ex: ex, caption: "Mieterhöhungsschreiben");
@@ -158,7 +158,7 @@ namespace WpfControls.Controls {
       // The dialog receives a copy of the current list as its cache, so changes made inside the
       // dialog do not alter the bound list.
       var kosten = Forms.Wohnung.DlgKostenNeu.GetKosten(owner: Window.GetWindow(this), wohnungId: this._model.WohnungId.Value,
-                                                 cache: this._model.List.ToList());
+                                                 listVorhanden: this._model.List.ToList());
       if(kosten != null)
         this._model.Add(kosten);
     }
@@ -166,9 +166,9 @@ namespace WpfControls.Controls {
     private void BtnDelete(object sender, RoutedEventArgs e) {
       try {
         var msg = $"Sollen die Kosten aus '{this._model.EinnahmeArt}' wirklich gelöscht werden?";
-        var mr = MessageBoxEx.Show(window: Window.GetWindow(this), messageBoxText: msg,
-                                   caption: "Kosten löschen", button: MessageBoxButton.YesNo,
-                                   icon: MessageBoxImage.Question);
+        var mr = MessageBoxEx.Show(owner: Window.GetWindow(this), message: msg,
+                                   title: "Kosten löschen", buttons: MessageBoxButton.YesNo,
+                                   image: MessageBoxImage.Question);
 
         if(mr == MessageBoxResult.Yes)
           this._model.Remove();
@@ -179,7 +179,7 @@ namespace WpfControls.Controls {
     }
 
     private void ShowException(Exception ex, string caption = "Fehler") {
-      MessageBoxEx.ShowException(owner: Window.GetWindow(this), ex: ex, caption: caption);
+      MessageBoxEx.ShowException(owner: Window.GetWindow(this), ex: ex, title: caption);
     }
 
     #endregion Events

@@ -75,9 +75,9 @@ namespace WpfControls.Controls {
       Logger.Log("CtrlMieter._model_FrageMessage()");
       // Unlike the contacts control, this offers only Yes and No, and the result is passed as the
       // MessageBoxResult integer.
-      e.IntResult = (int)MessageBoxEx.Show(window: Window.GetWindow(this), messageBoxText: e.Message,
-                                           caption: e.Header, button: MessageBoxButton.YesNo,
-                                           icon: MessageBoxImage.Question);
+      e.IntResult = (int)MessageBoxEx.Show(owner: Window.GetWindow(this), message: e.Message,
+                                           title: e.Header, buttons: MessageBoxButton.YesNo,
+                                           image: MessageBoxImage.Question);
     }
 
     #endregion Events
@@ -107,7 +107,7 @@ namespace WpfControls.Controls {
     }
 
     public void MieterLöschen(bool ausGemeinschaft) {
-      this._model.DeleteMieter(ausGemeinschaft: ausGemeinschaft);
+      this._model.DeleteMieter(löschungAusGemeinschaft: ausGemeinschaft);
     }
 
     public void DoMieterWechsel(int gebäudeId) {
@@ -143,7 +143,7 @@ namespace WpfControls.Controls {
         // flagged as a tenant rather than an owner.
         if(this._model.DatenFürMandatsverwaltungOk()) {
           if(this._model.Mieter == null) throw new NullReferenceException("_model.Mieter");
-          DlgSepaMandate.ShowMe(owner: Window.GetWindow(this), personId: this._model.Mieter.Id, istMieter: true);
+          DlgSepaMandate.ShowMe(owner: Window.GetWindow(this), vertragId: this._model.Mieter.Id, istMieter: true);
         }
       }
       catch(Exception ex) {
@@ -158,9 +158,9 @@ namespace WpfControls.Controls {
         if(this._model.Mieter == null) {
           var txt =
             "Bitte wählen Sie zunächst einen Mieter aus. Um einen komplett neuen Mieterdatensatz anzulegen, wählen Sie bitte unter Weitere Funktionen den Menüpunkt Neu/Mieter.";
-          MessageBoxEx.Show(window: Window.GetWindow(this), messageBoxText: txt,
-                            caption: "Kein Mieter gewählt", button: MessageBoxButton.OK,
-                            icon: MessageBoxImage.Asterisk);
+          MessageBoxEx.Show(owner: Window.GetWindow(this), message: txt,
+                            title: "Kein Mieter gewählt", buttons: MessageBoxButton.OK,
+                            image: MessageBoxImage.Asterisk);
           return;
         }
 
@@ -212,11 +212,11 @@ namespace WpfControls.Controls {
         if(this._model.Mieter == null)
           throw new ApplicationException("Es ist kein Mieter ausgewählt!");
 
-        var reportdata = DataForEmptyMandat.GetData(person: this._model.Mieter, isMieter: true);
+        var reportdata = DataForEmptyMandat.GetData(person: this._model.Mieter, istMieter: true);
 
         // The report is looked up by its fixed name "SEPA Mandat"; renaming the report in the
         // database breaks this printout.
-        var report = new Lib.Manager.ReportManager(database: Global.Database).SelectByName("SEPA Mandat", true);
+        var report = new Lib.Manager.ReportManager(db: Global.Database).SelectByName("SEPA Mandat", true);
         var window = Window.GetWindow(this);
         // The report helper needs an owner window, which is missing while the control is not
         // hosted in a window.
@@ -247,7 +247,7 @@ namespace WpfControls.Controls {
     #region Helfer
 
     private void ShowException(Exception ex, string caption = "Fehler") {
-      MessageBoxEx.ShowException(owner: Window.GetWindow(this), ex: ex, caption: caption);
+      MessageBoxEx.ShowException(owner: Window.GetWindow(this), ex: ex, title: caption);
     }
 
     #endregion Helfer

@@ -125,10 +125,10 @@ namespace WpfControls.Controls
             {
                 // Vorgang and Aktivität entries open their source record only when they carry an
                 // OriginalId above zero; every other entry opens DlgTermin.
-                if ((termin.Art == TerminArten.vorgang || termin.Art == TerminArten.aktivität) 
+                if ((termin.Art == TerminArten.Vorgänge || termin.Art == TerminArten.Aktivitäten) 
                             && termin.OriginalId > 0)
                 {
-                    if (termin.Art == TerminArten.vorgang)
+                    if (termin.Art == TerminArten.Vorgänge)
                         ShowVorgang(termin.OriginalId);
                     else ShowAktivität(termin.OriginalId);
                 }
@@ -248,9 +248,9 @@ namespace WpfControls.Controls
         {
             if (act is Appointment objekt && objekt.DataItem is Termin termin)
             {
-                // Only Termin and Kontroll entries may be moved, resized or changed; entries from
+                // Only own appointments may be moved, resized or changed; entries from
                 // other sources stay fixed.
-                if (termin.Art == TerminArten.termin || termin.Art == TerminArten.kontroll)
+                if (termin.Art == TerminArten.EigeneTermine)
                 {
                     return true;
                 }

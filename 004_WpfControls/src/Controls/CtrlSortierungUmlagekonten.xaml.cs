@@ -57,23 +57,23 @@ namespace WpfControls.Controls
                 {
                     if (NachNummer)
                     {
-                        return Enums.SortierungUmlagekonten.UmlNichtBerNummer;
+                        return Lib.Enums.SortierungUmlagekonten.NichtumlegbareUndNummer;
                     }
-                    return Enums.SortierungUmlagekonten.UmlNichtBerBezeichnung;
+                    return Lib.Enums.SortierungUmlagekonten.NichtumlegbareUndBezeichnung;
                 }
                 if (ErstUmlegbar)
                 {
                     if (NachNummer)
                     {
-                        return Enums.SortierungUmlagekonten.ErstUmlNummer;
+                        return Lib.Enums.SortierungUmlagekonten.UmlegbareUndNummer;
                     }
-                    return Enums.SortierungUmlagekonten.ErstUmlBezeichnung;
+                    return Lib.Enums.SortierungUmlagekonten.UmlegbareUndBezeichnung;
                 }
                 if (NachNummer)
                 {
-                    return Enums.SortierungUmlagekonten.ErstNichtUmlNummer;
+                    return Lib.Enums.SortierungUmlagekonten.Nummer;
                 }
-                return Enums.SortierungUmlagekonten.ErstNichtUmlBezeichnung;
+                return Lib.Enums.SortierungUmlagekonten.Bezeichnung;
             }
 
             /// <summary>
@@ -145,27 +145,27 @@ namespace WpfControls.Controls
             {
                 switch (sortierungUmlagekonten)
                 {
-                    case Enums.SortierungUmlagekonten.UmlNichtBerNummer:
+                    case Lib.Enums.SortierungUmlagekonten.NichtumlegbareUndNummer:
                         this.UmlegbarNichtBerücksichtigen = true;
                         this.NachNummer = true;
                         break;
-                    case Enums.SortierungUmlagekonten.UmlNichtBerBezeichnung:
+                    case Lib.Enums.SortierungUmlagekonten.NichtumlegbareUndBezeichnung:
                         this.UmlegbarNichtBerücksichtigen = true;
                         this.NachBezeichnung = true;
                         break;
-                    case Enums.SortierungUmlagekonten.ErstUmlNummer:
+                    case Lib.Enums.SortierungUmlagekonten.UmlegbareUndNummer:
                         this.ErstUmlegbar = true;
                         this.NachNummer = true;
                         break;
-                    case Enums.SortierungUmlagekonten.ErstUmlBezeichnung:
+                    case Lib.Enums.SortierungUmlagekonten.UmlegbareUndBezeichnung:
                         this.ErstUmlegbar = true;
                         this.NachBezeichnung = true;
                         break;
-                    case Enums.SortierungUmlagekonten.ErstNichtUmlNummer:
+                    case Lib.Enums.SortierungUmlagekonten.Nummer:
                         this.ErstNichtumlegbar = true;
                         this.NachNummer = true;
                         break;
-                    case Enums.SortierungUmlagekonten.ErstNichtUmlBezeichnung:
+                    case Lib.Enums.SortierungUmlagekonten.Bezeichnung:
                         this.ErstNichtumlegbar = true;
                         this.NachBezeichnung = true;
                         break;

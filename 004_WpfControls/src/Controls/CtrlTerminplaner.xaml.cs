@@ -195,8 +195,8 @@ namespace WpfControls.Controls {
       private void Edit() {
          var termin = GetTermin();
          if (termin == null) throw new ApplicationException("Wählen Sie erst ein Termin zum Bearbeiten!");
-         if ((termin.Art == TerminArten.Vorgang || termin.Art == TerminArten.Wiedervorlage) && termin.OriginalId > 0) {
-            if (termin.Art == TerminArten.Vorgang) {
+         if ((termin.Art == TerminArten.Vorgänge || termin.Art == TerminArten.Aktivitäten) && termin.OriginalId > 0) {
+            if (termin.Art == TerminArten.Vorgänge) {
                ShowVorgang(termin.OriginalId);
             } else {
                ShowAktivität(termin.OriginalId);
@@ -218,7 +218,7 @@ namespace WpfControls.Controls {
          try {
             var termin = GetTermin();
             if (termin == null) throw new ApplicationException("Wählen Sie erst ein Termin zum Löschen!");
-            if (termin.Art != TerminArten.Termin) {
+            if (termin.Art != TerminArten.EigeneTermine) {
                throw new ApplicationException("Automatisch erzeugte Termine können nicht gelöscht werden!");
             }
             var result = MessageBoxEx.Show(Window.GetWindow(this), $"Soll der aktuelle Termin '{termin.Betreff}' wirklich gelöscht werden?",

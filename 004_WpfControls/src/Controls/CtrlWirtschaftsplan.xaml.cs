@@ -162,7 +162,7 @@ namespace WpfControls.Controls
       private void Model_MyFrageMessage(object sender, [NotNull] FrageEventArgs e)
       {
          var r = MessageBoxEx.Show(Window.GetWindow(this), e.Message, e.Header, e.MitCancel ? MessageBoxButton.YesNoCancel : MessageBoxButton.YesNo);
-         e.Result = r;
+         e.Result = (Lib.Enums.MessageboxResult)r;
       }
 
       private void ModelOnExceptionPassiert(object sender, [NotNull] ExceptionEventArgs e)

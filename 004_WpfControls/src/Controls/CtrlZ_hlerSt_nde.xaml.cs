@@ -254,10 +254,10 @@ namespace WpfControls.Controls
             public void ZählerstandLöschen()
             {
                 if (Zählerstand == null) throw new NullReferenceException(nameof(Zählerstand));
-                // The reading is deleted by saving it with EditState.ToDelete, not by a separate
+                // The reading is deleted by saving it with EditState.Deleted, not by a separate
                 // delete call; the list refresh comes from the manager's Deleted event.
                 var original = Zählerstand.Original;
-                original.EditState = EditState.ToDelete;
+                original.EditState = EditState.Deleted;
                 new ZählerständeManager(_database).Update(original);
 
             }

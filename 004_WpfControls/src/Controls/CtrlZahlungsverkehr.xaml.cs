@@ -413,7 +413,7 @@ namespace WpfControls.Controls
                     try
                     {
                         Mouse.OverrideCursor = Cursors.Wait;
-                        var win = new WinBuchungen() {Owner = winKontoauszug};
+                        var win = new WinBuchungen(null) {Owner = winKontoauszug};
                             
                         // With no active building a null id is passed.
                         win.SetAccountStatement(_model.Gebäude?.Id, e.KontoauszugPosition);
@@ -460,7 +460,7 @@ namespace WpfControls.Controls
                         string s = "Es sind keine HBCI-fähigen Bankkonten vorhanden.\nSie müssen zunächst Bankkonten als HBCI-fähig definieren.";
                         throw new ApplicationException(s);
                     }
-                    DlgRechnung.ShowMe(Window.GetWindow(this), _model.Gebäude);
+                    DlgRechnung.ShowMe(Window.GetWindow(this), _model.Gebäude, null);
                 }
             }
             catch (Exception ex)

@@ -124,7 +124,7 @@ namespace WpfControls.Forms
 
         // Fixed at construction, and the DataOk check of the primary energy factor depends on it;
         // the factor field only shows for district heating.
-        PrimärenergieVisible = _gebäudeBrennstoff.Id == Constants.BrennstoffeIds.Ferwärme;
+        PrimärenergieVisible = _gebäudeBrennstoff.Id == Lib.Constants.BrennstoffeIds.Ferwärme;
 
         BrennstoffBezeichnung = _gebäudeBrennstoff.ToString();
 
@@ -224,7 +224,7 @@ namespace WpfControls.Forms
       private List<Energieträger> GetNeueEnergieträger()
       {
         var result = new List<Energieträger>();
-        if (_gebäudeBrennstoff.Id != Constants.BrennstoffeIds.Ferwärme)
+        if (_gebäudeBrennstoff.Id != Lib.Constants.BrennstoffeIds.Ferwärme)
         {
           // This row is New, so DataChanged is already true on a fresh dialog and closing it
           // prompts to save.
@@ -369,7 +369,7 @@ namespace WpfControls.Forms
       {
         // The inner visibility check is redundant because PrimärenergieVisible comes from the same
         // comparison. The factor must be > 0, with separate messages for negative and zero.
-        if (_gebäudeBrennstoff.Id == Constants.BrennstoffeIds.Ferwärme)
+        if (_gebäudeBrennstoff.Id == Lib.Constants.BrennstoffeIds.Ferwärme)
         {
           if (PrimärenergieVisible)
           {

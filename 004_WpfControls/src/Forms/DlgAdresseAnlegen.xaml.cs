@@ -32,7 +32,7 @@ namespace WpfControls.Forms
                 if (!DesignerProperties.GetIsInDesignMode(this))
                 {
                     CtrlAdresse.SetMoveVisible(false);
-                    CtrlAdresse.LoadData();
+                    CtrlAdresse.LoadData(null);
                     CtrlAdresse.FillWohnungAdresse(wohnungId);
                     CtrlAdresse.CloseClick += CloseForderung;
                 }

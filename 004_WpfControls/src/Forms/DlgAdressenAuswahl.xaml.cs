@@ -140,9 +140,9 @@ namespace WpfControls.Forms
                 // A missing report template throws, and the caller shows that as an error.
                 var report = _model.Model.Report ?? throw new NullReferenceException("report");
                 var rhlp = new ReportHelper();
-                // Only the Auskunftsanfrage type prints the information-request letter; every
+                // Only the Auskunft type prints the information-request letter; every
                 // other type prints the consent letter.
-                if (_auswahlTyp == AdressenauswahlTyp.Auskunftsanfrage)
+                if (_auswahlTyp == AdressenauswahlTyp.Auskunft)
                 {
                     rhlp.ProcessAuskunft(this, report, false, list);
                 }
@@ -162,7 +162,7 @@ namespace WpfControls.Forms
 
                 // Only addresses marked as edited are written. If none are marked, the database is
                 // never opened.
-                list = list.FindAll(x => x != null && x.EditState != EditState.None);
+                list = list.FindAll(x => x != null && x.EditState != EditState.Unchanged);
                 if (list.Count > 0)
                 {
                     UpdateAdressen(list);
@@ -172,7 +172,7 @@ namespace WpfControls.Forms
                 // addresses keep their edit state.
                 foreach (var adresse in list)
                 {
-                    adresse.EditState = EditState.None;
+                    adresse.EditState = EditState.Unchanged;
                 }
             }
         }

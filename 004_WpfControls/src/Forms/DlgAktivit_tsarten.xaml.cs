@@ -257,7 +257,7 @@ namespace WpfControls.Forms
                         // never sent to the save.
                         if (Aktivitätsart.EditState != EditState.New)
                         {
-                            Aktivitätsart.EditState = EditState.Removed;
+                            Aktivitätsart.EditState = EditState.Deleted;
                             _removedList.Add(Aktivitätsart);
                         }
 
@@ -327,8 +327,8 @@ namespace WpfControls.Forms
                 var list = new List<Aktivitätsart>();
                 list.AddRange(_removedList);
                 // Removed rows are no longer in the collection, so no row appears twice. Unchanged
-                // rows (EditState.Nothing) are left out.
-                list.AddRange(Aktivitätsarten.ToList().FindAll(x => x != null && x.EditState != EditState.Nothing));
+                // rows (EditState.Unchanged) are left out.
+                list.AddRange(Aktivitätsarten.ToList().FindAll(x => x != null && x.EditState != EditState.Unchanged));
 
                 return list;
             }

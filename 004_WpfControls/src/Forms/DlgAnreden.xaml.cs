@@ -234,7 +234,7 @@ namespace WpfControls.Forms
           return;
         // Inserted rows were never stored, so removing them from the collection is enough. Marking
         // them Deleted would send a delete for a row that does not exist.
-        if (this.Anrede.EditState != EditState.Inserted)
+        if (this.Anrede.EditState != EditState.New)
         {
           this.Anrede.EditState = EditState.Deleted;
           this._removedList.Add(this.Anrede);
@@ -284,14 +284,14 @@ namespace WpfControls.Forms
         anredeList.AddRange((IEnumerable<Anrede>) this._removedList);
         // Rows with EditState None are unchanged and left out. Deletions come first, then the
         // inserted and edited rows.
-        anredeList.AddRange((IEnumerable<Anrede>) Enumerable.ToList<Anrede>((IEnumerable<Anrede>) this.Anreden).FindAll((Predicate<Anrede>) (x => x != null && x.EditState != EditState.None)));
+        anredeList.AddRange((IEnumerable<Anrede>) Enumerable.ToList<Anrede>((IEnumerable<Anrede>) this.Anreden).FindAll((Predicate<Anrede>) (x => x != null && x.EditState != EditState.Unchanged)));
         return anredeList;
       }
 
       private bool IstLöschbar([NotNull] Anrede anrede)
       {
         // Inserted rows are not in the database yet, so no address can refer to them.
-        if (anrede.EditState != EditState.Inserted)
+        if (anrede.EditState != EditState.New)
         {
           List<Adresse> list = new AdressenManager(this._database).Select().FindAll((Predicate<Adresse>) (x =>
           {

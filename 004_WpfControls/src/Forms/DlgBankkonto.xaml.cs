@@ -49,7 +49,7 @@ namespace WpfControls.Forms
 
                 SourceInitialized += (sender, args) => { this.HideMinimizeAndMaximizeButtons(); };
 
-                CtrlBankkonto.Init(showAll);
+                CtrlBankkonto.Init(showAll, false);
                 CtrlBankkonto.LoadData(bankkontoId, adresseId);
             }
             finally
@@ -68,7 +68,7 @@ namespace WpfControls.Forms
         {
             try
             {
-                CtrlBankkonto.Speichern();
+                if (!CtrlBankkonto.Speichern(false)) return;
                 Close();
             }
             catch (Exception ex)

@@ -274,7 +274,7 @@ namespace WpfControls.Forms
                         // is marked Removed and kept so that Speichern deletes it in the database.
                         if (Brennstoff.EditState != EditState.New)
                         {
-                            Brennstoff.EditState = EditState.Removed;
+                            Brennstoff.EditState = EditState.Deleted;
                             _removedList.Add(Brennstoff);
                         }
 
@@ -385,7 +385,7 @@ namespace WpfControls.Forms
                 var list = new List<Brennstoff>();
                 // Any state other than NoEdit counts, including new rows. Deleted rows are no
                 // longer in the grid and come from _removedList instead.
-                list.AddRange(Brennstoffe.ToList().FindAll(x => x.EditState != EditState.NoEdit));
+                list.AddRange(Brennstoffe.ToList().FindAll(x => x.EditState != EditState.Unchanged));
                 list.AddRange(_removedList);
                 return list;
             }

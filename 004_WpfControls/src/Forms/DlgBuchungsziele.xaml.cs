@@ -256,7 +256,7 @@ namespace WpfControls.Forms
                         // exist in the database are marked for deletion and kept for the save.
                         if (Buchungsziel.EditState != EditState.New)
                         {
-                            Buchungsziel.EditState = EditState.Delete;
+                            Buchungsziel.EditState = EditState.Deleted;
                             _removedList.Add(Buchungsziel);
                         }
 
@@ -336,7 +336,7 @@ namespace WpfControls.Forms
 
                 var list = new List<Buchungsziel>();
                 list.AddRange(_removedList);
-                list.AddRange(Buchungsziele.ToList().FindAll(x => x.EditState != EditState.None));
+                list.AddRange(Buchungsziele.ToList().FindAll(x => x.EditState != EditState.Unchanged));
                 return list;
             }
 

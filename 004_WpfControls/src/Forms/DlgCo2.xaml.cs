@@ -409,7 +409,7 @@ namespace WpfControls.Forms
             /// </summary>
             public bool DataChanged()
             {
-                return Gebäude.EditState != EditState.None;
+                return Gebäude.EditState != EditState.Unchanged;
             }
 
             #endregion

@@ -130,10 +130,10 @@ namespace WpfControls.Forms
             _systemdata.BackupErinnerungAnzeigen = !HinweisNichtAnzeigen;
             // Only writes to the database when the record reports a change, then resets its state
             // so a second call does not update again.
-            if (_systemdata.EditState != EditState.None)
+            if (_systemdata.EditState != EditState.Unchanged)
             {
                new SystemdataManager(_database).Update(_systemdata);
-               _systemdata.EditState = EditState.None;
+               _systemdata.EditState = EditState.Unchanged;
             }
          }
 

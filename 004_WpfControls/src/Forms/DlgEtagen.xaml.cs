@@ -521,7 +521,7 @@ namespace WpfControls.Forms
 				if (_removedObjekttypen == null) throw new NullReferenceException(nameof(_removedObjekttypen));
 				// Only rows whose EditState is not None are written, and null entries are skipped.
 				// Removed rows are appended because they are no longer in the collection.
-				List<Objekttyp> changeList = Objekttypen.ToList().FindAll(x => x != null && x.EditState != EditState.None);
+				List<Objekttyp> changeList = Objekttypen.ToList().FindAll(x => x != null && x.EditState != EditState.Unchanged);
 				changeList.AddRange(_removedObjekttypen);
 				return changeList;
 			}
@@ -531,7 +531,7 @@ namespace WpfControls.Forms
 			{
 				if (Etagen == null) throw new NullReferenceException(nameof(Etagen));
 				if (_removedEtagen == null) throw new NullReferenceException(nameof(_removedEtagen));
-				List<Etage> changeList = Etagen.ToList().FindAll(x => x != null && x.EditState != EditState.None);
+				List<Etage> changeList = Etagen.ToList().FindAll(x => x != null && x.EditState != EditState.Unchanged);
 				changeList.AddRange(_removedEtagen);
 				return changeList;
 			}

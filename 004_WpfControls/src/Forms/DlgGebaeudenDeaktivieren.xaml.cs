@@ -113,7 +113,7 @@ namespace WpfControls.Forms
 		    {
 				// Only buildings whose EditState is not None are written. With no changes the
 				// database is not touched.
-				var changeList = Gebäuden.ToList().FindAll(x => x != null && x.EditState != EditState.None);
+				var changeList = Gebäuden.ToList().FindAll(x => x != null && x.EditState != EditState.Unchanged);
 
 				// -> Die geänderten Objekte in die DB schreiben, da die XamDataGrid intern die UpdateXXX-Methoden aufrufen wird.
 				if (changeList.Count > 0)

@@ -62,12 +62,12 @@ namespace WpfControls.Forms
                     throw new ApplicationException("Bitte eine Lizenznummer eingeben!");
                 }
 
-                if (Lizenznummer == RegSettings.Lizenz)
+                if (Lizenznummer == Lib.Global.RegSettings.Lizenz)
                 {
                     throw new ApplicationException("Lizenznummer ist schon vorhanden!");
                 }
                 
-                if (!LizenzHelper.IstLizensnummerOk(Lizenznummer, AppSettings.Flavour))
+                if (!LizenzHelper.IstLizensnummerOk(Lizenznummer, Lib.Global.AppSettings.Flavour))
                 {
                     throw new ApplicationException("Lizenznummer ist nicht korrekt!");
                 }
@@ -80,7 +80,7 @@ namespace WpfControls.Forms
                     throw exception;
                 }
 
-                RegSettings.Lizenz = Lizenznummer;
+                Lib.Global.RegSettings.Lizenz = Lizenznummer;
                 RegistryReader.SetLizenz(Lizenznummer);
                 ResetSettings();
 
@@ -133,7 +133,7 @@ namespace WpfControls.Forms
                 {
                     MessageBoxEx.Show(this,
                         "Herzlichen Glückwunsch! Sie haben die Vollversion " +
-                        AppSettings.AppName + " freigeschaltet!",
+                        Lib.Global.AppSettings.AppName + " freigeschaltet!",
                         "Testversion", MessageBoxButton.OK,
                         MessageBoxImage.Asterisk);
                 }

@@ -45,7 +45,7 @@ namespace WpfControls.Forms
             /// </summary>
             private void Init()
             {
-                bool neu = _mandantDb.EditState != EditState.Neu;
+                bool neu = _mandantDb.EditState != EditState.New;
                 OptionenVisible = !neu;
                 DatenbankNeu = !neu;
 
@@ -72,9 +72,9 @@ namespace WpfControls.Forms
                     }
 
                     // Speicherung einer bestehenden Datenbank kann ohne Änderungen durchgeführt werden!
-                    if (_mandantDb.EditState == EditState.Update)
+                    if (_mandantDb.EditState == EditState.Unchanged)
                     {
-                        _mandantDb.EditState = EditState.Missing;
+                        _mandantDb.EditState = EditState.Modified;
                     }
 
                     _manager.Update(_mandantDb);

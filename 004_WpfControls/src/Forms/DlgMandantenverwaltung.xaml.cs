@@ -228,7 +228,7 @@ namespace WpfControls.Forms
                     if(Mandant.Pfad == null) throw new NullReferenceException("Pfad");
                     File.Delete(Mandant.Pfad);
                 }
-                Mandant.EditState = EditState.Delete;
+                Mandant.EditState = EditState.Deleted;
                 _manager.UpdateTrans(Mandant);
             }
 

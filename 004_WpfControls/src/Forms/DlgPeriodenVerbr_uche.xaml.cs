@@ -215,9 +215,9 @@ namespace WpfControls.Forms
                     // Rows in Add state are only removed from the grid and never passed to the
                     // manager. Other rows are marked Remove and kept in _removedList so the next
                     // save deletes them.
-                    if (Periodekosten.EditState != EditState.Add)
+                    if (Periodekosten.EditState != EditState.New)
                     {
-                        Periodekosten.EditState = EditState.Remove;
+                        Periodekosten.EditState = EditState.Deleted;
                         _removedList.Add(Periodekosten);
                     }
                     Periodekostens.Remove(Periodekosten);
@@ -277,7 +277,7 @@ namespace WpfControls.Forms
             {
                 var changedList = new List<Periodeverbrauch>();
                 changedList.AddRange(_removedList);
-                var inDb = Periodekostens.ToList().FindAll(x => x.EditState != EditState.None);
+                var inDb = Periodekostens.ToList().FindAll(x => x.EditState != EditState.Unchanged);
                 changedList.AddRange(inDb);
                 return changedList;
             }

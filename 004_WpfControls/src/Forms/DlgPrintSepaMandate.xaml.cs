@@ -79,11 +79,11 @@ namespace WpfControls.Forms
                     optionen.EigentümerId = _model.SepaMandat.EigentümerId;
                 }
                 else if (OptAlle.IsChecked == true)
-                    optionen.Typ = SepamandatDruckOptionen.Listtyp.Jahreslistung;
+                    optionen.Typ = SepamandatDruckOptionen.Listtyp.Alle;
                 else if (OptGedruckte.IsChecked == true)
-                    optionen.Typ = SepamandatDruckOptionen.Listtyp.GedruckteListung;
+                    optionen.Typ = SepamandatDruckOptionen.Listtyp.Gedruckte;
                 else if (OptUngedruckte.IsChecked == true)
-                    optionen.Typ = SepamandatDruckOptionen.Listtyp.UngedruckteListung;
+                    optionen.Typ = SepamandatDruckOptionen.Listtyp.NichtGecruckte;
             }
 
             // Applies to whichever selection was made.

@@ -174,7 +174,7 @@ namespace WpfControls.Forms
 
                 // Set last. The setter fills the grid only when the value differs from the field's
                 // default.
-                PeriodeType = PeriodeTypen.Wirtschaftsjahr;
+                PeriodeType = PeriodeTypen.AtkuellesWirtschaftjahr;
             }
 
             public string Bezeichnung { get; }
@@ -294,7 +294,7 @@ namespace WpfControls.Forms
 
                 if (Bestand == null) throw new ApplicationException("Wählen Sie bitte ein Datensatz zum löschen!");
                 // Every deleted row goes into the change list, whatever its previous state.
-                Bestand.EditState = EditState.Entfernt;
+                Bestand.EditState = EditState.Deleted;
                 _beständeDeleted.Add(Bestand);
                 _beständeAll.Remove(Bestand);
                 FillGrid();
@@ -320,16 +320,16 @@ namespace WpfControls.Forms
                 result.AddRange(_beständeDeleted);
                 // Taken from _beständeAll rather than Bestände, so edits hidden by the current
                 // filter are still saved.
-                result.AddRange(_beständeAll.FindAll(x => x != null &&  x.EditState != EditState.Unverändert));
+                result.AddRange(_beständeAll.FindAll(x => x != null &&  x.EditState != EditState.Unchanged));
                 return result;
             }
 
             private void PeriodeTypeChanged()
             {
-                FilterZeitraumEnabled = PeriodeType == PeriodeTypen.Zeitraum;
+                FilterZeitraumEnabled = PeriodeType == PeriodeTypen.NachZeitraum;
 
                 // Switching to Zeitraum keeps the previous dates as the starting range.
-                if (PeriodeType == PeriodeTypen.Wirtschaftsjahr)
+                if (PeriodeType == PeriodeTypen.AtkuellesWirtschaftjahr)
                 {
                     // Each setter refills the grid. In this mode the filter ignores Von and Bis,
                     // so a fill after only Von has changed cannot fail.
@@ -395,11 +395,11 @@ namespace WpfControls.Forms
             [CanBeNull]
             private Periode GetFilterPeriode()
             {
-                if (PeriodeType == PeriodeTypen.Wirtschaftsjahr) // Wirtschaftsjahr
+                if (PeriodeType == PeriodeTypen.AtkuellesWirtschaftjahr) // Wirtschaftsjahr
                 {
                     return _wirtschaftsjahrPeriode;
                 }
-                if (PeriodeType == PeriodeTypen.Zeitraum) // Zeitraum
+                if (PeriodeType == PeriodeTypen.NachZeitraum) // Zeitraum
                 {
                     if (ZeitraumVon > ZeitraumBis)
                     {

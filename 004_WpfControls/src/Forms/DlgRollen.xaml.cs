@@ -249,9 +249,9 @@ namespace WpfControls.Forms
                     {
                         // A new role has never been stored, so it only leaves the collection.
                         // Stored roles are marked and kept for saving.
-                        if (Rolle.EditState != EditState.Neu)
+                        if (Rolle.EditState != EditState.New)
                         {
-                            Rolle.EditState = EditState.Entfernt;
+                            Rolle.EditState = EditState.Deleted;
                             _removedList.Add(Rolle);
                         }
 
@@ -298,14 +298,14 @@ namespace WpfControls.Forms
                 var result = new List<Rolle>();
                 result.AddRange(_removedList);
                 // Removed roles are not in Rollen, so no role appears twice in the list.
-                result.AddRange(Rollen.ToList().FindAll(x => x.EditState != EditState.Unverändert));
+                result.AddRange(Rollen.ToList().FindAll(x => x.EditState != EditState.Unchanged));
                 return result;
             }
 
             private bool IstLöschbar(Rolle rolle)
             {
                 // New roles are not stored yet and cannot be referenced, so they skip all checks.
-                if (rolle.EditState != EditState.Neu)
+                if (rolle.EditState != EditState.New)
                 {
                     if (rolle.IstSystem)
                     {

@@ -234,7 +234,7 @@ namespace WpfControls.Forms
                 // Printing uses Main exactly as it is held in memory, so unsaved edits block it.
                 if (_model.Main == null) throw new NullReferenceException("_model.Main");
 
-                if (_model.Main.EditState != EditState.Clean)
+                if (_model.Main.EditState != EditState.Unchanged)
                 {
                     MessageBoxEx.Show(this, "Speichern Sie bitte erst die Änderungen!");
                     return;

@@ -230,7 +230,7 @@ namespace WpfControls.Forms
                         // A row added in this session has never been stored, so removing it from
                         // the grid is enough. Only stored rows are marked Deleted and remembered
                         // for the next save.
-                        if (Kategorie.EditState != EditState.Added)
+                        if (Kategorie.EditState != EditState.New)
                         {
                             Kategorie.EditState = EditState.Deleted;
                             _removedList.Add(Kategorie);
@@ -293,7 +293,7 @@ namespace WpfControls.Forms
                 if (Kategorien == null) throw new NullReferenceException(nameof(Kategorien));
                 // Pending changes are every grid row not in Original state plus the deleted rows,
                 // which are no longer in the grid and would otherwise never reach Update.
-                List<Steuerkategorie> list = Kategorien.ToList().FindAll(x => x != null && x.EditState != EditState.Original);
+                List<Steuerkategorie> list = Kategorien.ToList().FindAll(x => x != null && x.EditState != EditState.Unchanged);
                 list.AddRange(_removedList);
                 return list;
             }

@@ -46,15 +46,15 @@ namespace WpfControls.Forms
                     // but no case here would close the dialog and do nothing.
                     switch (termin.Art)
                     {
-                        case TerminArten.Mahnung:
-                        case TerminArten.Zahlung:
-                        case TerminArten.Ueberweisung:
+                        case TerminArten.Mahnungen:
+                        case TerminArten.Lastschriften:
+                        case TerminArten.Überweisungen:
                             mainForm.ShowZahlungsverkehr(termin.GebäudeId,true);
                             break;
-                        case TerminArten.OpListe:
+                        case TerminArten.Rechnungen:
                             mainForm.ShowBuchungen(true, termin.GebäudeId);
                             break;
-                        case TerminArten.Zaehler: 
+                        case TerminArten.Eichfisten: 
                             mainForm.ZählerStarten(termin.GebäudeId);
                             break;
                     }
@@ -170,7 +170,7 @@ namespace WpfControls.Forms
             {
                 Logger.Log("DlgTermin.MyViewModel.Speichern()");
                 Logger.IndentLevel++;
-                // Only free appointments (Sonstiges) are written; every other kind is view-only,
+                // Only own appointments (EigeneTermine) are written; every other kind is view-only,
                 // and marking it done is not saved here.
                 if (Editable)
                 {
@@ -253,7 +253,7 @@ namespace WpfControls.Forms
                 }
             }
 
-            public bool Editable => Item.Art == TerminArten.Sonstiges;
+            public bool Editable => Item.Art == TerminArten.EigeneTermine;
 
             public bool NotEditable => !Editable;
 
@@ -261,13 +261,13 @@ namespace WpfControls.Forms
             {
                 switch (termin.Art)
                 {
-                    case TerminArten.Mahnung:
-                    case TerminArten.Zahlung:
-                    case TerminArten.Ueberweisung:
+                    case TerminArten.Mahnungen:
+                    case TerminArten.Lastschriften:
+                    case TerminArten.Überweisungen:
                         return "Zahlungsverkehr";
-                    case TerminArten.OpListe:
+                    case TerminArten.Rechnungen:
                         return "OP/Mahnen";
-                    case TerminArten.Zaehler:
+                    case TerminArten.Eichfisten:
                         return "Zähler";
                     default:
                         return string.Empty;
@@ -315,7 +315,7 @@ namespace WpfControls.Forms
 
             /// <summary>
             /// Builds one numbered line per child termin. The total is left out for meter,
-            /// Unbezahlte_EA and LeereSollStellungen items, where the sum is not an amount to pay.
+            /// Vorgänge and Aktivitäten items, where the sum is not an amount to pay.
             /// </summary>
             private string GetDetails(Termin pTermin)
             {
@@ -324,8 +324,8 @@ namespace WpfControls.Forms
                 // Sum over all children, rounded once; with 10.004 and 5.004 it is 15.008 before
                 // rounding, not the sum of rounded amounts.
                 var betrag = termine.Sum(x => x.Summe).Round();
-                if (pTermin.Art != TerminArten.Zaehler && pTermin.Art != TerminArten.Unbezahlte_EA &&
-                    pTermin.Art != TerminArten.LeereSollStellungen)
+                if (pTermin.Art != TerminArten.Eichfisten && pTermin.Art != TerminArten.Vorgänge &&
+                    pTermin.Art != TerminArten.Aktivitäten)
                 {
                     result.AppendLine($"Gesamtbetrag: {betrag:C}");
                     result.AppendLine("");
@@ -347,11 +347,11 @@ namespace WpfControls.Forms
                         result.Append(termin.Nutzer + "; ");
                     }
                     if (wohnung != null) result.Append(wohnung.BezeichnungMitNummer + "; ");
-                    if (termin.Art == TerminArten.Zaehler)
+                    if (termin.Art == TerminArten.Eichfisten)
                     {
                         result.Append($" Eichfrist: {termin.FälligAm:d}, Zählertyp: {termin.Zählertyp}");
                     }
-                    else if (termin.Art == TerminArten.LeereSollStellungen || termin.Art == TerminArten.Unbezahlte_EA)
+                    else if (termin.Art == TerminArten.Aktivitäten || termin.Art == TerminArten.Vorgänge)
                     {
                         result.Append(termin.Details);
                     }

@@ -472,7 +472,7 @@ namespace WpfControls.Forms
                 // Deleted rows are no longer in the collection and are appended from _removedList.
                 // Example: 5 rows, one renamed, one added and one stored row deleted give a list
                 // of 3.
-                var list = Verbrauchseinheiten.ToList().FindAll(x => x.EditState != EditState.NotChanged);
+                var list = Verbrauchseinheiten.ToList().FindAll(x => x.EditState != EditState.Unchanged);
                 list.AddRange(_removedList);
 
                 return list;

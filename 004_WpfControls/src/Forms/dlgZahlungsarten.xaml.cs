@@ -349,7 +349,7 @@ namespace WpfControls.Forms
                 if (Zahlungsarten == null) throw new NullReferenceException(nameof(Zahlungsarten));
 
                 // Rows whose EditState is None are unchanged and are left out.
-                var changeList = Zahlungsarten.ToList().FindAll(x => x != null && x.EditState != EditState.None);
+                var changeList = Zahlungsarten.ToList().FindAll(x => x != null && x.EditState != EditState.Unchanged);
                 changeList.AddRange(_removedList);
 
                 return changeList;

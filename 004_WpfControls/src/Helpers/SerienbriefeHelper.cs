@@ -77,7 +77,7 @@ namespace WpfControls.Helpers
             // selection.
             switch (vorlage.EmpfängerkreisId)
             {
-                case Empfängerkreis.Adressenliste:
+                case Empfängerkreis.Kontakt:
                 {
                     if (!designMode)
                     {
@@ -93,7 +93,7 @@ namespace WpfControls.Helpers
                     }
                     break;
                 }
-                case Empfängerkreis.Mietverträge:
+                case Empfängerkreis.Mieter:
                 {
                     if (!designMode)
                     {

@@ -152,7 +152,7 @@ namespace WpfControls.ViewModels
             FillBankkonten();
             // This fires only for a null id, not for an id of zero, although both create a new
             // address.
-            if (!adresseId.HasValue) SelectedTab = AdresseTabs.Allgemein;
+            if (!adresseId.HasValue) SelectedTab = AdresseTabs.Adresse;
 
             LoadRollenUndVerträge(adresseId);
         }
@@ -223,7 +223,7 @@ namespace WpfControls.ViewModels
 
             // Any EditState other than None counts as a change, including ToInsert for a new
             // address.
-            var adresseChanged = _adresse != null && _adresse.Original.EditState != EditState.None;
+            var adresseChanged = _adresse != null && _adresse.Original.EditState != EditState.Unchanged;
             return adresseChanged;
         }
 
@@ -237,7 +237,7 @@ namespace WpfControls.ViewModels
         private List<Bankkonto> GetBankkontenChanges()
         {
             var changes = Bankkonten != null
-                              ? Bankkonten.ToList().FindAll(x => x != null && x.EditState != EditState.None)
+                              ? Bankkonten.ToList().FindAll(x => x != null && x.EditState != EditState.Unchanged)
                               : new List<Bankkonto>();
             return changes;
         }
@@ -252,7 +252,7 @@ namespace WpfControls.ViewModels
 
         private void CheckAdresse()
         {
-            if (Adresse?.Original != null && Adresse.Original.EditState != EditState.None)
+            if (Adresse?.Original != null && Adresse.Original.EditState != EditState.Unchanged)
             {
                 if (Adresse.AnredeFrei != null)
                 {
@@ -277,7 +277,7 @@ namespace WpfControls.ViewModels
                 {
                     // Marked ToDelete and written at once, outside SaveData; the resulting Deleted
                     // event reloads Bankkonten.
-                    Bankkonto.EditState = EditState.ToDelete;
+                    Bankkonto.EditState = EditState.Deleted;
                     var manger = new BankkontenManager(_database);
                     manger.UpdateTrans(Bankkonto);
                 }
@@ -392,12 +392,12 @@ namespace WpfControls.ViewModels
         {
             switch (SelectedTab)
             {
-                case AdresseTabs.Allgemein: return HilfeId.AdresseAdresse;
-                case AdresseTabs.Kontakt: return HilfeId.AdresseAdresse;
-                case AdresseTabs.Portal: return HilfeId.Nichts;
-                case AdresseTabs.Bankkonten: return HilfeId.AdresseBankverbindungen;
-                case AdresseTabs.Verträge: return HilfeId.AdresseObjekte;
-                case AdresseTabs.Weitere: return HilfeId.AdresseInfos;
+                case AdresseTabs.Adresse: return HilfeId.AdresseAdresse;
+                case AdresseTabs.Dokumente: return HilfeId.AdresseDokumente;
+                case AdresseTabs.Datenschutz: return HilfeId.AdresseDatenschutz;
+                case AdresseTabs.Bankverbindungen: return HilfeId.AdresseBankverbindungen;
+                case AdresseTabs.Objekte: return HilfeId.AdresseObjekte;
+                case AdresseTabs.Infos: return HilfeId.AdresseInfos;
                 // Unknown tabs fall back to the general help page.
                 default: return HilfeId.AdresseAdresse;
             }
@@ -408,7 +408,7 @@ namespace WpfControls.ViewModels
             var löschen = false;
             if (Adresse?.Original == null) throw new NullReferenceException("Adresse");
             // A new, unsaved address has no database row, so deleting it is refused.
-            if (Adresse.Original.EditState == EditState.ToInsert)
+            if (Adresse.Original.EditState == EditState.New)
             {
                 throw new ApplicationException("Diese Adresse wurde noch nicht gespeichert und kann somit auch nicht gelöscht werden. Um die Adresse zu löschen, wechseln Sie einfach zu einer anderen Adresse bzw. schliessen Sie den Adressdialog, ohne die Adresse zu speichern!");
             }
@@ -425,7 +425,7 @@ namespace WpfControls.ViewModels
                 // Checked again because an event handled while the dialog was open can set Adresse
                 // to null.
                 if (Adresse?.Original == null) throw new NullReferenceException("Adresse");
-                Adresse.Original.EditState = EditState.ToDelete;
+                Adresse.Original.EditState = EditState.Deleted;
                 var manager = new AdressenManager(_database);
                 manager.UpdateTrans(Adresse.Original);
                 löschen = true;
@@ -482,10 +482,10 @@ namespace WpfControls.ViewModels
             {
                 switch (moveType)
                 {
-                    case MoveType._ersteAdresse:
+                    case MoveType.First:
                         return adressen[0];
 
-                    case MoveType._letzteAdresse:
+                    case MoveType.Last:
                         return adressen[adressen.Count - 1];
 
                     default:
@@ -498,7 +498,7 @@ namespace WpfControls.ViewModels
                         var index = adressen.FindIndex(x =>
                                                           x != null &&
                                                           x.Id == Adresse?.Original?.Id);
-                        index = moveType == MoveType._vorigeAdresse ? index - 1 : index + 1;
+                        index = moveType == MoveType.Previous ? index - 1 : index + 1;
                         // Stepping past either end returns null instead of wrapping. With 5
                         // addresses, next from index 4 gives null.
                         if (index >= 0 && index < adressen.Count)

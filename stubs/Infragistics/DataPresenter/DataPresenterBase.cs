@@ -467,10 +467,14 @@ namespace Infragistics.Windows.DataPresenter
             }
         }
 
+        /// <summary>CellUpdated comes once the grid has ended the edit, so that its handlers may reload DataSource.</summary>
         internal void OnCellCommitted(Cell cell)
         {
-            CellUpdated?.Invoke(this, new CellUpdatedEventArgs(cell));
-            CalculateSummaries();
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                CellUpdated?.Invoke(this, new CellUpdatedEventArgs(cell));
+                CalculateSummaries();
+            }), System.Windows.Threading.DispatcherPriority.Background);
         }
 
         private void CalculateSummaries()

@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
 
 namespace Infragistics.Windows.Editors
 {
@@ -131,16 +130,12 @@ namespace Infragistics.Windows.Editors
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
             "Value", typeof(object), typeof(XamComboEditor),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+                (d, e) => ((XamComboEditor)d).SetCurrentValue(SelectedValueProperty, e.NewValue)));
 
         public static readonly DependencyProperty ValuePathProperty = DependencyProperty.Register(
             "ValuePath", typeof(string), typeof(XamComboEditor),
             new PropertyMetadata(null, (d, e) => ((XamComboEditor)d).SelectedValuePath = (string)e.NewValue));
-
-        public XamComboEditor()
-        {
-            SetBinding(SelectedValueProperty, new Binding("Value") { Source = this, Mode = BindingMode.TwoWay });
-        }
 
         public object Value
         {
@@ -152,6 +147,12 @@ namespace Infragistics.Windows.Editors
         {
             get => (string)GetValue(ValuePathProperty);
             set => SetValue(ValuePathProperty, value);
+        }
+
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+            if (SelectedItem != null && !Equals(Value, SelectedValue)) SetCurrentValue(ValueProperty, SelectedValue);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lib.Annotations;
@@ -58,6 +59,12 @@ namespace Lib.Reports.Sepamandate
             }
             // Sorted by creditor name, then by account holder.
             liste = liste.Where(x => x != null).OrderBy(x => x.GläubigerName).ThenBy(x => x.Kontoinhaber).ToList();
+            if (optionen.SetPrintDate)
+            {
+                // The printed mandates get today as their print date.
+                liste.ForEach(x => x.PrintDate = DateTime.Today);
+                new SepamandateManager(db).Update(liste);
+            }
 
             Master master = new Master(liste.Select(sepaMandat => new Slave(sepaMandat)).ToList());
 

@@ -163,7 +163,7 @@ namespace WpfControls.Controls.Overview
             // The current grid selection preselects the building and flat in the selection dialog.
             var wohnungId = GetSelectedWohnungId();
             var gebäudeId = GetSelectedGebäudeId();
-            var selGebWhg = DlgWohnungAuswahl.SelektiereObjekt(Window.GetWindow(this), gebäudeId, wohnungId, WohnungauswahlTyp.StammdatenMieter);
+            var selGebWhg = DlgWohnungAuswahl.SelektiereObjekt(Window.GetWindow(this), gebäudeId, wohnungId, WohnungauswahlTyp.Dokumente);
             // Continues only if the dialog returned a building or a flat. When both are null,
             // nothing is created.
             if (selGebWhg.Gebäude != null || selGebWhg.Wohnung != null)

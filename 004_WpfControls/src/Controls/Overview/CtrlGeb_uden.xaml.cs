@@ -236,7 +236,7 @@ namespace WpfControls.Controls.Overview
         // Es wird nicht auf "wohnId == null" getestet, weil die Reaktion des MainMenu auch 
         // beim wohnId == 0 dieselbe ist. 
         // Nur, wenn eine bestehende Wohnung selektiert ist, wird der Dialog angezeigt, sonst nicht.
-        var eigentümerTyp = istMieter ? WohnungauswahlTyp.Mieter : WohnungauswahlTyp.Eigentümer;
+        var eigentümerTyp = istMieter ? WohnungauswahlTyp.Mieterwechselassistent : WohnungauswahlTyp.Eigentümerwechselassistent;
         menü.Nutzerwechsel(istMieter, gebId, wohnId, eigentümerTyp);
       }
     }

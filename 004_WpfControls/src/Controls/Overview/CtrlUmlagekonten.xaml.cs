@@ -142,7 +142,7 @@ namespace WpfControls.Controls.Overview
       var result = MessageBoxEx.Show(GetOwner(), e.Message, e.Header, MessageBoxButton.YesNo, MessageBoxImage.Question);
 
       // Carries the user's Yes/No back to the helper that raised the event.
-      e.Result = result;
+      e.Result = (Lib.Enums.MessageboxResult)result;
     }
 
     private void Helper_InfoMessage(object sender, [NotNull] InfomessageEventArgs e)

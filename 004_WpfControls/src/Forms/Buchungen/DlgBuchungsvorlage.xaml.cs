@@ -252,7 +252,7 @@ namespace WpfControls.Forms.Buchungen
         // An inserted template is not yet in the database, so the passed object itself is edited;
         // otherwise a fresh copy is loaded by Id, leaving the caller's object untouched until
         // saved.
-        Main = buchungsvorlage.EditState == EditState.Inserted ? buchungsvorlage : 
+        Main = buchungsvorlage.EditState == EditState.New ? buchungsvorlage : 
                new BuchungsvorlagenManager(_database).Select(buchungsvorlage.Id, false);
 
         FillVerteilungen();
@@ -366,7 +366,7 @@ namespace WpfControls.Forms.Buchungen
 
       private void FillVerteilungen()
       {
-        var list = Main.EditState == EditState.Inserted ? new List<BuchungsvorlageVerteilung>()
+        var list = Main.EditState == EditState.New ? new List<BuchungsvorlageVerteilung>()
                         : new BuchungsvorlageVerteilungenManager(_database).SelectByBuchungsvorlage(Main.Id);
         Verteilungen = new ObservableCollection<BuchungsvorlageverteilungViewModel>(
           BuchungsvorlageverteilungViewModel.GetList(list, Umlagekonten.ToList()));
@@ -380,7 +380,7 @@ namespace WpfControls.Forms.Buchungen
       private void Speichern_()
       {
         var hauptId = Main.Id;
-        if (Main.EditState != EditState.None)
+        if (Main.EditState != EditState.Unchanged)
         {
           hauptId = new BuchungsvorlagenManager(_database).Update(Main);
         }
@@ -531,7 +531,7 @@ namespace WpfControls.Forms.Buchungen
 
           // Rows inserted in this dialog never reached the database, so they are simply dropped;
           // only stored rows are queued as deletions for the save.
-          if (Verteilung.Original.EditState != EditState.Inserted)
+          if (Verteilung.Original.EditState != EditState.New)
           {
             _verteilung.Original.EditState = EditState.Deleted;
             _removedList.Add(Verteilung.Original);
@@ -576,7 +576,7 @@ namespace WpfControls.Forms.Buchungen
       {
         // Any change to the template itself, including a new template, counts as a change even
         // when no distribution was touched.
-        if (Main.EditState != EditState.None) return true;
+        if (Main.EditState != EditState.Unchanged) return true;
 
         var list = GetChangedList();
         return list.Count > 0;
@@ -590,7 +590,7 @@ namespace WpfControls.Forms.Buchungen
         // of the rows still shown.
         result.AddRange(_removedList);
         result.AddRange(Verteilungen.Select(x => x.Original).ToList()
-                                   .FindAll(x => x.EditState != EditState.None));
+                                   .FindAll(x => x.EditState != EditState.Unchanged));
 
         return result;
       }
@@ -619,7 +619,7 @@ namespace WpfControls.Forms.Buchungen
             var list = Verteilungen.ToList();
             foreach (var item in list)
             {
-              if (item.Original.EditState != EditState.Inserted)
+              if (item.Original.EditState != EditState.New)
               {
                 item.Original.EditState = EditState.Deleted;
                 _removedList.Add(item.Original);

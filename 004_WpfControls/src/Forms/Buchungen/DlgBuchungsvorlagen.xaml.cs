@@ -269,9 +269,9 @@ namespace WpfControls.Forms.Buchungen
                 {
                     if (AntwortIstPositiv($"Soll die Buchungsvorlage '{Buchungsvorlage.Bezeichnung}' wirklich gelöscht werden!", "Buchungsvorlage löschen"))
                     {
-                        // Deletion goes through the manager's Update with EditState.Delete. The
+                        // Deletion goes through the manager's Update with EditState.Deleted. The
                         // row is then dropped from the displayed list.
-                        Buchungsvorlage.Original.EditState = EditState.Delete;
+                        Buchungsvorlage.Original.EditState = EditState.Deleted;
                         new BuchungsvorlagenManager(_database).Update(Buchungsvorlage.Original);
                         Buchungsvorlagen.Remove(Buchungsvorlage);
                     }
@@ -421,7 +421,7 @@ namespace WpfControls.Forms.Buchungen
                         BankkontoId = buchungsvorlage.BankkontoId,
                         IstForderung = false,
                         //
-                        Buchungstyp = Buchungstyp.SollBuchung,
+                        Buchungstyp = Buchungstyp.Sollstellung,
                         Betrag = verteilung.Betrag,
                         Gesamtbetrag = verteilung.Betrag,
                         Menge = verteilung.Menge,

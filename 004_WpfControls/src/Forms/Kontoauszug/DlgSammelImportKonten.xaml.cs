@@ -150,7 +150,7 @@ namespace WpfControls.Forms.Kontoauszug
       {
         // Only accounts whose EditState is not None are written. No update call is made when
         // nothing changed.
-        var changed = _bankkonten.ToList().FindAll(x => x is { EditState: not EditState.None });
+        var changed = _bankkonten.ToList().FindAll(x => x is { EditState: not EditState.Unchanged });
         if (changed.Count > 0)
         {
           var manager = new BankkontenManager(_database);

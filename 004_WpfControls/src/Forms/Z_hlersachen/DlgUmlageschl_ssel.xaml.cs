@@ -133,7 +133,7 @@ public partial class DlgUmlageschlüssel
                 _umlageschlüssel.GebäudeId = Gebäude.Id == 0 ? null : Gebäude.Id;
                 // The manager is only called when the entity reports a change; assigning the
                 // properties above is expected to set its EditState.
-                if (_umlageschlüssel.EditState != EditState.None)
+                if (_umlageschlüssel.EditState != EditState.Unchanged)
                 {
                     new UmlageschlüsselManager(_database).Update(_umlageschlüssel);
                     ok = true;
@@ -175,7 +175,7 @@ public partial class DlgUmlageschlüssel
                 if (_umlageschlüssel.GebäudeId != Gebäude.Id)
                 {
                     //auser Alle wählen?
-                    if (Gebäude.Id != 0 && _umlageschlüssel.EditState != EditState.Added)
+                    if (Gebäude.Id != 0 && _umlageschlüssel.EditState != EditState.New)
                     {
                         // Umlageschlüssel in Zähler benutzt?
                         var zählers = new ZählerManager(_database).Select().FindAll(x => x != null && x.UmlageschlüsselId == _umlageschlüssel.Id);

@@ -62,9 +62,9 @@ namespace WpfControls.Forms.Zählersachen
 	        try
 	        {
                 var close = true;
-                // A record still in the Found state closes without asking; any other state asks
+                // A record still in the Unchanged state closes without asking; any other state asks
                 // before its changes are dropped.
-                if (_model.Main.EditState != EditState.Found)
+                if (_model.Main.EditState != EditState.Unchanged)
                 {
                     string subject = _model.IstZähler ? "Der Zähler" : "Die Kostenumlage";
                     string msg = "Möchten Sie den Vorgang jetzt abbrechen? " + subject + " wird dann nicht gespeichert.";
@@ -132,7 +132,7 @@ namespace WpfControls.Forms.Zählersachen
                 Wohnung = wohnung;
                 // A record in the Edit state is edited as passed in; any other record is reloaded
                 // by Id.
-                Zähler myZähler = zähler.EditState == EditState.Edit ? zähler : new ZählerManager(_database).Select(zähler.Id, false);
+                Zähler myZähler = zähler.EditState == EditState.New ? zähler : new ZählerManager(_database).Select(zähler.Id, false);
                 if (myZähler == null)
                 {
                     throw new System.InvalidOperationException($"Zähler mit Id={zähler.Id} wurde in der Datenbank nicht gefunden!");
@@ -143,14 +143,14 @@ namespace WpfControls.Forms.Zählersachen
                 IsKumulierend = Main.Art == ZählerArt.Kumuliert;
                 // Copying to all apartments is offered only for a record in the Edit state that
                 // belongs to an apartment.
-                AlleWohnungenVisible = zähler.EditState == EditState.Edit && zähler.WohnungId != null;
+                AlleWohnungenVisible = zähler.EditState == EditState.New && zähler.WohnungId != null;
                 // Throws when no distribution key matches, so the dialog cannot be opened without
                 // one.
                 FillUmlageschüssel(verbrauchsart);
             }
 
             /// <summary>
-            /// Key and type are always written to Main, but only records not in the Found state
+            /// Key and type are always written to Main, but only records not in the Unchanged state
             /// reach the database.
             /// </summary>
             public void Speichern()
@@ -167,7 +167,7 @@ namespace WpfControls.Forms.Zählersachen
                     Main.Art = ZählerArt.Kostenumlage;
                 }
 
-                if (Main.EditState != EditState.Found)
+                if (Main.EditState != EditState.Unchanged)
                 {
                     // DataOk either returns true or throws, so an invalid record stops here with
                     // its message.
@@ -196,8 +196,8 @@ namespace WpfControls.Forms.Zählersachen
             private List<Zähler> GetZählerFürAlleWohnungen()
             {
                 List<Zähler> result = new List<Zähler>();
-                List<Wohnung> wohnungen = new WohnungenManager(_database).SelectByGebäude(Main.GebäudeId, false);
-                foreach (Wohnung wohnung in wohnungen.Where(x => x != null))
+                List<Lib.Model.Wohnung> wohnungen = new WohnungenManager(_database).SelectByGebäude(Main.GebäudeId, false);
+                foreach (Lib.Model.Wohnung wohnung in wohnungen.Where(x => x != null))
                 {
                     Zähler myZähler = Main.ShallowCopy();
                     myZähler.WohnungId = wohnung.Id;
@@ -344,7 +344,7 @@ namespace WpfControls.Forms.Zählersachen
 
 	            // Checked only outside the Edit state. A reading dated exactly on the InaktivAb
 	            // date also counts as too late.
-	            if (Main.InaktivAb != null && Main.EditState != EditState.Edit)
+	            if (Main.InaktivAb != null && Main.EditState != EditState.New)
 	            {
 		            List<Zählerstand> stände = new ZählerständeManager(_database).SelectByZähler(Main.Id).FindAll(x => x != null && x.Stichtag >= Main.InaktivAb);
 					if (stände.Count > 0)
@@ -355,7 +355,7 @@ namespace WpfControls.Forms.Zählersachen
 					}
 	            }
 
-				if (Main.Einbaudatum != null && Main.EditState != EditState.Edit)
+				if (Main.Einbaudatum != null && Main.EditState != EditState.New)
 				{
 		            // Strictly before: a reading on the installation day itself is allowed.
 		            List<Zählerstand> stände = new ZählerständeManager(_database).SelectByZähler(Main.Id).FindAll(x => x != null && x.Stichtag < Main.Einbaudatum);
