@@ -330,6 +330,12 @@ namespace System.Data.OleDb
 				ÄndereElemente(cmd, tabelle, el => ErsetzeSpalte(el, spalte, alt => OhneVorgabe(alt)));
 				return;
 			}
+			if (t.Count > 3 && t[1].Ist("SET") && t[2].Ist("DEFAULT"))
+			{
+				var vorgabe = Vorgabe(t.Skip(3).ToList(), false);
+				ÄndereElemente(cmd, tabelle, el => ErsetzeSpalte(el, spalte, alt => OhneVorgabe(alt) + " DEFAULT " + vorgabe));
+				return;
+			}
 			var neu = LeseSpalte(t, tabelle);
 			ÄndereElemente(cmd, tabelle, el => ErsetzeSpalte(el, spalte, alt =>
 			{

@@ -246,7 +246,7 @@ namespace WpfControls.Controls
                 case "SEPA Mandatsliste":
                     ReportHelper.ProcessSepamandate(window, report, designMode, new Lib.Parameters.SepamandatDruckOptionen
                                                                                 {
-                                                                                    Typ = Lib.Parameters.SepamandatDruckOptionen.Listtyp.Alle
+                                                                                    Typ = Lib.Parameters.SepamandatDruckOptionen.Listtyp.SepaBasislastschriften
                                                                                 });
                     break;
                 case "Gesamt- und Einzelabrechnung":

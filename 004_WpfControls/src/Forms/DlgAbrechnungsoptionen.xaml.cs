@@ -50,7 +50,7 @@ namespace WpfControls.Forms
         this.DataContext = (object) this._model;
         // A money-account statement allows only a single sort criterion. All other report types
         // allow several.
-        bool multiSelect = reportType != ReportType.Jahresabschluss;
+        bool multiSelect = reportType != ReportType.GeldkontoAbrechnung;
         this.MyCtrlSortierungUmlagekonten.Ini(Global.Konfig.AbrechnungSortierungUmlagekonten, multiSelect);
       }
       finally

@@ -121,7 +121,7 @@ namespace WpfControls.Forms
             public MyViewModel(string forms)
             {
                 // This value is what the caller receives unless Abbrechen is clicked.
-                Entscheidung = AlleFensterSchliessenOptionen.ManuellEntscheiden;
+                Entscheidung = AlleFensterSchliessenOptionen.NichtsAuswählen;
                 Text = $"Es sind noch Fenster mit nicht gespeicherten Daten geöffnet:{Environment.NewLine}" +
                     $"({forms}).{Environment.NewLine}{Environment.NewLine}" +
                     $"Sollen die Daten in diesen Fenstern gespeichert und die Fenster geschlossen werden?";

@@ -79,11 +79,11 @@ namespace WpfControls.Forms
                     optionen.EigentümerId = _model.SepaMandat.EigentümerId;
                 }
                 else if (OptAlle.IsChecked == true)
-                    optionen.Typ = SepamandatDruckOptionen.Listtyp.Alle;
+                    optionen.Typ = SepamandatDruckOptionen.Listtyp.Jahreslistung;
                 else if (OptGedruckte.IsChecked == true)
-                    optionen.Typ = SepamandatDruckOptionen.Listtyp.Gedruckte;
+                    optionen.Typ = SepamandatDruckOptionen.Listtyp.GedruckteListung;
                 else if (OptUngedruckte.IsChecked == true)
-                    optionen.Typ = SepamandatDruckOptionen.Listtyp.NichtGecruckte;
+                    optionen.Typ = SepamandatDruckOptionen.Listtyp.UngedruckteListung;
             }
 
             // Applies to whichever selection was made.
