@@ -65,7 +65,7 @@ namespace System.Data.OleDb
 		}
 
 		internal OleDbConnection Verbindung =>
-			_verbindung?.State == ConnectionState.Open ? _verbindung : throw new InvalidOperationException("ExecuteReader erfordert eine geöffnete Verbindung.");
+			_verbindung?.State == ConnectionState.Open ? _verbindung : throw new InvalidOperationException("Der Befehl erfordert eine geöffnete Verbindung.");
 
 		public override void Cancel()
 		{
