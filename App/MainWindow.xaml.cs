@@ -104,7 +104,7 @@ namespace Start
 				("Update", "Update", () => DlgUpdate.ShowDialog(this, new UpdateHelper())),
 				("Umfrage", "Umfrage", () => DlgUmfrage.ShowMe(this)),
 				("Remoteunterstützung", "Remoteunterstützung", () => DlgRemoteunterstützung.Weiter(this)),
-				("Lizenz", "Lizenz eingeben", () => { DlgLizenzeingabe.Registrieren(this); Title = Global.AppSettings.AppName; }),
+				("Lizenz", "Lizenz eingeben", () => { if (DlgLizenzeingabe.Registrieren(this)) TitelSetzen(); }),
 				("LizenzAufheben", "Lizenz aufheben", () => { if (DlgLizenzAufheben.Deregistrieren(this) && Programmstart.NachLizenzeingabeGesperrt()) Close(); })));
 		}
 
@@ -136,8 +136,13 @@ namespace Start
 
 		private void DatabaseFactory_DatabaseChanged(object sender, EventArgs e)
 		{
-			Title = Global.AppSettings.AppName + " - " + DatabaseFactory.DbPath;
+			TitelSetzen();
 			Startmaske();
+		}
+
+		private void TitelSetzen()
+		{
+			Title = Global.AppSettings.AppName + " - " + DatabaseFactory.DbPath;
 		}
 
 		private void DatabaseFactory_DatabasesClosed(object sender, EventArgs e)
@@ -170,11 +175,11 @@ namespace Start
 		#region Masken
 
 		/// <summary>
-		/// Zeigt die Maske eines Typs; ist sie schon offen, wird ihr Reiter gewählt.
+		/// Zeigt eine Maske; ist sie schon offen, wird ihr Reiter gewählt.
 		/// </summary>
 		private T Öffne<T>(string titel, Func<T> neu) where T : FrameworkElement
 		{
-			var tab = Bereich.Items.OfType<TabItem>().FirstOrDefault(t => t.Content is T);
+			var tab = Bereich.Items.OfType<TabItem>().FirstOrDefault(t => t.Content is T && Equals(t.Header, titel));
 			if (tab == null)
 			{
 				tab = new TabItem { Header = titel, Content = neu() };
@@ -259,7 +264,7 @@ namespace Start
 		private CtrlWohnung WohnungMaske() => Öffne("Wohnung", () =>
 		{
 			var c = new CtrlWohnung();
-			c.SetMenü(Tab("Wohnung", c.Menü_Click, "Speichern", "SpeichernUndSchließen", "Delete", "Drucken", "Schließen"));
+			c.SetMenü(Tab("Wohnung", c.Menü_Click, "Speichern", "SpeichernUndSchließen", "NeueWohnung", "Delete", "Drucken", "Schließen"));
 			c.CloseClick += Schließen;
 			return c;
 		});
@@ -513,9 +518,7 @@ namespace Start
 
 		public void ShowWohnung(int wohnungId, WohnungTabs tab, int? nutzerId)
 		{
-			var wohnung = WohnungMaske();
-			wohnung.LoadData(wohnungId);
-			wohnung.AktiviereTab(tab, nutzerId);
+			WohnungMaske().LoadData(wohnungId, tab, nutzerId);
 		}
 
 		public void ShowUmlagekonto(int umlagekontoId)

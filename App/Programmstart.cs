@@ -23,7 +23,7 @@ namespace Start
 		}
 
 		/// <summary>
-		/// Nach der Lizenzeingabe werden Registry und Lizenz neu gelesen.
+		/// Nach Eingabe oder Aufhebung der Lizenz werden Registry und Lizenz neu gelesen.
 		/// </summary>
 		public static bool NachLizenzeingabeGesperrt()
 		{

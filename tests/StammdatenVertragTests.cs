@@ -3,6 +3,7 @@ using System.Linq;
 using Lib;
 using Lib.DB;
 using Lib.Enums;
+using Lib.Helpers;
 using Lib.Manager;
 using Lib.Model;
 using Lib.ViewModels;
@@ -33,10 +34,18 @@ namespace Tests
 			return adresse;
 		}
 
+		// Wie der Dialog: Fragen mit Ja beantworten, gemeldete Fehler nicht verschlucken.
+		internal static T Bedienen<T>(T vm) where T : BaseViewModel
+		{
+			vm.FrageMessage += (s, e) => e.Result = MessageboxResult.Yes;
+			vm.ExceptionPassiert += (s, e) => throw new Exception("ExceptionPassiert", e.Exception);
+			return vm;
+		}
+
 		// DlgVertragWechsel.Ok_Click -> CtrlMieter.DoMieterWechsel
 		private static void Mieterwechsel(CtrlMieterViewModel vm, int wohnungId, int gebäudeId, Adresse adresse, DateTime datum)
 		{
-			var dlg = new DlgVertragwechselViewModel(false, wohnungId);
+			var dlg = Bedienen(new DlgVertragwechselViewModel(false, wohnungId));
 			dlg.Adresse = dlg.Adressen.Single(x => x.Id == adresse.Id);
 			dlg.Datum = datum;
 			dlg.AnzahlPersonen = 2;
@@ -52,8 +61,7 @@ namespace Tests
 			var wohnungId = NeueWohnung(db, out var gebäudeId);
 			var alt = NeueAdresse(db, "Alt");
 			var neu = NeueAdresse(db, "Neu");
-			var vm = new CtrlMieterViewModel();
-			vm.FrageMessage += (s, e) => e.Result = MessageboxResult.Yes;
+			var vm = Bedienen(new CtrlMieterViewModel());
 			vm.SetWohnung(wohnungId);
 
 			Mieterwechsel(vm, wohnungId, gebäudeId, alt, new DateTime(2020, 1, 1));
@@ -65,6 +73,11 @@ namespace Tests
 			Assert.Equal(new DateTime(3000, 12, 31), mieter[1].Bis);
 			Assert.Equal("Neu", vm.Adressen.Single().Nachname);
 			Assert.Equal(2, new WohnungszahlenManager(db).SelectByWohnung(wohnungId).Count(x => x.Typ == WohnungszahlTyp.Personentage));
+			// Adressmaske (Objekte) und Adressliste zeigen den Vertrag
+			var vertrag = Assert.Single(AdresseHelper.GetVerträge(neu.Id));
+			Assert.Equal("Mieter", vertrag.Rolle.Bezeichnung);
+			Assert.Equal(new DateTime(2022, 7, 1), vertrag.Von);
+			Assert.Equal("Mieter", new AdressenManager(db).SelectMitRollen().Single(x => x.Id == neu.Id).RollenString);
 
 			// gleiches Anfangsdatum wird abgelehnt
 			var ex = Assert.Throws<ApplicationException>(() => Mieterwechsel(vm, wohnungId, gebäudeId, alt, new DateTime(2022, 7, 1)));
@@ -77,5 +90,70 @@ namespace Tests
 			Assert.Equal(rest.Id, vm.Mieter.Id);
 			vm.Dispose();
 		}
-	}
+	
+		[Theory]
+		[InlineData(null, 2.0, true, "gültiges Datum")]
+		[InlineData("3000-01-01", 2.0, true, "kleiner als 3000")]
+		[InlineData("2024-01-01", 2.0, false, "Adresse aus")]
+		[InlineData("2024-01-01", null, true, "Anzahl Personen")]
+		public void VertragwechselVerlangtDatumAdresseUndPersonen(string datum, double? personen, bool mitAdresse, string meldung)
+		{
+			TestDatenbank.Öffnen();
+			var db = Global.Database;
+			var wohnungId = NeueWohnung(db, out _);
+			var adresse = NeueAdresse(db, "A");
+			var dlg = Bedienen(new DlgVertragwechselViewModel(false, wohnungId));
+			dlg.Adresse = mitAdresse ? dlg.Adressen.Single(x => x.Id == adresse.Id) : null;
+			dlg.Datum = datum == null ? (DateTime?)null : DateTime.Parse(datum);
+			dlg.AnzahlPersonen = personen;
+			Assert.Contains(meldung, Assert.Throws<ApplicationException>(() => dlg.GetParameter()).Message);
+			dlg.Dispose();
+		}
+
+		[Fact]
+		public void LeerstandBrauchtKeineAdresseUndPersonenKommenAusDenWohnungszahlen()
+		{
+			TestDatenbank.Öffnen();
+			var db = Global.Database;
+			var wohnungId = NeueWohnung(db, out _);
+			new WohnungszahlenManager(db).UpdateOrInsert(new DateTime(2024, 4, 1), 3, wohnungId, WohnungszahlTyp.Personentage);
+			var dlg = Bedienen(new DlgVertragwechselViewModel(false, wohnungId));
+			dlg.Datum = new DateTime(2024, 4, 1);
+			Assert.Equal(3, dlg.AnzahlPersonen);
+			dlg.Adresse = dlg.Adressen.FirstOrDefault();
+			dlg.IstLeerstand = true;
+			var par = dlg.GetParameter();
+			Assert.Null(par.Adresse);
+			Assert.Equal(1, par.AnzahlPersonen);
+			dlg.Dispose();
+		}
+
+		[Fact]
+		public void MieterwechselMitGelöschterAdresseWirdZurückgerollt()
+		{
+			TestDatenbank.Öffnen();
+			var db = Global.Database;
+			var wohnungId = NeueWohnung(db, out var gebäudeId);
+			var vm = Bedienen(new CtrlMieterViewModel());
+			vm.SetWohnung(wohnungId);
+			Mieterwechsel(vm, wohnungId, gebäudeId, NeueAdresse(db, "Alt"), new DateTime(2020, 1, 1));
+			var weg = NeueAdresse(db, "Weg");
+			var dlg = Bedienen(new DlgVertragwechselViewModel(false, wohnungId));
+			dlg.Adresse = dlg.Adressen.Single(x => x.Id == weg.Id);
+			dlg.Datum = new DateTime(2023, 1, 1);
+			dlg.AnzahlPersonen = 1;
+			// die Adresse wird gelöscht, während der Dialog offen ist
+			var gelöscht = new AdressenManager(db).Select(weg.Id);
+			gelöscht.EditState = EditState.Deleted;
+			new AdressenManager(db).UpdateTrans(gelöscht);
+
+			Assert.ThrowsAny<Exception>(() => vm.DoMieterWechsel(dlg.GetParameter(), gebäudeId));
+			dlg.Dispose();
+			vm.Dispose();
+			Assert.False(db.TransactionIsOpen());
+			var mieter = Assert.Single(new MieterManager(db).SelectByWohnung(wohnungId));
+			Assert.Equal(new DateTime(3000, 12, 31), mieter.Bis);
+			Assert.DoesNotContain(new WohnungszahlenManager(db).SelectByWohnung(wohnungId), x => x.Ab == new DateTime(2023, 1, 1));
+		}
+}
 }

@@ -99,16 +99,18 @@ namespace combit.Reporting
             {
                 sb.AppendLine();
                 sb.AppendLine("[" + (DataMember ?? "Daten") + " " + ++nr + "]");
-                Felder(sb, satz, "", 0);
+                Felder(sb, satz, "", 0, "");
             }
             return sb.ToString();
         }
 
-        /// <summary>Public properties as "Name: value"; lists below a record are written indented.</summary>
-        private static void Felder(StringBuilder sb, object satz, string einzug, int tiefe)
+        private static bool IstWert(object wert) => wert is string || wert is DateTime || wert is decimal || wert is Enum || wert.GetType().IsPrimitive;
+
+        /// <summary>Public properties as "Name: value"; a record's objects as "Name.Feld: value", lists below a record indented.</summary>
+        private static void Felder(StringBuilder sb, object satz, string einzug, int tiefe, string präfix)
         {
             if (satz == null) return;
-            if (satz is string || satz.GetType().IsPrimitive)
+            if (IstWert(satz))
             {
                 sb.AppendLine(einzug + satz);
                 return;
@@ -132,12 +134,16 @@ namespace combit.Reporting
                     foreach (var unter in liste)
                     {
                         sb.AppendLine(einzug + "  [" + p.Name + " " + ++i + "]");
-                        Felder(sb, unter, einzug + "    ", tiefe + 1);
+                        Felder(sb, unter, einzug + "    ", tiefe + 1, "");
                     }
+                }
+                else if (wert != null && !IstWert(wert) && präfix.Split('.').Length < 3)
+                {
+                    Felder(sb, wert, einzug, tiefe, präfix + p.Name + ".");
                 }
                 else
                 {
-                    sb.AppendLine(einzug + p.Name + ": " + wert);
+                    sb.AppendLine(einzug + präfix + p.Name + ": " + wert);
                 }
             }
         }

@@ -7,6 +7,7 @@ namespace Lib.Model
     /// Vergleicht Zeichenfolgen in natürlicher Reihenfolge: Ziffernfolgen nach ihrem Zahlenwert
     /// ("2" vor "10"), alles andere ohne Beachtung der Groß-/Kleinschreibung. Null steht vorn.
     /// </summary>
+    [Serializable]
     public class NaturalComparer : IComparer<string>
     {
         public int Compare(string x, string y)

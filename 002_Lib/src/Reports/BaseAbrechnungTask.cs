@@ -60,7 +60,7 @@ namespace Lib.Reports
         protected abstract string GetFileName();
 
         [NotNull]
-        private string FileName => @"Reporting\" + GetFileName();
+        private string FileName => Path.Combine("Reporting", GetFileName());
 
         /// <summary>
         /// Rejects any type outside this library, the core library and the System assembly,

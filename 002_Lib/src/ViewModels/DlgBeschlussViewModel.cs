@@ -36,6 +36,7 @@ namespace Lib.ViewModels
         Main = new Beschluss();
         Main.GebäudeId = gebäudeId.Value;
         Main.Nummer = GetNextNumber(gebäudeId.Value);
+        Nummer = Main.Nummer;
         Main.Constructed();
         Title = "Beschluss erfassen";
       }

@@ -14,7 +14,9 @@ namespace Lib.ViewModels
     [Serializable]
     public abstract class EditableViewModel : BaseViewModel, IDataErrorInfo, IModel
     {
-        private readonly Lazy<ChangeTracker> _changeTracker;
+        // Not serialized (Mono's Lazy<T> cannot be): a deserialized object gets a fresh tracker.
+        [NonSerialized]
+        private Lazy<ChangeTracker> _changeTracker;
 
         public int Id { get; set; }
 
@@ -74,7 +76,7 @@ namespace Lib.ViewModels
                     throw new ApplicationException("Bin noch in Konstruktion. Kann nicht ChangeTracker liefern!");
                 }
 
-                return _changeTracker.Value;
+                return (_changeTracker ??= new Lazy<ChangeTracker>(() => new ChangeTracker(this))).Value;
             }
         }
 

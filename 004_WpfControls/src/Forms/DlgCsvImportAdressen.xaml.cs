@@ -140,6 +140,30 @@ namespace WpfControls.Forms
             }
         }
 
+        /// <summary>
+        /// Maps the selected CSV column onto the selected address field: removed from the file list
+        /// and inserted behind the field, which the model turns into the mapping.
+        /// </summary>
+        private void BtnZuordnen_Click(object sender, RoutedEventArgs e)
+        {
+            if (LstFileSpalten.SelectedItem is Spalte spalte && LstModelSpalten.SelectedIndex >= 0)
+            {
+                _model.FileSpalten.Remove(spalte);
+                _model.ModelSpalten.Insert(LstModelSpalten.SelectedIndex + 1, spalte);
+            }
+        }
+
+        /// <summary>
+        /// Gives the CSV column of the selected address field back to the file list.
+        /// </summary>
+        private void BtnZuordnungLösen_Click(object sender, RoutedEventArgs e)
+        {
+            if (LstModelSpalten.SelectedItem is Spalte spalte && spalte.Child != null)
+            {
+                _model.FileSpalten.Insert(_model.FileSpalten.Count, spalte);
+            }
+        }
+
         private void ShowException(Exception ex, string header = "Fehler")
         {
             MessageBoxEx.ShowException(this, ex, header);

@@ -181,7 +181,7 @@ namespace WpfControls.Forms.Zählersachen
       }
 
       /// <summary>
-      /// Returns true only when validation passes and Main is not a new record. Validation failures
+      /// Returns true only when validation passes and Main was new or changed. Validation failures
       /// throw rather than return false.
       /// </summary>
       public bool Save()
@@ -189,7 +189,7 @@ namespace WpfControls.Forms.Zählersachen
         bool ret = false;
         if (DataOk())
         {
-          if (Main.EditState != EditState.New)
+          if (Main.EditState != EditState.Unchanged)
           {
             new ZählerständeManager(Global.Database).Update(Main);
             ret = true;

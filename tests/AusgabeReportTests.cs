@@ -1,0 +1,112 @@
+using System;
+using System.Collections;
+using System.IO;
+using Lib;
+using Lib.Enums;
+using Lib.Helpers;
+using Lib.Manager;
+using Lib.Model;
+using DruckOptionen = Lib.Reports.DruckOptionen;
+using Xunit;
+
+namespace Tests
+{
+	public class AusgabeReportTests
+	{
+		/// <summary>
+		/// Wie ReportHelper.Drucken: Layoutdatei des Reports, Datenquelle an List &amp; Label, Druck als Text.
+		/// </summary>
+		internal static string Drucken(string reportName, IList daten)
+		{
+			var report = new ReportManager(Global.Database).SelectByName(reportName, true);
+			if (report.ReportfileId.HasValue)
+				report.FileName = new ReportfileManager(Global.Database).Select(report.ReportfileId.Value, false)?.Bezeichnung ?? report.FileName;
+			var layout = Path.Combine(Global.ApplicationPath, "Reporting", report.FilenNameMitExt);
+			Directory.CreateDirectory(Path.GetDirectoryName(layout));
+			File.WriteAllText(layout, "");
+			var typ = daten.GetType();
+			new ListLabelHelper().ProcessReport(IntPtr.Zero, report.FilenNameMitExt, false, daten, false, typ.IsGenericType ? typ.GetGenericArguments()[0].Name : "Master");
+			return File.ReadAllText(Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(report.FilenNameMitExt) + ".txt"));
+		}
+
+		private readonly AusgabeTestdaten _daten = new AusgabeTestdaten();
+
+		[Fact]
+		public void AdresslisteDrucktDieAdressenMitStatus()
+		{
+			_daten.Anlegen();
+			var text = Drucken("Kontaktliste", new Lib.Reports.Adressen.AdressenTask().GetData(null));
+			Assert.Contains("Nachname: Müller", text);
+			Assert.Contains("Status: Mieter", text);
+		}
+
+		[Fact]
+		public void WohnungslisteDrucktWohnungMitMieter()
+		{
+			_daten.Anlegen();
+			var text = Drucken("Wohnungsliste", new Lib.Reports.Wohnungsliste.WohnungslisteTask().GetData(new DruckOptionen { GebäudeId = _daten.GebäudeId }));
+			Assert.Contains("EG links", text);
+			Assert.Contains("Müller", text);
+		}
+
+		[Fact]
+		public void OpListeDrucktDenOffenenPostenDesMieters()
+		{
+			_daten.Anlegen();
+			var text = Drucken("OP-Liste", new Lib.Reports.OpListe.OpListeTask().GetData(_daten.GebäudeId, true));
+			Assert.Contains("Müller", text);
+			Assert.Contains("450", text);
+		}
+
+		[Fact]
+		public void KontoauszugDrucktDieBuchungenDesZeitraums()
+		{
+			_daten.Anlegen();
+			var text = Drucken("Kontoauszug", new Lib.Reports.Kontoauszug.KontoauszugTask().GetData(_daten.BankkontoId, DateTime.Today.AddDays(-10), DateTime.Today));
+			Assert.Contains("MieterName: Hans Müller", text);
+			Assert.Contains("Miete", text);
+		}
+	}
+
+	/// <summary>
+	/// Ein Gebäude mit einer Wohnung, einem Mieter (Hans Müller), einem Bankkonto, einer Buchung und einem offenen Posten.
+	/// </summary>
+	public class AusgabeTestdaten
+	{
+		public int GebäudeId, WohnungId, MieterId, BankkontoId, AdresseId;
+
+		public void Anlegen()
+		{
+			TestDatenbank.Öffnen();
+			var db = Global.Database;
+			var adresse = new Adresse { Vorname = "Hans", Nachname = "Müller", Ort1 = "Berlin" };
+			new AdressenManager(db).UpdateTrans(adresse);
+			AdresseId = adresse.Id;
+			var gebäude = Gebäude.GetNewGebäude();
+			gebäude.Bezeichnung = "Lindenweg 3";
+			gebäude.Nummer = "1";
+			new GebäudenManager(db).UpdateTrans(gebäude);
+			GebäudeId = gebäude.Id;
+			var wohnung = new Wohnung { GebäudeId = GebäudeId, Nummer = "1", Bezeichnung = "EG links" };
+			new WohnungenManager(db).UpdateTrans(wohnung);
+			WohnungId = wohnung.Id;
+			var mieter = new Mieter { WohnungId = WohnungId, Zahlungsweise = Zahlungsweise.Monatlich, Von = DateTime.Today.AddYears(-1), Bis = DateTime.Today.AddYears(1) };
+			new MieterManager(db).UpdateTrans(mieter);
+			MieterId = mieter.Id;
+			new MieteradressenManager(db).UpdateTrans(new MieterAdresse { MieterId = MieterId, AdresseId = adresse.Id });
+			var konto = new Bankkonto { Institut = "Sparkasse", Iban = "DE89370400440532013000", Kontoinhaber = "WEG Lindenweg" };
+			new BankkontenManager(db).UpdateTrans(konto);
+			BankkontoId = konto.Id;
+			new BuchungenManager(db).UpdateTrans(new Buchung
+			{
+				GebäudeId = GebäudeId, MieterId = MieterId, BankkontoId = BankkontoId, Betrag = 450, Buchungstext = "Miete",
+				Buchungsdatum = DateTime.Today.AddDays(-3), Erfassungsdatum = DateTime.Today.AddDays(-3), Buchungstyp = Buchungstyp.Einnahme, Einnahmeart = EinnahmeArt.Miete
+			});
+			new OffenepostenManager(db).UpdateTrans(new OffenePosten
+			{
+				GebäudeId = GebäudeId, MieterId = MieterId, Betrag = 450, Monat = DateTime.Today.ToString("yyyy-MM"), Einnahmeart = EinnahmeArt.Miete,
+				FälligAm = DateTime.Today.AddDays(-1), Mahndatum = DateTime.Today, LastMahndatum = DateTime.Today
+			});
+		}
+	}
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Data;
+using Lib;
+using Lib.DB;
+using Lib.Manager;
+using Xunit;
+
+namespace Tests
+{
+	public class DatenbankUpdateTests
+	{
+		[Fact]
+		public void ZurückgesetzteDatenbankWirdVonDenUpdaternHochgezogen()
+		{
+			var pfad = TestDatenbank.Öffnen();
+			// Stand vor 2025.00.0010: ohne Vorgänge und Rollen, Kontaktreports unter den alten Namen
+			var db = Global.Database;
+			var def = new DbDefinition(db);
+			foreach (var tabelle in new[] { "GebäudeAdressen", "VorgangAdressen", "Aktivitäten", "Vorgänge", "VorgangAktivitäten", "Aktivitätsarten", "Vorgangsarten", "Rollen" })
+				def.DropTable(tabelle);
+			db.Execute("UPDATE Reports SET Bezeichnung = 'Adressliste' WHERE Bezeichnung = 'Kontaktliste'", CommandType.Text);
+			db.Execute("UPDATE ReportFiles SET Bezeichnung = 'Adressen' WHERE Bezeichnung = 'Kontakte'", CommandType.Text);
+			db.Execute("UPDATE System SET Versionsnummer = '2025.00.0009'", CommandType.Text);
+
+			DatabaseFactory.ChangeDatabase(pfad);
+
+			db = Global.Database;
+			def = new DbDefinition(db);
+			Assert.Equal("2025.00.0013", new DbVersionManager(db).SelectById().Version);
+			Assert.True(def.TableExists("Vorgänge"));
+			Assert.True(def.ColumnExists("VorgangAdressen", "RolleId"));
+			Assert.True(def.RelationExists("FK_GebäudeAdressenRollen"));
+			Assert.Equal(8, System.Convert.ToInt32(db.GetScalar("SELECT Count(*) FROM Vorgangsarten")));
+			Assert.Equal("Kontakte", new ReportfileManager(db).Select(new ReportManager(db).SelectByName("Kontaktliste", false).ReportfileId.Value).Bezeichnung);
+		}
+			[Fact]
+		public void GetDataTableLiefertZeilenUndSpaltenDesSchemas()
+		{
+			TestDatenbank.Öffnen();
+			var db = Global.Database;
+			var tabelle = db.GetDataTable("SELECT Id, Bezeichnung FROM Zahlungsweisen WHERE Id > @Id ORDER BY Id", CommandType.Text, db.GetParameter("@Id", DbType.Int32, 2));
+			Assert.Equal(new[] { "Id", "Bezeichnung" }, new[] { tabelle.Columns[0].ColumnName, tabelle.Columns[1].ColumnName });
+			Assert.Equal(2, tabelle.Rows.Count);
+			Assert.Equal("Halbjährlich", DbTools.GetString(tabelle.Rows[0][1]));
+			Assert.Equal(4, DbTools.GetInt(tabelle.Rows[1][0]));
+			// ColumnExists liest die Spalten einer leeren Tabelle aus GetDataTable
+			var def = new DbDefinition(db);
+			Assert.True(def.ColumnExists("Vorgänge", "Prio"));
+			Assert.False(def.ColumnExists("Vorgänge", "Gibtsnicht"));
+		}
+
+		[Fact]
+		public void FremdschlüsselWerdenGefundenUndNurDieDerTabelleGelöscht()
+		{
+			TestDatenbank.Öffnen();
+			var def = new DbDefinition(Global.Database);
+			Assert.True(def.RelationExists("FK_MieteradressenMieter"));
+			Assert.False(def.RelationExists("FK_Gibtsnicht"));
+
+			def.DropRelations("MieterAdressen");
+			Assert.False(def.RelationExists("FK_MieteradressenMieter"));
+			Assert.False(def.RelationExists("FK_MieteradressenAdressen"));
+			// die auf Mieter zeigende Beziehung einer anderen Tabelle bleibt
+			Assert.True(def.RelationExists("FK_BuchungenMieter"));
+		}
+	}
+}

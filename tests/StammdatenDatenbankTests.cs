@@ -1,0 +1,50 @@
+using Lib;
+using Lib.Enums;
+using Lib.Manager;
+using Lib.Model;
+using Xunit;
+
+namespace Tests
+{
+	public class StammdatenDatenbankTests
+	{
+		[Fact]
+		public void RollbackVerwirftAdresseGebäudeUndWohnung()
+		{
+			TestDatenbank.Öffnen();
+			var db = Global.Database;
+			var adressen = new AdressenManager(db);
+			var gebäuden = new GebäudenManager(db);
+			var wohnungen = new WohnungenManager(db);
+			var bestehend = adressen.Select(StammdatenVertragTests.NeueAdresse(db, "Bleibt").Id);
+
+			db.BeginTransaction();
+			var adresse = new Adresse { Nachname = "Weg" };
+			adressen.Update(adresse);
+			var gebäude = Gebäude.GetNewGebäude();
+			gebäude.Bezeichnung = "Haus";
+			gebäuden.Update(gebäude);
+			var wohnung = Wohnung.GetNewWohnung();
+			wohnung.GebäudeId = gebäude.Id;
+			wohnung.Bezeichnung = "Whg";
+			wohnungen.Update(wohnung);
+			// innerhalb der Transaktion sichtbar
+			Assert.Equal("Weg", adressen.Select(adresse.Id).Nachname);
+			Assert.Equal(wohnung.Id, Assert.Single(wohnungen.SelectByGebäude(gebäude.Id)).Id);
+			bestehend.Ort1 = "Bonn";
+			adressen.Update(bestehend);
+			bestehend.EditState = EditState.Deleted;
+			adressen.Update(bestehend);
+			Assert.Null(adressen.Select(bestehend.Id));
+			db.Rollback();
+
+			Assert.False(db.TransactionIsOpen());
+			Assert.Null(adressen.Select(adresse.Id));
+			Assert.Null(gebäuden.Select(gebäude.Id));
+			Assert.Null(wohnungen.Select(wohnung.Id));
+			var zurück = adressen.Select(bestehend.Id);
+			Assert.Equal("Bleibt", zurück.Nachname);
+			Assert.Null(zurück.Ort1);
+		}
+	}
+}
