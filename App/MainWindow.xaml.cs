@@ -68,6 +68,9 @@ namespace Start
 				("Wirtschaftsplan", "Wirtschaftsplan", () => { var g = GebäudeWählen(); if (g != null) Öffne("Wirtschaftsplan", () => { var c = new CtrlWirtschaftsplan(); c.CloseClick += Schließen; return c; }).SetGebäudeId(g.Value); }),
 				("ShowEinzelabrechnung", "Abrechnung", () => { var typ = DlgAbrechnungTypAuswahl.GetAbrechnungstypAuswahl(this); if (typ != null) Abrechnen(typ.Value, Global.GebäudeId); }),
 				("Bwa", "BWA", () => Abrechnen(ReportType.BetriebswirtschaftlicheAuswertung, Global.GebäudeId)),
+				("Hnd", "Haushaltsnahe Dienstleistungen", () => Abrechnen(ReportType.HaushaltsnaheDienstleistungen, Global.GebäudeId)),
+				("Rücklagenübersicht", "Rücklagenübersicht", () => Abrechnen(ReportType.RücklagenÜbersicht, Global.GebäudeId)),
+				("Heizkostenaufstellung", "Heizkostenaufstellung", () => Abrechnen(ReportType.HeizkostenAufstellung, Global.GebäudeId)),
 				("Abrechnungsperioden", "Abrechnungsperioden", () => { var g = GebäudeWählen(); if (g != null) DlgAbrechnungsperiode.ShowMe(this, g.Value); }),
 				("Zähler", "Zähler", () => ZählerStarten(Global.GebäudeId)),
 				("Kostenumlagen", "Kostenumlagen", () => Zählern(false, Global.GebäudeId)),
@@ -614,7 +617,8 @@ namespace Start
 		}
 
 		/// <summary>
-		/// Gebäude (und Wohnungen) wählen, Optionen, dann rechnen und drucken: die BWA, oder die
+		/// Gebäude (und Wohnungen) wählen, Optionen, dann rechnen und drucken: die BWA, den Ausweis der
+		/// haushaltsnahen Dienstleistungen, die Rücklagenübersicht, die Heizkostenaufstellung, oder die
 		/// Abrechnung mit Personentageliste und Kontrollliste, wenn die Optionen sie verlangen.
 		/// </summary>
 		private void Abrechnen(ReportType typ, int? gebäudeId)
@@ -626,25 +630,49 @@ namespace Start
 			if (opt == null) return;
 			var druckOptionen = Lib.Reports.DruckOptionen.ConvertZuDruckOptionen(opt, id, auswahl.WohnungenIds);
 			var reports = new ReportManager(Global.Database);
-			if (typ == ReportType.BetriebswirtschaftlicheAuswertung)
-			{
-				ReportHelper.BwaDoWork(this, reports.SelectByName("BWA"), false, druckOptionen);
-				return;
-			}
-
 			var optionen = new Abrechnungsoptionen(id, opt.IstNkPeriode, opt.IstBenutzerdefiniertePeriode ? new Periode(opt.Von, opt.Bis) : null,
 				opt.KontenentwicklungDrucken, typ == ReportType.Einzelabrechnung)
 			{
 				Abrechnungsperiode = opt.Periode, BankkontenMitNullAusblenden = opt.BankkontenMitNullAusblenden, AufteilungProEigentümer = opt.AufteilungProEigentümer
 			};
+			switch (typ)
+			{
+				case ReportType.BetriebswirtschaftlicheAuswertung:
+					var bwa = new BwAuswertung(Global.Database, optionen);
+					if (!Rechnen(bwa)) return;
+					bwa.Save();
+					ReportHelper.BwaDoWork(this, reports.SelectByName("BWA"), false, druckOptionen, bwa);
+					return;
+				case ReportType.HaushaltsnaheDienstleistungen:
+					var hnd = new HndAbrechnung(Global.Database, optionen);
+					if (!Rechnen(hnd)) return;
+					hnd.Save();
+					if (opt.IstZielgruppeMieter) ReportHelper.AusweisHndDoWork(this, reports.SelectByName("Ausweis Haushaltsnahe Dienstleistungen"), false, druckOptionen, hnd);
+					else ReportHelper.AusweisHndEigDoWork(this, reports.SelectByName("Eigentümerausweis Haushaltsnahe Dienstleistungen"), false, druckOptionen, hnd);
+					return;
+				case ReportType.RücklagenÜbersicht:
+					var rücklagen = new RücklageÜbersicht(Global.Database, optionen);
+					if (Rechnen(rücklagen)) ReportHelper.RücklagenübersichtDoWork(this, reports.SelectByName("Rücklagen-Übersicht"), false, druckOptionen, rücklagen);
+					return;
+				case ReportType.HeizkostenAufstellung:
+					var journal = new HkJournal(Global.Database, optionen);
+					if (Rechnen(journal)) ReportHelper.HeizkostenauflistungDoWork(this, reports.SelectByName("Heizkostenauflistung"), false, druckOptionen, journal);
+					return;
+			}
+
 			var abrechnung = new BwAbrechnung(Global.Database, optionen, typ);
-			abrechnung.FrageMessage += (s, e) => e.IntResult = (int)MessageBoxEx.Show(this, e.Message, "Abrechnung", MessageBoxButton.YesNo, e.Ausrufezeichen ? MessageBoxImage.Exclamation : MessageBoxImage.Question);
-			abrechnung.InfoMessage += (s, e) => MessageBoxEx.Show(this, e.Message, "Abrechnung", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-			if (!abrechnung.DoWork()) return;
+			if (!Rechnen(abrechnung)) return;
 			abrechnung.Save();
 			ReportHelper.ProcessReport(this, reports.SelectByName(typ.GetDescription()), false, druckOptionen, abrechnung);
 			if (opt.PersonentaglisteDrucken) ReportHelper.ProcessReport(this, reports.SelectByName("Personentageliste"), false, druckOptionen, abrechnung);
 			if (opt.KontrolllisteDrucken) ReportHelper.ProcessReport(this, reports.SelectByName("Kontrollliste über Guthaben und Nachzahlung"), false, druckOptionen, abrechnung);
+		}
+
+		private bool Rechnen(BaseAbrechnung abrechnung)
+		{
+			abrechnung.FrageMessage += (s, e) => e.IntResult = (int)MessageBoxEx.Show(this, e.Message, "Abrechnung", MessageBoxButton.YesNo, e.Ausrufezeichen ? MessageBoxImage.Exclamation : MessageBoxImage.Question);
+			abrechnung.InfoMessage += (s, e) => MessageBoxEx.Show(this, e.Message, "Abrechnung", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+			return abrechnung.DoWork();
 		}
 
 		#endregion

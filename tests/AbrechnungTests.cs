@@ -10,6 +10,9 @@ using Lib.ViewModels;
 using Lib.ViewModels.frmGebäude;
 using Lib.ViewModels.frmUmlagekonto;
 using Lib.ViewModels.frmWirtschaftsplan;
+using Lib.ViewModels.frmFlat;
+using Lib.ViewModels.Mieterhöhungsassistent;
+using Lib.ViewModels.UmlagekontoAssistent;
 using Xunit;
 
 namespace Tests
@@ -25,7 +28,7 @@ namespace Tests
 		public Eigentümer E1, E2;
 		public int Jahr = DateTime.Today.Year;
 
-		public AbrechnungGebäude(double fläche1 = 60, double fläche2 = 40, bool heizungSelber = false)
+		public AbrechnungGebäude(double fläche1 = 60, double fläche2 = 40, bool heizungSelber = false, WwVerteilungDb warmwasser = WwVerteilungDb.Kein)
 		{
 			TestDatenbank.Öffnen();
 			var db = Global.Database;
@@ -34,7 +37,9 @@ namespace Tests
 			gvm.Gebäude.Bezeichnung = "Testhaus";
 			gvm.Gebäude.Nummer = "1";
 			gvm.Gebäude.HeizkostenabrechnungSelber = heizungSelber;
-			gvm.Gebäude.WwAufbereitungIstZentral = false;
+			gvm.Gebäude.WwAufbereitungIstZentral = warmwasser != WwVerteilungDb.Kein;
+			gvm.Gebäude.WwVerteilungTyp = warmwasser;
+			gvm.Gebäude.Heizwert = 10;
 			gvm.DataOk();
 			gvm.SaveData(db);
 			var uvm = new FrmUmlagekontoViewModel { MitCombo = true };
@@ -115,12 +120,12 @@ namespace Tests
 			return bk;
 		}
 
-		public Buchung Zahlung(Eigentümer e, EinnahmeArt art, double betrag, DateTime datum, Bankkonto bk = null)
+		public Buchung Zahlung(Eigentümer e, EinnahmeArt art, double betrag, DateTime datum, Bankkonto bk = null, bool forderung = false)
 		{
 			var b = new Buchung
 			{
 				GebäudeId = Gebäude.Id, EigentümerId = e.Id, BankkontoId = bk?.Id, Buchungsdatum = datum, Erfassungsdatum = datum,
-				Betrag = betrag, Gesamtbetrag = betrag, Buchungstext = "Zahlung", Buchungstyp = Buchungstyp.Einnahme, Einnahmeart = art
+				Betrag = betrag, Gesamtbetrag = betrag, Buchungstext = "Zahlung", Buchungstyp = Buchungstyp.Einnahme, Einnahmeart = art, IstForderung = forderung
 			};
 			new BuchungenManager(Global.Database).Update(b);
 			return b;
@@ -129,9 +134,9 @@ namespace Tests
 		public Umlagekonto Konto(string nummer) => new UmlagekontenManager(Global.Database).SelectByGebäude(Gebäude.Id).Single(x => x.Nummer == nummer);
 
 		/// <summary>Heizkostenverteiler mit Anfangsstand 0 und einem Stand zum Jahresende.</summary>
-		public void Hkv(Wohnung w, double einheiten)
+		public void Hkv(Wohnung w, double einheiten, int umlageschlüsselId = 6)
 		{
-			var z = new Zähler { GebäudeId = Gebäude.Id, WohnungId = w.Id, UmlageschlüsselId = 6, Bezeichnung = "HKV " + w.Nummer, Umrechnungsfaktor = 1, Art = ZählerArt.verbrauch };
+			var z = new Zähler { GebäudeId = Gebäude.Id, WohnungId = w.Id, UmlageschlüsselId = umlageschlüsselId, Bezeichnung = "Zähler " + w.Nummer, Umrechnungsfaktor = 1, Art = ZählerArt.verbrauch };
 			new ZählerManager(Global.Database).Update(z);
 			new ZählerständeManager(Global.Database).Update(new Zählerstand { ZählerId = z.Id, Stichtag = new DateTime(Jahr, 12, 31), Stand = einheiten });
 		}
@@ -148,15 +153,21 @@ namespace Tests
 			return b;
 		}
 
-		public Lib.Reports.DruckOptionen Druckoptionen() => new Lib.Reports.DruckOptionen
-		{
-			GebäudeId = Gebäude.Id, WohnungIdList = new List<int> { W1.Id, W2.Id }, SortierungUmlagekonten = Global.Konfig.AbrechnungSortierungUmlagekonten
-		};
-
-		public Abrechnungsoptionen Optionen(bool einzel = true, ReportType typ = ReportType.Einzelabrechnung)
+		/// <summary>Die Optionen, wie der Abrechnungsoptionen-Dialog sie ohne Änderung übergibt.</summary>
+		public AbrechnungsoptionenViewModel Dialog(ReportType typ)
 		{
 			var vm = new AbrechnungsoptionenViewModel(Gebäude.Id, typ);
-			return new Abrechnungsoptionen(Gebäude.Id, vm.IstNkPeriode, vm.IstBenutzerdefiniertePeriode ? new Periode(vm.Von, vm.Bis) : null, vm.KontenentwicklungDrucken, einzel)
+			vm.SortierungUmlagekonten = Global.Konfig.AbrechnungSortierungUmlagekonten;
+			return vm;
+		}
+
+		public Lib.Reports.DruckOptionen Druckoptionen(ReportType typ = ReportType.Einzelabrechnung) =>
+			Lib.Reports.DruckOptionen.ConvertZuDruckOptionen(Dialog(typ), Gebäude.Id, new List<int> { W1.Id, W2.Id });
+
+		public Abrechnungsoptionen Optionen(ReportType typ = ReportType.Einzelabrechnung)
+		{
+			var vm = Dialog(typ);
+			return new Abrechnungsoptionen(Gebäude.Id, vm.IstNkPeriode, vm.IstBenutzerdefiniertePeriode ? new Periode(vm.Von, vm.Bis) : null, vm.KontenentwicklungDrucken, typ == ReportType.Einzelabrechnung)
 			{
 				Abrechnungsperiode = vm.Periode, BankkontenMitNullAusblenden = vm.BankkontenMitNullAusblenden, AufteilungProEigentümer = vm.AufteilungProEigentümer
 			};
@@ -166,15 +177,60 @@ namespace Tests
 	public class AbrechnungNebenkostenTests
 	{
 		[Fact]
+		public void Abrechnung_OhneKostenImZeitraumWirdAbgebrochen()
+		{
+			var g = new AbrechnungGebäude();
+			g.Ausgabe("4000", 1000, new DateTime(g.Jahr - 1, 3, 1));
+			var abr = new BwAbrechnung(Global.Database, g.Optionen(), ReportType.Einzelabrechnung);
+			var ex = Assert.Throws<ApplicationException>(() => abr.DoWork());
+			Assert.Contains("keine Kosten gebucht", ex.Message);
+		}
+
+		[Theory]
+		[InlineData(6, true)]
+		[InlineData(7, false)]
+		public void Abrechnung_FragtBeiKontoOhneUmlageschlüsselUndLässtEsWeg(int antwort, bool weiter)
+		{
+			var g = new AbrechnungGebäude();
+			var ohne = g.Konto("4130");
+			ohne.UmlageschlüsselId1 = 1;
+			new UmlagekontenManager(Global.Database).Update(ohne);
+			g.Ausgabe("4130", 500, new DateTime(g.Jahr, 3, 1));
+			g.Ausgabe("4000", 1000, new DateTime(g.Jahr, 3, 1));
+			var abr = new BwAbrechnung(Global.Database, g.Optionen(), ReportType.Einzelabrechnung);
+			string frage = null;
+			abr.FrageMessage += (s, e) => { frage ??= e.Message; e.IntResult = antwort; };
+			Assert.Equal(weiter, abr.DoWork());
+			Assert.Contains("4130", frage);
+			Assert.DoesNotContain(abr.Umlagekonten, x => x.Nummer == "4130" && weiter);
+		}
+
+		[Fact]
+		public void Mieterabrechnung_LegtTeilumlagefähigesKontoAnteiligUm()
+		{
+			var g = new AbrechnungGebäude();
+			var konto = g.Konto("4100");
+			konto.Umlageprozent = 50;
+			new UmlagekontenManager(Global.Database).Update(konto);
+			var m = g.Mieter(g.W1, "Mieter", new DateTime(g.Jahr - 1, 1, 1));
+			g.Ausgabe("4100", 1000, new DateTime(g.Jahr, 3, 1));
+			var abr = new BwAbrechnung(Global.Database, g.Optionen(ReportType.Mieterabrechnung), ReportType.Mieterabrechnung);
+			Assert.True(abr.DoWork());
+			var master = new Lib.Reports.Mieterabrechnung.MieterabrechnungTask().GetData(g.Druckoptionen(ReportType.Mieterabrechnung), abr).Single();
+			// 1000 € * 50 % umlagefähig * 60 % Wohnfläche
+			Assert.Equal(-300, master.Mieter.Nachzahlung, 2);
+		}
+
+		[Fact]
 		public void Mieterabrechnung_TeiltNachWohnflächeUndMietdauerUndZiehtVorauszahlungenAb()
 		{
 			var g = new AbrechnungGebäude();
 			var m = g.Mieter(g.W1, "Mieter", new DateTime(g.Jahr, 7, 1));
 			g.Ausgabe("4000", 1000, new DateTime(g.Jahr, 3, 1));
 			g.Einnahme(m, EinnahmeArt.Nebenkosten, 200, new DateTime(g.Jahr, 8, 1));
-			var abr = new BwAbrechnung(Global.Database, g.Optionen(false), ReportType.Mieterabrechnung);
+			var abr = new BwAbrechnung(Global.Database, g.Optionen(ReportType.Mieterabrechnung), ReportType.Mieterabrechnung);
 			Assert.True(abr.DoWork());
-			var master = new Lib.Reports.Mieterabrechnung.MieterabrechnungTask().GetData(g.Druckoptionen(), abr).Single();
+			var master = new Lib.Reports.Mieterabrechnung.MieterabrechnungTask().GetData(g.Druckoptionen(ReportType.Mieterabrechnung), abr).Single();
 			// 1000 € * 60/100 m² * 184/365 Tage = 302,47 €; abzüglich 200 € Vorauszahlung
 			Assert.Equal(-102.47, master.Mieter.Nachzahlung, 2);
 			Assert.Equal(102.47, master.Slave.Single(x => x.Bezeichnung1 == "Nachzahlung:").Sum11.Value, 2);
@@ -206,9 +262,9 @@ namespace Tests
 			var g = new AbrechnungGebäude(heizungSelber: true);
 			g.Ausgabe("4500", 1000, new DateTime(g.Jahr, 3, 1), 2000);
 			g.Ausgabe("4510", 100, new DateTime(g.Jahr, 5, 1));
-			var abr = new HkAbrechnung(Global.Database, g.Optionen());
+			var abr = new HkAbrechnung(Global.Database, g.Optionen(ReportType.HeizkostenAbrechnung));
 			Assert.True(abr.DoWork());
-			var hk = new Lib.Reports.Heizkosten.HeizkostenTask().GetData(g.Druckoptionen(), abr).Single().Heizung;
+			var hk = new Lib.Reports.Heizkosten.HeizkostenTask().GetData(g.Druckoptionen(ReportType.HeizkostenAbrechnung), abr).Single().Heizung;
 			Assert.Equal(2000, hk.Brennstoffverbrauch, 2);
 			Assert.Equal(1100, hk.Heizkosten, 2);
 			Assert.Equal(0, hk.WwKosten, 2);
@@ -233,6 +289,34 @@ namespace Tests
 
 namespace Tests
 {
+	public class AbrechnungWarmwasserTests
+	{
+		[Fact]
+		public void Heizkessel_TeiltBrennstoffNachWarmwasseranteilAuf()
+		{
+			// 40 m³ Warmwasser bei 60 °C: 2,5 * 40 * 50 = 5000 kWh von 2000 l * 10 kWh/l = 25 %
+			var g = new AbrechnungGebäude(heizungSelber: true, warmwasser: WwVerteilungDb.WarmwasserHeizkessel);
+			g.Hkv(g.W1, 300);
+			g.Hkv(g.W2, 100);
+			g.Hkv(g.W1, 10, 16);
+			g.Hkv(g.W2, 30, 16);
+			g.Ausgabe("4500", 1000, new DateTime(g.Jahr, 3, 1), 2000);
+
+			var hk = new HkAbrechnung(Global.Database, g.Optionen(ReportType.HeizkostenAbrechnung));
+			Assert.True(hk.DoWork());
+			Assert.Equal(250, hk.Heizkostenabrechnung.WwKosten, 2);
+			Assert.Equal(750, hk.Heizkostenabrechnung.Heizkosten, 2);
+
+			var abr = new BwAbrechnung(Global.Database, g.Optionen(), ReportType.Einzelabrechnung);
+			Assert.True(abr.DoWork());
+			var data = new Lib.Reports.Einzelabrechnung.EinzelabrechnungTask().GetData(g.Druckoptionen(), abr);
+			// Warmwasser 70 % nach Zählern (10:30), 30 % nach Fläche; Heizung 70 % nach HKV (300:100), 30 % nach beheizter Fläche
+			var w1 = 250 * 0.7 * 0.25 + 250 * 0.3 * 0.6 + 750 * 0.7 * 0.75 + 750 * 0.3 * 0.6;
+			Assert.Equal(w1, data[0].Eigentümer.Original.AnteilGesamtAusgaben, 2);
+			Assert.Equal(1000 - w1, data[1].Eigentümer.Original.AnteilGesamtAusgaben, 2);
+		}
+	}
+
 	public class AbrechnungHndTests
 	{
 		[Fact]
@@ -241,9 +325,9 @@ namespace Tests
 			var g = new AbrechnungGebäude();
 			g.Ausgabe("4110", 1000, new DateTime(g.Jahr, 4, 1), hndType: HndType.HaushaltsnaheDienstleistungen, hndBetrag: 400);
 			g.Ausgabe("4000", 500, new DateTime(g.Jahr, 4, 1));
-			var abr = new HndAbrechnung(Global.Database, g.Optionen());
+			var abr = new HndAbrechnung(Global.Database, g.Optionen(ReportType.HaushaltsnaheDienstleistungen));
 			Assert.True(abr.DoWork());
-			var data = new Lib.Reports.AusweisHndEig.AusweisHndEigTask().GetData(g.Druckoptionen(), abr);
+			var data = new Lib.Reports.AusweisHndEig.AusweisHndEigTask().GetData(g.Druckoptionen(ReportType.HaushaltsnaheDienstleistungen), abr);
 			Assert.Equal(2, data.Count);
 			Assert.Equal(240, data[0].Slave.Single().HndAbrechnung.Ergebnis1.Value, 2);
 			Assert.Equal(160, data[1].Slave.Single().HndAbrechnung.Ergebnis1.Value, 2);
@@ -264,7 +348,7 @@ namespace Tests
 			g.Zahlung(g.E1, EinnahmeArt.Rücklage, 600, new DateTime(g.Jahr, 2, 1), bk);
 			g.Zahlung(g.E2, EinnahmeArt.Rücklage, 400, new DateTime(g.Jahr, 2, 1), bk);
 			g.Ausgabe("4950", 300, new DateTime(g.Jahr, 5, 1), bk: bk);
-			var abr = new RücklageÜbersicht(Global.Database, g.Optionen());
+			var abr = new RücklageÜbersicht(Global.Database, g.Optionen(ReportType.RücklagenÜbersicht));
 			Assert.True(abr.DoWork());
 			var zeilen = new Lib.Reports.Rücklagenübersicht.RücklagenübersichtTask().GetData(abr).Single().Slave;
 			Assert.Equal(5000, zeilen.Single(x => x.Bezeichnung == "Anfangsbestand").Betrag, 2);
@@ -285,7 +369,7 @@ namespace Tests
 			var m = g.Mieter(g.W1, "Mieter", new DateTime(g.Jahr, 7, 1));
 			g.Ausgabe("4000", 1000, new DateTime(g.Jahr, 3, 1));
 			g.Einnahme(m, EinnahmeArt.Nebenkosten, 200, new DateTime(g.Jahr, 8, 1));
-			var abr = new BwAbrechnung(Global.Database, g.Optionen(false, ReportType.Jahresabschluss), ReportType.Jahresabschluss);
+			var abr = new BwAbrechnung(Global.Database, g.Optionen(ReportType.Jahresabschluss), ReportType.Jahresabschluss);
 			Assert.True(abr.DoWork());
 			new Jahresabschluss(abr).DoWork(true);
 
@@ -343,6 +427,183 @@ namespace Tests
 			Assert.Equal(60, data[0].HausgeldGerundet, 2);
 			Assert.Equal(40, data[1].HausgeldGerundet, 2);
 			Assert.Equal(30, data[0].Slave.Single(x => x.Umlagekonto?.Nummer == "4950").ZuZahlen, 2);
+		}
+	}
+}
+
+namespace Tests
+{
+	public class AbrechnungBwaTests
+	{
+		[Fact]
+		public void Bwa_StelltAufwendungenUndErträgeDesJahresGegenüber()
+		{
+			var g = new AbrechnungGebäude();
+			var m = g.Mieter(g.W1, "Mieter", new DateTime(g.Jahr, 1, 1));
+			g.Ausgabe("4000", 1000, new DateTime(g.Jahr, 3, 1));
+			g.Einnahme(m, EinnahmeArt.Miete, 500, new DateTime(g.Jahr, 2, 1));
+			g.Einnahme(m, EinnahmeArt.Nebenkosten, 100, new DateTime(g.Jahr, 2, 1));
+			g.Zahlung(g.E2, EinnahmeArt.Hausgeld, 300, new DateTime(g.Jahr, 2, 1));
+			g.Ausgabe("4000", 999, new DateTime(g.Jahr - 1, 3, 1));
+			var abr = new BwAuswertung(Global.Database, g.Optionen(ReportType.BetriebswirtschaftlicheAuswertung));
+			Assert.True(abr.DoWork());
+			var zeilen = new Lib.Reports.Bwa.BwaTask().GetData(g.Druckoptionen(ReportType.BetriebswirtschaftlicheAuswertung), abr).Single().Slave;
+			Assert.Equal(4, zeilen.Count);
+			Assert.Equal(1000, zeilen.Single(x => x.KontoNr == "4000").Saldo.Value, 2);
+			Assert.Equal(500, zeilen.Single(x => x.Typ == (int)BwaTyp.ErtragMiete).Saldo.Value, 2);
+			Assert.Equal(100, zeilen.Single(x => x.KontoBezeichnung == "NK- und HK-Vorschüsse").Saldo.Value, 2);
+			Assert.Equal(300, zeilen.Single(x => x.KontoBezeichnung == "Hausgeld-/Rücklagen-Vorschüsse").Saldo.Value, 2);
+		}
+	}
+}
+
+namespace Tests
+{
+	public class AbrechnungMieterhöhungTests
+	{
+		/// <summary>Assistent bis zur Seite "Fertig" für Wohnung 1 (500 € Miete seit drei Jahren, 60 m²).</summary>
+		[Theory]
+		[InlineData(Mieterhöhungstyp.Maximal, 0, 0, false, 600)]     // Kappungsgrenze 20 % in drei Jahren
+		[InlineData(Mieterhöhungstyp.Maximal, 9, 0, false, 540)]     // Mietspiegel 9 €/m²
+		[InlineData(Mieterhöhungstyp.Maximal, 0, 0, true, 520)]      // zweite Erhöhung im selben Jahr
+		[InlineData(Mieterhöhungstyp.AufQmPreis, 0, 9.5, false, 570)]
+		[InlineData(Mieterhöhungstyp.UmQmPreis, 0, 0.5, false, 530)]
+		public void Mieterhöhung_BerechnetNeueMieteNachArt(Mieterhöhungstyp art, double meterPreis, double wert, bool vorHalbemJahrErhöht, double erwartet)
+		{
+			var g = new AbrechnungGebäude();
+			g.W1.MeterPreis = meterPreis;
+			g.W1.EditState = EditState.Modified;
+			new WohnungenManager(Global.Database).Update(g.W1);
+			g.Mieter(g.W1, "Mieter", new DateTime(g.Jahr - 3, 1, 1));
+			var vm = new MieterhöhungAssistentViewModel(new Mieterhöhungsparameter { GebäudeId = g.Gebäude.Id, WohnungId = g.W1.Id });
+			var kosten = new WohnungskostenManager(Global.Database);
+			kosten.Update(new Wohnungskosten { WohnungId = g.W1.Id, Typ = EinnahmeArt.Miete, Betrag = 500, GültigAb = vm.Datum.AddYears(-3).AddMonths(-1) });
+			if (vorHalbemJahrErhöht)
+				kosten.Update(new Wohnungskosten { WohnungId = g.W1.Id, Typ = EinnahmeArt.Miete, Betrag = 520, GültigAb = vm.Datum.AddMonths(-6) });
+			vm.NextPage();
+			vm.Art = art;
+			vm.MeterAuf = vm.MeterUm = wert;
+			vm.NextPage();
+			vm.NextPage();
+			Assert.Equal(erwartet, vm.Mieterhöhungen.Single().MieteNeu, 2);
+		}
+
+		[Fact]
+		public void Mieterhöhungsassistent_ErhöhtMieteDerWohnungUmProzent()
+		{
+			var g = new AbrechnungGebäude();
+			g.Mieter(g.W1, "Mieter", new DateTime(g.Jahr - 3, 1, 1));
+			new WohnungskostenManager(Global.Database).Update(new Wohnungskosten { WohnungId = g.W1.Id, Typ = EinnahmeArt.Miete, Betrag = 500, GültigAb = new DateTime(g.Jahr - 3, 1, 1) });
+			var vm = new MieterhöhungAssistentViewModel(new Mieterhöhungsparameter { GebäudeId = g.Gebäude.Id, WohnungId = g.W1.Id, GebäudeBezeichnung = "Testhaus", WohnungBezeichnung = "Wohnung 1" });
+			vm.NextPage();
+			vm.Art = Mieterhöhungstyp.UmProzent;
+			vm.MieteProzent = 10;
+			vm.NextPage();
+			vm.NextPage();
+			Assert.Equal(MieterhöhungsassistentPages.Fertig, vm.SelectedTab);
+			Assert.Equal(550, vm.Mieterhöhungen.Single().MieteNeu, 2);
+			vm.Mieterhöhungsschreiben = false;
+			var fertig = false;
+			vm.Fertig += (s, e) => fertig = true;
+			vm.NextPage();
+			Assert.True(fertig);
+			var miete = new WohnungskostenManager(Global.Database).SelectByGebäude(g.Gebäude.Id).OrderByDescending(x => x.GültigAb).First();
+			Assert.Equal(550, miete.Betrag, 2);
+			Assert.Equal(vm.Datum, miete.GültigAb);
+		}
+	}
+}
+
+namespace Tests
+{
+	public class AbrechnungVermögensberichtTests
+	{
+		[Fact]
+		public void Vermögensbericht_ZeigtBankbeständeRücklageUndOffeneHausgelder()
+		{
+			var g = new AbrechnungGebäude();
+			var rücklage = g.Rücklagekonto();
+			g.Zahlung(g.E1, EinnahmeArt.Hausgeld, 1200, new DateTime(g.Jahr, 1, 1), forderung: true);
+			g.Zahlung(g.E1, EinnahmeArt.Hausgeld, 1000, new DateTime(g.Jahr, 2, 1), g.Girokonto);
+			g.Ausgabe("4000", 300, new DateTime(g.Jahr, 3, 1), bk: g.Girokonto);
+			g.Zahlung(g.E2, EinnahmeArt.Rücklage, 600, new DateTime(g.Jahr, 2, 1), rücklage);
+			var zeilen = new Lib.Reports.Vermögensbericht.VermögenTask().GetData(g.Druckoptionen(ReportType.Vermögensbericht)).Single().Slave;
+			Assert.Equal(600, zeilen.Single(x => x.Typ == 10).Summe, 2);
+			Assert.Equal(700, zeilen.Single(x => x.Typ == 20 && x.Untertyp == 20).Summe, 2);
+			// Eigentümer 1 schuldet 1200 - 1000 = 200 €
+			Assert.Equal(200, zeilen.Single(x => x.Typ == 20 && x.Untertyp == 10).Summe, 2);
+		}
+	}
+}
+
+namespace Tests
+{
+	public class AbrechnungUmlagekontenTests
+	{
+		private static double AnteilEigentümer(AbrechnungGebäude g, Wohnung w, string kontonummer)
+		{
+			var abr = new BwAbrechnung(Global.Database, g.Optionen(), ReportType.Einzelabrechnung);
+			Assert.True(abr.DoWork());
+			var kp = abr.KostenVerteiler.GetAnteilKostenEigentümer(w.Id, abr.Periode, g.Konto(kontonummer).Id);
+			return kp.K1.BetragVerteilt + kp.K2.BetragVerteilt;
+		}
+
+		[Fact]
+		public void Umlagekontoassistent_LegtGlobalesKontoAnDasInDerAbrechnungUmgelegtWird()
+		{
+			var g = new AbrechnungGebäude();
+			var vm = new UmlagekontoAssistentViewModel(null, false);
+			vm.NextPage();
+			Assert.Equal(UmlagekontoanlageArt.Global, vm.UmlagekontoanlageArt);
+			vm.NextPage();
+			vm.Nummer = "4140";
+			vm.Bezeichnung = "Dachrinnenreinigung";
+			vm.NextPage();
+			vm.NextPage();
+			vm.NextPage();
+			vm.MwstType = MwstTypen.Voll;
+			vm.NextPage();
+			vm.Umlagefähigkeit = Umlagefähigkeit.Umlagefähig;
+			vm.NextPage();
+			vm.Umlageschlüssel1 = vm.Umlageschlüsseln.Single(x => x.Id == 3);
+			vm.NextPage();
+			Assert.Equal(UmlagekontoassistentPages.UmlagekontoFertig, vm.SelectedTab);
+			vm.NextPage();
+
+			Assert.Single(new UmlagekontenManager(Global.Database).SelectGlobaleKonten(), x => x.Nummer == "4140");
+			g.Ausgabe("4140", 400, new DateTime(g.Jahr, 6, 1));
+			Assert.Equal(200, AnteilEigentümer(g, g.W1, "4140"), 2);
+		}
+
+		[Fact]
+		public void Umlageschlüssel_NeuerGebäudeschlüsselImUmlagekontoVerteiltNachWohnungswerten()
+		{
+			var g = new AbrechnungGebäude();
+			var assistent = new UmlagekontoAssistentViewModel(null, true);
+			assistent.NextPage();
+			assistent.UmlageschlüsselFürAlleGebäude = false;
+			assistent.GebäudeUmlageschlüssel = assistent.Gebäuden.Single(x => x.Id == g.Gebäude.Id);
+			assistent.NextPage();
+			assistent.Verbrauchsart = Verbrauchsart.Wohnungsbezogen;
+			assistent.NextPage();
+			assistent.UmlageschlüsselBezeichnung = "Balkonfläche";
+			assistent.NextPage();
+			assistent.NextPage();
+			var schlüssel = new UmlageschlüsselManager(Global.Database).SelectByGebäude(g.Gebäude.Id).Single(x => x.Bezeichnung == "Balkonfläche");
+			Assert.Equal(g.Gebäude.Id, schlüssel.GebäudeId);
+
+			// Umlagekonto im Formular auf den neuen Schlüssel umstellen
+			var form = new FrmUmlagekontoViewModel();
+			form.LoadData(g.Konto("4130").Id, false);
+			form.Umlagekonto.UmlageschlüsselId1 = schlüssel.Id;
+			form.SaveData();
+			form.Dispose();
+
+			new WohnungverbrauchManager(Global.Database).Update(new WohnungVerbrauch { WohnungId = g.W1.Id, UmlageschlüsselId = schlüssel.Id, Verbrauch = 3 });
+			new WohnungverbrauchManager(Global.Database).Update(new WohnungVerbrauch { WohnungId = g.W2.Id, UmlageschlüsselId = schlüssel.Id, Verbrauch = 1 });
+			g.Ausgabe("4130", 400, new DateTime(g.Jahr, 6, 1));
+			Assert.Equal(300, AnteilEigentümer(g, g.W1, "4130"), 2);
+			Assert.Equal(100, AnteilEigentümer(g, g.W2, "4130"), 2);
 		}
 	}
 }

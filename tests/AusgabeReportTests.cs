@@ -94,7 +94,7 @@ namespace Tests
 			new MieterManager(db).UpdateTrans(mieter);
 			MieterId = mieter.Id;
 			new MieteradressenManager(db).UpdateTrans(new MieterAdresse { MieterId = MieterId, AdresseId = adresse.Id });
-			var konto = new Bankkonto { Institut = "Sparkasse", Iban = "DE89370400440532013000", Kontoinhaber = "WEG Lindenweg" };
+			var konto = new Bankkonto { Institut = "Sparkasse", Iban = "DE89370400440532013000", Kontoinhaber = "WEG Lindenweg", IstVerwalterBankkonto = true };
 			new BankkontenManager(db).UpdateTrans(konto);
 			BankkontoId = konto.Id;
 			new BuchungenManager(db).UpdateTrans(new Buchung

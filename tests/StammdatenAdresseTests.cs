@@ -1,9 +1,11 @@
 using System.Collections.ObjectModel;
 using Lib;
 using Lib.Enums;
+using Lib.Helpers;
 using Lib.Manager;
 using Lib.Model;
-using Lib.ViewModels.frmAdresse;
+using Lib.ViewModels;
+using AdresseViewModel = Lib.ViewModels.frmAdresse.AdresseViewModel;
 using Xunit;
 
 namespace Tests
@@ -16,21 +18,30 @@ namespace Tests
 			TestDatenbank.Öffnen();
 			var db = Global.Database;
 			var anreden = new ObservableCollection<Anrede>(new AnredenManager(db).SelectSortiert());
-			// CtrlAdresseViewModel.LoadData(null) und SaveData_ des Dialogs
+			// CtrlAdresseViewModel.LoadData(null), CtrlInfos.SetData(Adresse, null)
 			var vm = new AdresseViewModel(new Adresse(), anreden);
+			var infos = StammdatenVertragTests.Bedienen(new InfosViewModel());
+			infos.Ini(InfoTyp.Adresse, null);
 			vm.AnredeId = anreden[0].Id;
 			vm.Vorname = "Hans";
 			vm.Nachname = "Müller";
 			vm.Strasse1 = "Hauptstr. 1";
+			infos.Bemerkung = "Stammkunde";
+			// CtrlAdresse.SaveData_
 			db.BeginTransaction();
+			vm.Original.Notiz = infos.Bemerkung;
 			new AdressenManager(db).Update(vm.Original);
+			infos.SetId(vm.Id);
+			infos.SaveUndReload();
 			db.Commit();
 			var id = vm.Id;
 			Assert.True(id > 0);
 
 			var geladen = new AdressenManager(db).Select(id);
 			Assert.Equal("Müller", geladen.Nachname);
+			Assert.Equal("Stammkunde", geladen.Notiz);
 			Assert.Equal(EditState.Unchanged, geladen.EditState);
+			Assert.Empty(AdresseHelper.GetVerträge(id));
 			vm = new AdresseViewModel(geladen, anreden);
 			vm.Ort1 = "Berlin";
 			Assert.Equal(EditState.Modified, geladen.EditState);
@@ -39,11 +50,13 @@ namespace Tests
 			db.Commit();
 			Assert.Equal("Berlin", new AdressenManager(db).Select(id).Ort1);
 
-			// CtrlAdresseViewModel.LöscheAdresse
+			// CtrlAdresseViewModel.LöscheAdresse: keine Mieter-/Eigentümerverträge
 			Assert.Empty(new MieteradressenManager(db).SelectByAdresse(id));
+			Assert.Empty(new EigentümeradressenManager(db).SelectByAdresse(id));
 			geladen.EditState = EditState.Deleted;
 			new AdressenManager(db).UpdateTrans(geladen);
 			Assert.Null(new AdressenManager(db).Select(id));
+			infos.Dispose();
 		}
 	}
 }

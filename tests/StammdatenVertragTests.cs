@@ -91,6 +91,34 @@ namespace Tests
 			vm.Dispose();
 		}
 	
+		[Fact]
+		public void EigentümerwechselUndEigentümerLöschen()
+		{
+			TestDatenbank.Öffnen();
+			var db = Global.Database;
+			var wohnungId = NeueWohnung(db, out var gebäudeId);
+			var vm = Bedienen(new CtrlEigentümerViewModel());
+			vm.SetWohnung(wohnungId);
+			// DlgVertragWechsel (Eigentümerwechsel) -> CtrlEigentümer.DoEigentümerWechsel
+			foreach (var (name, datum) in new[] { ("Erster", new DateTime(2019, 1, 1)), ("Zweiter", new DateTime(2023, 1, 1)) })
+			{
+				var adresse = NeueAdresse(db, name);
+				var dlg = Bedienen(new DlgVertragwechselViewModel(true, wohnungId));
+				dlg.Adresse = dlg.Adressen.Single(x => x.Id == adresse.Id);
+				dlg.Datum = datum;
+				dlg.AnzahlPersonen = 1;
+				vm.DoEigentümerWechsel(dlg.GetParameter(), gebäudeId);
+				dlg.Dispose();
+			}
+			Assert.Equal(new DateTime(2022, 12, 31), new EigentümerManager(db).SelectByWohnung(wohnungId).Single(x => x.Von.Year == 2019).Bis);
+			Assert.Equal("Zweiter", vm.Adressen.Single().Nachname);
+
+			vm.DeleteEigentümer();
+			Assert.Equal(new DateTime(3000, 12, 31), new EigentümerManager(db).SelectByWohnung(wohnungId).Single().Bis);
+			Assert.Equal("Erster", vm.Adressen.Single().Nachname);
+			vm.Dispose();
+		}
+
 		[Theory]
 		[InlineData(null, 2.0, true, "gültiges Datum")]
 		[InlineData("3000-01-01", 2.0, true, "kleiner als 3000")]

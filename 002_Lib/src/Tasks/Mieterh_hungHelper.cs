@@ -305,7 +305,7 @@ namespace Lib.Tasks
             WohnungenManager wm = new WohnungenManager(_database);
             if (_wohnungId.HasValue)
             {
-                result.Add(wm.Select(_wohnungId.Value, false));
+                result = wm.SelectByIdList(new List<int> { _wohnungId.Value }, true);
             }
             else if (_eigentümerId.HasValue)
             {
@@ -328,7 +328,7 @@ namespace Lib.Tasks
             }
             else
             {
-                result = wm.Select();
+                result = wm.SelectMitWohnungszahlen();
             }
 
             result.Sort();
@@ -350,7 +350,7 @@ namespace Lib.Tasks
 				AdressHelper helper = new AdressHelper(database);
 				Parameters.MieterUndEigentümer liste = helper.GetMieterUndEigentümer(adresse.Id, datum);
 				Eigentümer[] eigentümer = liste.Eigentümers.FindAll(x => x != null && x.Wohnung.GebäudeId == gebäudeId).ToArray();
-				List<Wohnung> wohnungen = new WohnungenManager(database).SelectByGebäude(gebäudeId, false);
+				List<Wohnung> wohnungen = new WohnungenManager(database).SelectByGebäude(gebäudeId, true);
 				foreach (Eigentümer eig in eigentümer)
 				{
 					// Find can return null if the owned flat is not in the building's list, and

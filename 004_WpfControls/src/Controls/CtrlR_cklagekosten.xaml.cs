@@ -108,6 +108,18 @@ namespace WpfControls.Controls
             }
         }
 
+        private void BtnBestände(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (_model.Wohnung != null) Forms.DlgRücklagenbestände.ShowMe(Window.GetWindow(this), _model.Wohnung.Id);
+            }
+            catch (Exception ex)
+            {
+                ShowException(ex, "Fehler");
+            }
+        }
+
         private void ShowException(Exception ex, string caption = "Fehler")
         {
             MessageBoxEx.ShowException(Window.GetWindow(this), ex, caption);

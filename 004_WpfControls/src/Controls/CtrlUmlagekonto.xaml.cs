@@ -367,6 +367,19 @@ namespace WpfControls.Controls
             }
         }
 
+        private void BestandBearbeiten_OnClick(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (MyDataGrid.ActiveDataItem is UmlagekontobestandViewModel bestand)
+                    new DlgUmlagebestandBearbeiten(bestand.Original) { Owner = Window.GetWindow(this) }.ShowDialog();
+            }
+            catch (Exception ex)
+            {
+                ShowException(ex, "Zwischenbestand bearbeiten");
+            }
+        }
+
 
         private void CloseForderungAusgeben()
         {

@@ -314,34 +314,40 @@ namespace WpfControls.Helpers
             Drucken(owner, report, designMode, beschlusse == null ? task.GetTestData() : task.GetData(beschlusse));
         }
 
-        public static void AusweisHndDoWork([NotNull] Window owner, [NotNull] Report report, bool designMode, [NotNull] DruckOptionen optionen)
+        public static void AusweisHndDoWork([NotNull] Window owner, [NotNull] Report report, bool designMode, [NotNull] DruckOptionen optionen, HndAbrechnung abrechnung = null)
         {
-            Drucken(owner, report, designMode, new Lib.Reports.AusweisHnd.AusweisHndTask().GetTestData(), optionen.Archivieren);
+            var task = new Lib.Reports.AusweisHnd.AusweisHndTask();
+            Drucken(owner, report, designMode, abrechnung == null ? task.GetTestData() : task.GetData(optionen, abrechnung), optionen.Archivieren);
         }
 
-        public static void AusweisHndEigDoWork([NotNull] Window owner, [NotNull] Report report, bool designMode, [NotNull] DruckOptionen optionen)
+        public static void AusweisHndEigDoWork([NotNull] Window owner, [NotNull] Report report, bool designMode, [NotNull] DruckOptionen optionen, HndAbrechnung abrechnung = null)
         {
-            Drucken(owner, report, designMode, new Lib.Reports.AusweisHndEig.AusweisHndEigTask().GetTestData(), optionen.Archivieren);
+            var task = new Lib.Reports.AusweisHndEig.AusweisHndEigTask();
+            Drucken(owner, report, designMode, abrechnung == null ? task.GetTestData() : task.GetData(optionen, abrechnung), optionen.Archivieren);
         }
 
-        public static void HeizkostenauflistungDoWork([NotNull] Window owner, [NotNull] Report report, bool designMode, [NotNull] DruckOptionen optionen)
+        public static void HeizkostenauflistungDoWork([NotNull] Window owner, [NotNull] Report report, bool designMode, [NotNull] DruckOptionen optionen, HkJournal journal = null)
         {
-            Drucken(owner, report, designMode, new Lib.Reports.Heizkostenauflistung.HeizkostenauflistungTask().GetTestData(), optionen.Archivieren);
+            var task = new Lib.Reports.Heizkostenauflistung.HeizkostenauflistungTask();
+            Drucken(owner, report, designMode, journal == null ? task.GetTestData() : task.GetData(journal.Database, journal), optionen.Archivieren);
         }
 
-        public static void RücklagenübersichtDoWork([NotNull] Window owner, [NotNull] Report report, bool designMode, [NotNull] DruckOptionen optionen)
+        public static void RücklagenübersichtDoWork([NotNull] Window owner, [NotNull] Report report, bool designMode, [NotNull] DruckOptionen optionen, RücklageÜbersicht abrechnung = null)
         {
-            Drucken(owner, report, designMode, new Lib.Reports.Rücklagenübersicht.RücklagenübersichtTask().GetTestData(), optionen.Archivieren);
+            var task = new Lib.Reports.Rücklagenübersicht.RücklagenübersichtTask();
+            Drucken(owner, report, designMode, abrechnung == null ? task.GetTestData() : task.GetData(abrechnung), optionen.Archivieren);
         }
 
-        public static void BwaDoWork([NotNull] Window owner, [NotNull] Report report, bool designMode, [NotNull] DruckOptionen optionen)
+        public static void BwaDoWork([NotNull] Window owner, [NotNull] Report report, bool designMode, [NotNull] DruckOptionen optionen, BwAuswertung abrechnung = null)
         {
-            Drucken(owner, report, designMode, new Lib.Reports.Bwa.BwaTask().GetTestData(), optionen.Archivieren);
+            var task = new Lib.Reports.Bwa.BwaTask();
+            Drucken(owner, report, designMode, abrechnung == null ? task.GetTestData() : task.GetData(optionen, abrechnung), optionen.Archivieren);
         }
 
-        public static void HeizabrechnungDoWork([NotNull] Window owner, [NotNull] Report report, bool designMode, [NotNull] DruckOptionen optionen)
+        public static void HeizabrechnungDoWork([NotNull] Window owner, [NotNull] Report report, bool designMode, [NotNull] DruckOptionen optionen, HkAbrechnung abrechnung = null)
         {
-            Drucken(owner, report, designMode, new Lib.Reports.Heizkosten.HeizkostenTask().GetTestData(), optionen.Archivieren);
+            var task = new Lib.Reports.Heizkosten.HeizkostenTask();
+            Drucken(owner, report, designMode, abrechnung == null ? task.GetTestData() : task.GetData(optionen, abrechnung), optionen.Archivieren);
         }
 
         public static void WirtschaftsplanDoWork([NotNull] Window owner, [NotNull] Report report, bool designMode, [NotNull] DruckOptionen optionen, bool nullwerteAusblenden)

@@ -103,14 +103,14 @@ namespace Lib.ViewModels.CsvImport.CsvImportAdressen {
 
         /// <summary>
         /// Empty rows are dropped, and Distinct removes repeats through the GesamtString equality.
-        /// Red rows are not filtered here, so the whole remaining list is saved in one transaction.
+        /// Only green rows are saved, as the button offers; red rows exist already.
         /// </summary>
         protected override bool Importieren() {
             if (Adressen == null) {
                 throw new NullReferenceException(nameof(Adressen));
             }
 
-            var adressen = Adressen.ToList().FindAll(x => !x.IstLeer()).Distinct().ToList();
+            var adressen = Adressen.ToList().FindAll(x => !x.IstLeer() && x.IstGrün).Distinct().ToList();
             try {
                 Database.BeginTransaction();
                 // With nothing left to save, the transaction is still committed and the mapping
