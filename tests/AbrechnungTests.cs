@@ -24,11 +24,15 @@ namespace Tests
 	{
 		public Gebäude Gebäude;
 		public Bankkonto Girokonto;
+		public Gebäudekonto Rücklage;
 		public Wohnung W1, W2;
 		public Eigentümer E1, E2;
 		public int Jahr = DateTime.Today.Year;
 
-		public AbrechnungGebäude(double fläche1 = 60, double fläche2 = 40, bool heizungSelber = false, WwVerteilungDb warmwasser = WwVerteilungDb.Kein)
+		/// <summary>Anteil der Wohnung 1 (60 von 100 m²) an 1000 € für einen Mieter ab 1. Juli (184 Tage).</summary>
+		public double AnteilAbJuli => Math.Round(600.0 * 184 / (DateTime.IsLeapYear(Jahr) ? 366 : 365), 2);
+
+		public AbrechnungGebäude(bool heizungSelber = false, WwVerteilungDb warmwasser = WwVerteilungDb.Kein)
 		{
 			TestDatenbank.Öffnen();
 			var db = Global.Database;
@@ -52,10 +56,10 @@ namespace Tests
 			Girokonto = new Bankkonto { Kontoinhaber = "WEG Testhaus", Iban = "DE89370400440532013000", Institut = "Bank" };
 			new BankkontenManager(db).Update(Girokonto);
 			new GebäudekontenManager(db).Update(new Gebäudekonto { GebäudeId = Gebäude.Id, BankkontoId = Girokonto.Id, Bezeichnung = "Girokonto", Typ = GebäudekontoTyp.Gebäude, Hauptkonto = true });
-			W1 = Wohnung("1", fläche1);
-			W2 = Wohnung("2", fläche2);
-			E1 = Eigentümer(W1, "Alt");
-			E2 = Eigentümer(W2, "Neu");
+			W1 = Wohnung("1", 60);
+			W2 = Wohnung("2", 40);
+			E1 = Eigentümer(W1, "Eigentümer 1");
+			E2 = Eigentümer(W2, "Eigentümer 2");
 		}
 
 		public Wohnung Wohnung(string nummer, double fläche)
@@ -116,7 +120,8 @@ namespace Tests
 		{
 			var bk = new Bankkonto { Kontoinhaber = "WEG Rücklage", Iban = "DE02120300000000202051", Institut = "Bank" };
 			new BankkontenManager(Global.Database).Update(bk);
-			new GebäudekontenManager(Global.Database).Update(new Gebäudekonto { GebäudeId = Gebäude.Id, BankkontoId = bk.Id, Bezeichnung = "Rücklage", Typ = GebäudekontoTyp.Rücklage });
+			Rücklage = new Gebäudekonto { GebäudeId = Gebäude.Id, BankkontoId = bk.Id, Bezeichnung = "Rücklage", Typ = GebäudekontoTyp.Rücklage };
+			new GebäudekontenManager(Global.Database).Update(Rücklage);
 			return bk;
 		}
 
@@ -125,7 +130,9 @@ namespace Tests
 			var b = new Buchung
 			{
 				GebäudeId = Gebäude.Id, EigentümerId = e.Id, BankkontoId = bk?.Id, Buchungsdatum = datum, Erfassungsdatum = datum,
-				Betrag = betrag, Gesamtbetrag = betrag, Buchungstext = "Zahlung", Buchungstyp = Buchungstyp.Einnahme, Einnahmeart = art, IstForderung = forderung
+				Betrag = betrag, Gesamtbetrag = betrag, Buchungstext = "Zahlung", Buchungstyp = Buchungstyp.Einnahme, Einnahmeart = art, IstForderung = forderung,
+				// Rücklagen bucht der Buchungsdialog immer auf das Rücklagenkonto des Gebäudes
+				GebäudekontoId = art == EinnahmeArt.Rücklage ? Rücklage.Id : null
 			};
 			new BuchungenManager(Global.Database).Update(b);
 			return b;
@@ -202,7 +209,22 @@ namespace Tests
 			abr.FrageMessage += (s, e) => { frage ??= e.Message; e.IntResult = antwort; };
 			Assert.Equal(weiter, abr.DoWork());
 			Assert.Contains("4130", frage);
-			Assert.DoesNotContain(abr.Umlagekonten, x => x.Nummer == "4130" && weiter);
+			Assert.Equal(!weiter, abr.Umlagekonten.Exists(x => x.Nummer == "4130"));
+		}
+
+		[Fact]
+		public void Kontrollabrechnung_ZeigtJeEigentümerUndMieterDenAnteilAmKonto()
+		{
+			var g = new AbrechnungGebäude();
+			g.Mieter(g.W1, "Mieter 1", new DateTime(g.Jahr - 1, 1, 1));
+			g.Mieter(g.W2, "Mieter 2", new DateTime(g.Jahr - 1, 1, 1));
+			g.Ausgabe("4000", 1000, new DateTime(g.Jahr, 3, 1));
+			var abr = new BwAbrechnung(Global.Database, g.Optionen(ReportType.Gesamtabrechnung), ReportType.Gesamtabrechnung);
+			Assert.True(abr.DoWork());
+			var data = new Lib.Reports.Gesamtabrechnung.GesamtabrechnungTask().GetData(g.Druckoptionen(ReportType.Gesamtabrechnung), abr);
+			var zeilen = data.SelectMany(x => x.Slave).Where(x => x.Umlagekonto?.Nummer == "4000").ToList();
+			Assert.Equal(new[] { 600.0, 400.0 }, zeilen.OrderBy(x => x.Wohnung.Nummer).Select(x => Math.Round(x.Abrechnungsdaten.AntKostSchl1, 2)));
+			Assert.All(zeilen, x => Assert.Equal(1000, x.Abrechnungsdaten.GesKostSchl1, 2));
 		}
 
 		[Fact]
@@ -232,8 +254,8 @@ namespace Tests
 			Assert.True(abr.DoWork());
 			var master = new Lib.Reports.Mieterabrechnung.MieterabrechnungTask().GetData(g.Druckoptionen(ReportType.Mieterabrechnung), abr).Single();
 			// 1000 € * 60/100 m² * 184/365 Tage = 302,47 €; abzüglich 200 € Vorauszahlung
-			Assert.Equal(-102.47, master.Mieter.Nachzahlung, 2);
-			Assert.Equal(102.47, master.Slave.Single(x => x.Bezeichnung1 == "Nachzahlung:").Sum11.Value, 2);
+			Assert.Equal(200 - g.AnteilAbJuli, master.Mieter.Nachzahlung, 2);
+			Assert.Equal(g.AnteilAbJuli - 200, master.Slave.Single(x => x.Bezeichnung1 == "Nachzahlung:").Sum11.Value, 2);
 		}
 
 		[Fact]
@@ -250,10 +272,7 @@ namespace Tests
 			Assert.Equal(600, data[0].Slave.Single(x => x.Data?.Bezeichnung?.Contains("Grundsteuer") == true).Data.SummeVerteilt, 2);
 		}
 	}
-}
 
-namespace Tests
-{
 	public class AbrechnungHeizkostenTests
 	{
 		[Fact]
@@ -285,10 +304,7 @@ namespace Tests
 			Assert.Equal(700 * 0.25 + 300 * 0.4, data[1].Eigentümer.Original.AnteilGesamtAusgaben, 2);
 		}
 	}
-}
 
-namespace Tests
-{
 	public class AbrechnungWarmwasserTests
 	{
 		[Fact]
@@ -333,12 +349,30 @@ namespace Tests
 			Assert.Equal(160, data[1].Slave.Single().HndAbrechnung.Ergebnis1.Value, 2);
 		}
 	}
-}
 
-namespace Tests
-{
 	public class AbrechnungRücklagenTests
 	{
+		[Fact]
+		public void Einzelabrechnung_EntwickeltErhaltungsrücklageJeEigentümerNachMiteigentumsanteil()
+		{
+			var g = new AbrechnungGebäude();
+			var bk = g.Rücklagekonto();
+			g.Zahlung(g.E1, EinnahmeArt.Rücklage, 5000, new DateTime(g.Jahr - 1, 6, 1), bk);
+			g.Zahlung(g.E1, EinnahmeArt.Rücklage, 600, new DateTime(g.Jahr, 2, 1), bk);
+			g.Zahlung(g.E2, EinnahmeArt.Rücklage, 400, new DateTime(g.Jahr, 2, 1), bk);
+			g.Ausgabe("4950", 300, new DateTime(g.Jahr, 5, 1), bk: bk);
+			g.Ausgabe("4000", 1000, new DateTime(g.Jahr, 5, 1), bk: g.Girokonto);
+			var abr = new BwAbrechnung(Global.Database, g.Optionen(), ReportType.Einzelabrechnung);
+			Assert.True(abr.DoWork());
+			var data = new Lib.Reports.Einzelabrechnung.EinzelabrechnungTask().GetData(g.Druckoptionen(), abr);
+			var rücklage = data[0].Slave.Where(x => x.Typ == 30).Select(x => x.Rücklage).ToList();
+			// Anfangsbestand 5000 € (60 % = 3000 €), Zuführung 600 €, Entnahme 300 € (60 % = 180 €)
+			var bestand = rücklage.Single(x => x.Bezeichnung.StartsWith("Bestand zum"));
+			Assert.Equal(5700, bestand.Summe1, 2);
+			Assert.Equal(3420, bestand.Summe2, 2);
+			Assert.Equal(600, rücklage.Single(x => x.Bezeichnung == "Zuführung lt. Wirtschaftsplan").Summe2, 2);
+		}
+
 		[Fact]
 		public void Rücklagenübersicht_ZeigtAnfangsbestandEinzahlungenUndEntnahmen()
 		{
@@ -356,14 +390,13 @@ namespace Tests
 			Assert.Equal(300, zeilen.Single(x => x.Bezeichnung == "Instandhaltungsrücklage").Betrag, 2);
 		}
 	}
-}
 
-namespace Tests
-{
 	public class AbrechnungJahresabschlussTests
 	{
-		[Fact]
-		public void Jahresabschluss_BuchtNachzahlungUndSchaltetPeriodeWeiter()
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void Jahresabschluss_BuchtNachzahlungUndSchaltetPeriodeWeiter(bool mitSpeichern)
 		{
 			var g = new AbrechnungGebäude();
 			var m = g.Mieter(g.W1, "Mieter", new DateTime(g.Jahr, 7, 1));
@@ -371,19 +404,19 @@ namespace Tests
 			g.Einnahme(m, EinnahmeArt.Nebenkosten, 200, new DateTime(g.Jahr, 8, 1));
 			var abr = new BwAbrechnung(Global.Database, g.Optionen(ReportType.Jahresabschluss), ReportType.Jahresabschluss);
 			Assert.True(abr.DoWork());
-			new Jahresabschluss(abr).DoWork(true);
+			var jahresabschluss = new Jahresabschluss(abr);
+			jahresabschluss.DoWork(mitSpeichern);
 
-			var saldo = new BuchungenManager(Global.Database).SelectByGebäude(g.Gebäude.Id, true).Single(x => x.MieterId == m.Id && x.Beleg == "SALDO");
-			Assert.Equal(102.47, saldo.Betrag, 2);
-			Assert.Equal(new DateTime(g.Jahr + 1, 1, 1), saldo.Buchungsdatum);
+			var forderung = jahresabschluss.Buchungen.Single(x => x.MieterId == m.Id);
+			Assert.Equal(g.AnteilAbJuli - 200, forderung.Betrag, 2);
+			Assert.Equal(new DateTime(g.Jahr + 1, 1, 1), forderung.Buchungsdatum);
+			var gespeichert = new BuchungenManager(Global.Database).SelectByGebäude(g.Gebäude.Id, true).FindAll(x => x.Beleg == "SALDO");
+			Assert.Equal(mitSpeichern, gespeichert.Exists(x => x.MieterId == m.Id && x.Betrag.Equals(forderung.Betrag)));
 			var gebäude = new GebäudenManager(Global.Database).Select(g.Gebäude.Id);
-			Assert.Equal(new DateTime(g.Jahr + 1, 1, 1), gebäude.AbrechnungsperiodeNebenkosten.Von);
+			Assert.Equal(mitSpeichern ? g.Jahr + 1 : g.Jahr, gebäude.AbrechnungsperiodeNebenkosten.Von.Year);
 		}
 	}
-}
 
-namespace Tests
-{
 	public class AbrechnungWirtschaftsplanTests
 	{
 		/// <summary>Planwerte eingeben und speichern, wie das Wirtschaftsplan-Formular es tut.</summary>
@@ -392,9 +425,8 @@ namespace Tests
 			var vm = new WirtschaftsplanViewModel();
 			vm.Ini();
 			vm.SetGebäudeId(g.Gebäude.Id);
-			vm.Umlagekonten.Single(x => x.Original.Nummer == "4000").Original.WpAktJahr = 1200;
+			vm.Umlagekonten.Single(x => x.Original.Nummer == "4000").Original.WpAktJahr = 1000;
 			vm.Umlagekonten.Single(x => x.Original.Nummer == "4950").Original.WpAktJahr = 600;
-			vm.Rundungstyp = Rundungstyp.NichtRunden;
 			vm.SaveData(true);
 			return vm;
 		}
@@ -407,12 +439,15 @@ namespace Tests
 			vm.NullwerteAusblenden = true;
 			var master = new Lib.Reports.Wirtschaftsplan.WirtschaftsplanTask().GetData(new Lib.Reports.DruckOptionen { GebäudeId = g.Gebäude.Id }, vm.NullwerteAusblenden).Single();
 			Assert.Equal(new[] { "4000", "4950" }, master.Slave.Select(x => x.Nummer));
-			Assert.Equal(1800, master.Slave.Sum(x => x.WpAktJahr), 2);
+			Assert.Equal(1600, master.Slave.Sum(x => x.WpAktJahr), 2);
 			Assert.Equal(new DateTime(g.Jahr + 1, 1, 1), master.Periode.Von);
 		}
 
-		[Fact]
-		public void Einzelwirtschaftsplan_RechnetMonatlichesHausgeldUndRücklageJeEigentümer()
+		[Theory]
+		[InlineData(Rundungstyp.NichtRunden, Rundungszahl.Eins, 50, 33.33)]
+		[InlineData(Rundungstyp.Aufrunden, Rundungszahl.Fünf, 50, 35)]     // 80 € bleibt, 53,33 € werden 55 €
+		[InlineData(Rundungstyp.Abrunden, Rundungszahl.Fünf, 50, 30)]
+		public void Einzelwirtschaftsplan_RechnetMonatlichesHausgeldUndRücklageJeEigentümer(Rundungstyp rundung, Rundungszahl zahl, double hausgeld1, double hausgeld2)
 		{
 			var g = new AbrechnungGebäude();
 			var vm = Planwerte(g);
@@ -420,19 +455,18 @@ namespace Tests
 			Assert.True(abr.DoWork());
 			abr.Save();
 			vm.DruckGesamt = false;
+			vm.Rundungstyp = rundung;
+			vm.Rundungszahl = zahl;
 			var optionen = vm.GetWirtschaftpsplanOptionen();
 			optionen.SortierungUmlagekonten = SortierungUmlagekonten.Nummer;
 			var data = new Lib.Reports.Einzelwirtschaftsplan.EinzelwirtschaftsplanTask().GetData(abr, optionen);
-			// Grundsteuer 1200 € nach Wohnfläche, Rücklage 600 € nach Miteigentumsanteil (60:40), monatlich
-			Assert.Equal(60, data[0].HausgeldGerundet, 2);
-			Assert.Equal(40, data[1].HausgeldGerundet, 2);
+			// Grundsteuer 1000 € nach Wohnfläche, Rücklage 600 € nach Miteigentumsanteil (60:40), monatlich
+			Assert.Equal(hausgeld1, data[0].HausgeldGerundet, 2);
+			Assert.Equal(hausgeld2, data[1].HausgeldGerundet, 2);
 			Assert.Equal(30, data[0].Slave.Single(x => x.Umlagekonto?.Nummer == "4950").ZuZahlen, 2);
 		}
 	}
-}
 
-namespace Tests
-{
 	public class AbrechnungBwaTests
 	{
 		[Fact]
@@ -455,20 +489,17 @@ namespace Tests
 			Assert.Equal(300, zeilen.Single(x => x.KontoBezeichnung == "Hausgeld-/Rücklagen-Vorschüsse").Saldo.Value, 2);
 		}
 	}
-}
 
-namespace Tests
-{
 	public class AbrechnungMieterhöhungTests
 	{
 		/// <summary>Assistent bis zur Seite "Fertig" für Wohnung 1 (500 € Miete seit drei Jahren, 60 m²).</summary>
 		[Theory]
-		[InlineData(Mieterhöhungstyp.Maximal, 0, 0, false, 600)]     // Kappungsgrenze 20 % in drei Jahren
-		[InlineData(Mieterhöhungstyp.Maximal, 9, 0, false, 540)]     // Mietspiegel 9 €/m²
-		[InlineData(Mieterhöhungstyp.Maximal, 0, 0, true, 520)]      // zweite Erhöhung im selben Jahr
-		[InlineData(Mieterhöhungstyp.AufQmPreis, 0, 9.5, false, 570)]
-		[InlineData(Mieterhöhungstyp.UmQmPreis, 0, 0.5, false, 530)]
-		public void Mieterhöhung_BerechnetNeueMieteNachArt(Mieterhöhungstyp art, double meterPreis, double wert, bool vorHalbemJahrErhöht, double erwartet)
+		[InlineData(MieterhöhungsassistentMode.Alle, Mieterhöhungstyp.Maximal, 0, 0, false, 600)]     // Kappungsgrenze 20 % in drei Jahren
+		[InlineData(MieterhöhungsassistentMode.AktuelleWohnung, Mieterhöhungstyp.Maximal, 9, 0, false, 540)]     // Mietspiegel 9 €/m²
+		[InlineData(MieterhöhungsassistentMode.AktuellesGebäude, Mieterhöhungstyp.Maximal, 0, 0, true, 520)]      // zweite Erhöhung im selben Jahr
+		[InlineData(MieterhöhungsassistentMode.Alle, Mieterhöhungstyp.AufQmPreis, 0, 9.5, false, 570)]
+		[InlineData(MieterhöhungsassistentMode.AktuelleWohnung, Mieterhöhungstyp.UmQmPreis, 0, 0.5, false, 530)]
+		public void Mieterhöhung_BerechnetNeueMieteNachArt(MieterhöhungsassistentMode mode, Mieterhöhungstyp art, double meterPreis, double wert, bool vorHalbemJahrErhöht, double erwartet)
 		{
 			var g = new AbrechnungGebäude();
 			g.W1.MeterPreis = meterPreis;
@@ -480,6 +511,7 @@ namespace Tests
 			kosten.Update(new Wohnungskosten { WohnungId = g.W1.Id, Typ = EinnahmeArt.Miete, Betrag = 500, GültigAb = vm.Datum.AddYears(-3).AddMonths(-1) });
 			if (vorHalbemJahrErhöht)
 				kosten.Update(new Wohnungskosten { WohnungId = g.W1.Id, Typ = EinnahmeArt.Miete, Betrag = 520, GültigAb = vm.Datum.AddMonths(-6) });
+			vm.Mode = mode;
 			vm.NextPage();
 			vm.Art = art;
 			vm.MeterAuf = vm.MeterUm = wert;
@@ -502,20 +534,21 @@ namespace Tests
 			vm.NextPage();
 			Assert.Equal(MieterhöhungsassistentPages.Fertig, vm.SelectedTab);
 			Assert.Equal(550, vm.Mieterhöhungen.Single().MieteNeu, 2);
-			vm.Mieterhöhungsschreiben = false;
+			// Das Mieterhöhungsschreiben wie der Dialog: Text abfragen, Schreiben erzeugen, Erfolg melden
+			List<Lib.Reports.Mieterhoehung.Slave> schreiben = null;
+			vm.DoReport += (s, e) => { schreiben = new Lib.Reports.Mieterhoehung.MieterhöhungTask().GetData(vm.GetMieterhöhungen("Begründung")); e.Value = true; };
 			var fertig = false;
 			vm.Fertig += (s, e) => fertig = true;
 			vm.NextPage();
 			Assert.True(fertig);
+			Assert.Equal(550, schreiben.Single().MieteNeu, 2);
+			Assert.Equal(500, schreiben.Single().MieteAlt, 2);
 			var miete = new WohnungskostenManager(Global.Database).SelectByGebäude(g.Gebäude.Id).OrderByDescending(x => x.GültigAb).First();
 			Assert.Equal(550, miete.Betrag, 2);
 			Assert.Equal(vm.Datum, miete.GültigAb);
 		}
 	}
-}
 
-namespace Tests
-{
 	public class AbrechnungVermögensberichtTests
 	{
 		[Fact]
@@ -534,10 +567,7 @@ namespace Tests
 			Assert.Equal(200, zeilen.Single(x => x.Typ == 20 && x.Untertyp == 10).Summe, 2);
 		}
 	}
-}
 
-namespace Tests
-{
 	public class AbrechnungUmlagekontenTests
 	{
 		private static double AnteilEigentümer(AbrechnungGebäude g, Wohnung w, string kontonummer)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using Lib;
 using Lib.Enums;
 using Lib.Helpers;
@@ -45,8 +46,8 @@ namespace Tests
 		{
 			_daten.Anlegen();
 			var text = Drucken("Wohnungsliste", new Lib.Reports.Wohnungsliste.WohnungslisteTask().GetData(new DruckOptionen { GebäudeId = _daten.GebäudeId }));
-			Assert.Contains("EG links", text);
-			Assert.Contains("Müller", text);
+			Assert.Contains("Wohnung.Bezeichnung: EG links", text);
+			Assert.Contains("Mieter.Nachname: Müller", text);
 		}
 
 		[Fact]
@@ -54,8 +55,8 @@ namespace Tests
 		{
 			_daten.Anlegen();
 			var text = Drucken("OP-Liste", new Lib.Reports.OpListe.OpListeTask().GetData(_daten.GebäudeId, true));
-			Assert.Contains("Müller", text);
-			Assert.Contains("450", text);
+			Assert.Contains("Personbezeichnung: Müller, Hans", text);
+			Assert.Contains("Betrag: 450", text);
 		}
 
 		[Fact]
@@ -64,7 +65,46 @@ namespace Tests
 			_daten.Anlegen();
 			var text = Drucken("Kontoauszug", new Lib.Reports.Kontoauszug.KontoauszugTask().GetData(_daten.BankkontoId, DateTime.Today.AddDays(-10), DateTime.Today));
 			Assert.Contains("MieterName: Hans Müller", text);
-			Assert.Contains("Miete", text);
+			Assert.Contains("Buchung.Buchungstext: Miete", text);
+		}
+
+		[Theory]
+		[InlineData(true, 1)]
+		[InlineData(false, 2)]
+		public void OpListeNurFälligeLässtKünftigeFälligkeitenWeg(bool nurFällige, int anzahl)
+		{
+			_daten.Anlegen();
+			new OffenepostenManager(Global.Database).UpdateTrans(new OffenePosten
+			{
+				GebäudeId = _daten.GebäudeId, MieterId = _daten.MieterId, Betrag = 80, Monat = DateTime.Today.ToString("yyyy-MM"), Einnahmeart = EinnahmeArt.Nebenkosten,
+				FälligAm = DateTime.Today.AddDays(1), Mahndatum = DateTime.Today, LastMahndatum = DateTime.Today
+			});
+			Assert.Equal(anzahl, new Lib.Reports.OpListe.OpListeTask().GetData(_daten.GebäudeId, nurFällige)[0].Slave.Count);
+		}
+
+		[Fact]
+		public void KontoauszugBeginntMitDemSaldoVorDemZeitraum()
+		{
+			_daten.Anlegen();
+			new BuchungenManager(Global.Database).UpdateTrans(new Buchung
+			{
+				GebäudeId = _daten.GebäudeId, MieterId = _daten.MieterId, BankkontoId = _daten.BankkontoId, Betrag = 100, Buchungstext = "Vormonat",
+				Buchungsdatum = DateTime.Today.AddDays(-40), Erfassungsdatum = DateTime.Today.AddDays(-40), Buchungstyp = Buchungstyp.Einnahme, Einnahmeart = EinnahmeArt.Miete
+			});
+			var master = new Lib.Reports.Kontoauszug.KontoauszugTask().GetData(_daten.BankkontoId, DateTime.Today.AddDays(-10), DateTime.Today).Single();
+			Assert.Equal(100, master.Startsaldo);
+			Assert.Equal("Miete", master.Slave.Single().Buchung.Buchungstext);
+		}
+
+		[Fact]
+		public void DruckOhneLayoutOderOhneDatenWirdAbgelehnt()
+		{
+			TestDatenbank.Öffnen();
+			var leer = new Lib.Reports.Adressen.AdressenTask().GetData(4711)[0].Slave;
+			var ex = Assert.Throws<ApplicationException>(() => Drucken("Kontaktliste", leer));
+			Assert.Equal("Für den angeforderten Report gibt es keine Datensätze", ex.Message);
+			ex = Assert.Throws<ApplicationException>(() => new ListLabelHelper().ProcessReport(IntPtr.Zero, "Gibtsnicht.lst", false, leer, false, "Slave"));
+			Assert.StartsWith("Unbekannte Reportdatei", ex.Message);
 		}
 	}
 

@@ -45,8 +45,10 @@ namespace Tests
 
 			new AdressenManager(Global.Database).UpdateTrans(new Adresse { Nachname = "Danach" });
 
-			// DlgUnzip: Datenbank wiederherstellen, Fragen mit Ja beantwortet
-			var zurück = new DlgUnzipViewModel(new BackupHelper(null));
+			// DlgUnzip: Archiv derselben Version, Datenbank wiederherstellen, Fragen mit Ja beantwortet
+			var helper = new BackupHelper(null);
+			Assert.True(helper.IsRestoreAllowed(new UnzipWrapper(archiv, ordner).Description));
+			var zurück = new DlgUnzipViewModel(helper);
 			zurück.FrageMessage += (s, e) => e.Result = MessageboxResult.Yes;
 			zurück.BackupPath = archiv;
 			Assert.True(zurück.DatenbankEnabled);
@@ -57,6 +59,16 @@ namespace Tests
 			var namen = new AdressenManager(Global.Database).Select().Select(x => x.Nachname).ToList();
 			Assert.Contains("Gesichert", namen);
 			Assert.DoesNotContain("Danach", namen);
+		}
+
+		[Fact]
+		public void ArchivAusAndererProgrammversionDarfNichtZurückgespieltWerden()
+		{
+			MandantÖffnen();
+			var helper = new BackupHelper(null);
+			Assert.True(helper.IsRestoreAllowed(helper.ArchiveDescription));
+			Assert.False(helper.IsRestoreAllowed("Datensicherung vom 01.01.2020\nArchivversion: 20.01.01"));
+			Assert.False(helper.IsRestoreAllowed("Datensicherung ohne Version"));
 		}
 	}
 }

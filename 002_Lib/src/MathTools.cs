@@ -5,13 +5,14 @@ namespace Lib
    public static class MathTools
    {
       /// <summary>
-      /// Rounds down to a multiple of rundungszahl, then adds one step if aufrunden is set. 1234
-      /// with 100 gives 1200, or 1300 when rounding up.
+      /// Rounds down to a multiple of rundungszahl, then adds one step if aufrunden is set and the
+      /// value lies above that multiple. 1234 with 100 gives 1200, or 1300 when rounding up; 1200
+      /// stays 1200 either way.
       /// </summary>
       public static double Round(double value, int rundungszahl, bool aufrunden)
       {
          var tmp = Math.Floor(value / rundungszahl) * rundungszahl;
-         if (aufrunden) tmp += rundungszahl;
+         if (aufrunden && tmp < value) tmp += rundungszahl;
 
          return tmp;
       }

@@ -7,9 +7,10 @@ namespace Lib.Model {
 
         public MandantDb()  =>  _comparer = new NaturalComparer();
 
-        public int Id {
-            get => _id;
-            set { if (value == _id) return; _id = value; OnPropertyChanged(); }
+        // Holds the same value as the base Id, which BaseManager sets after an insert.
+        public new int Id {
+            get => base.Id;
+            set { if (value == base.Id) return; base.Id = value; OnPropertyChanged(); }
         }
 
         public string Bezeichnung {
@@ -48,7 +49,6 @@ namespace Lib.Model {
 
 
         #region Write-back Fields
-        private int _id;
         private string _bezeichnung;
         private string _pfad;
         private readonly NaturalComparer _comparer;
