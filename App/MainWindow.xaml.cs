@@ -50,7 +50,7 @@ namespace Start
 				("SepaMandate", "SEPA-Mandate", () => Öffne("SEPA-Mandate", () => { var c = new CtrlSepaMandate(); c.SetMenü(Tab("SEPA-Mandate", c.Menü_Click, "Edit", "Delete", "Schließen")); c.CloseClick += Schließen; return c; })),
 				("Dokumente", "Dokumente", () => Öffne("Dokumente", () => { var c = new CtrlDokumente(); c.SetMenü(Tab("Dokumente", c.Menü_Click, "NewDokument", "OpenDokument", "Delete", "Schließen")); c.CloseClick += Schließen; return c; })),
 				("Vorgänge", "Vorgänge", () => Öffne("Vorgänge", () => { var c = new CtrlVorgänge(); c.SetMenü(Tab("Vorgänge", c.Menü_Click, "Edit", "Delete", "Schließen")); c.CloseClick += Schließen; return c; })),
-				("Terminplaner", "Terminplaner", () => Öffne("Terminplaner", Terminplaner)),
+				("Terminplaner", "Terminplaner", () => { if (Lib.Helpers.TerminplanerHelper.TerminplanerErlaubt()) Öffne("Terminplaner", Terminplaner); else DlgPlusOnly.ShowMe(this, "Terminplaner"); }),
 				("Startseite", "Startseite", Startmaske),
 				("AdresseSuchen", "Adresse suchen", AdresseSuchen),
 				("Schließen", "Schließen", () => { if (Bereich.SelectedContent is IEditableData d) d.Close(); else Schließen(Bereich.SelectedContent, EventArgs.Empty); })));
@@ -227,6 +227,7 @@ namespace Start
 			switch (Global.Konfig.Startmaske)
 			{
 				case Startmasken.Dashboard:
+				case Startmasken.Terminplaner when !Lib.Helpers.TerminplanerHelper.TerminplanerErlaubt():
 					Öffne("Dashboard", () => new CtrlDashboard());
 					break;
 				case Startmasken.Terminplaner:

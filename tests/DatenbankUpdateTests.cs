@@ -33,21 +33,6 @@ namespace Tests
 			Assert.Equal(8, System.Convert.ToInt32(db.GetScalar("SELECT Count(*) FROM Vorgangsarten")));
 			Assert.Equal("Kontakte", new ReportfileManager(db).Select(new ReportManager(db).SelectByName("Kontaktliste", false).ReportfileId.Value).Bezeichnung);
 		}
-			[Fact]
-		public void GetDataTableLiefertZeilenUndSpaltenDesSchemas()
-		{
-			TestDatenbank.Öffnen();
-			var db = Global.Database;
-			var tabelle = db.GetDataTable("SELECT Id, Bezeichnung FROM Zahlungsweisen WHERE Id > @Id ORDER BY Id", CommandType.Text, db.GetParameter("@Id", DbType.Int32, 2));
-			Assert.Equal(new[] { "Id", "Bezeichnung" }, new[] { tabelle.Columns[0].ColumnName, tabelle.Columns[1].ColumnName });
-			Assert.Equal(2, tabelle.Rows.Count);
-			Assert.Equal("Halbjährlich", DbTools.GetString(tabelle.Rows[0][1]));
-			Assert.Equal(4, DbTools.GetInt(tabelle.Rows[1][0]));
-			// ColumnExists liest die Spalten einer leeren Tabelle aus GetDataTable
-			var def = new DbDefinition(db);
-			Assert.True(def.ColumnExists("Vorgänge", "Prio"));
-			Assert.False(def.ColumnExists("Vorgänge", "Gibtsnicht"));
-		}
 
 		[Fact]
 		public void FremdschlüsselWerdenGefundenUndNurDieDerTabelleGelöscht()

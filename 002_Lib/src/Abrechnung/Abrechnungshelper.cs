@@ -80,7 +80,7 @@ namespace Lib.Abrechnung
         /// </summary>
         public static void MieterBuchungenSummieren(List<Mieter> mieters, List<Mwst> perioden, AbrechnungsperiodeType abrType)
         {
-            // Only VAT rows of type Buchungsperiode define the periods. Each one yields one period
+            // Only VAT rows of the full rate (Voll) define the periods. Each one yields one period
             // entry per tenant, even when it has no bookings.
             var mwstPerioden = perioden.FindAll(x => x?.MwstTypId == (int)MwstTypen.Voll);
             foreach (var mieter in mieters.Where(x => x != null))
