@@ -10,6 +10,16 @@ namespace Tests
 	public class DatenbankUpdateTests
 	{
 		[Fact]
+		public void LeereDatenbankBrauchtKeinUpdateUndErhältDieProgrammversion()
+		{
+			TestDatenbank.Öffnen();
+			var tabelle = Global.Database.GetDataTable("SELECT Versionsnummer, ProgVersion FROM System", CommandType.Text);
+			Assert.Equal(1, tabelle.Rows.Count);
+			Assert.Equal("2025.00.0013", DbTools.GetString(tabelle.Rows[0]["Versionsnummer"]));
+			Assert.EndsWith(" Version " + Settings.VersionNumber, DbTools.GetString(tabelle.Rows[0]["ProgVersion"]));
+		}
+
+		[Fact]
 		public void ZurückgesetzteDatenbankWirdVonDenUpdaternHochgezogen()
 		{
 			var pfad = TestDatenbank.Öffnen();
