@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Lib;
 using Lib.DB;
@@ -16,24 +15,9 @@ namespace Tests
 	/// </summary>
 	public class AppStartTests
 	{
-		/// <summary>Writes the program's registry key as the installer does, by running SetupAktionen.</summary>
-		private static void Setup()
-		{
-			var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SetupAktionen.exe");
-			var mono = Type.GetType("Mono.Runtime") != null;
-			var psi = new ProcessStartInfo(mono ? "mono" : exe, mono ? "\"" + exe + "\"" : "")
-			{
-				UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true
-			};
-			using var p = Process.Start(psi);
-			p.StandardOutput.ReadToEnd();
-			p.WaitForExit();
-		}
-
 		[Fact]
 		public void StartÖffnetDieDatenbankHinterDemHauptfensterInDerErwartetenVersion()
 		{
-			Setup();
 			Global.ResetSettings();
 			var hauptfenster = new object();
 			var gewechselt = 0;

@@ -1,6 +1,4 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using Microsoft.Win32;
 using Xunit;
 
@@ -12,16 +10,8 @@ namespace Tests
 
 		private static string Run()
 		{
-			var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SetupAktionen.exe");
-			var psi = new ProcessStartInfo(Type.GetType("Mono.Runtime") != null ? "mono" : exe,
-				Type.GetType("Mono.Runtime") != null ? "\"" + exe + "\"" : "")
-			{
-				UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true
-			};
-			using var p = Process.Start(psi);
-			var output = p.StandardOutput.ReadToEnd();
-			p.WaitForExit();
-			Assert.Equal(0, p.ExitCode);
+			var output = Installation.SetupAktionen(out var exitCode);
+			Assert.Equal(0, exitCode);
 			return output;
 		}
 
