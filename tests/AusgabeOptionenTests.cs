@@ -5,6 +5,7 @@ using System.Linq;
 using Lib;
 using Lib.Config;
 using Lib.Enums;
+using Lib.Helpers;
 using Lib.Manager;
 using Lib.Model;
 using Lib.Parameters;
@@ -43,6 +44,22 @@ namespace Tests
 				k.Startmaske = alt.Startmaske;
 				k.MieterabrechnungZahlungsziel = alt.MieterabrechnungZahlungsziel;
 			}
+		}
+
+		[Fact]
+		public void UmfrageDatumWirdBeimErstenStartGespeichertUndWirdFällig()
+		{
+			var pfad = Path.Combine(Path.GetTempPath(), "hv-tests", Guid.NewGuid().ToString("N"), "Config.xml");
+			Directory.CreateDirectory(Path.GetDirectoryName(pfad));
+			// MainWindow.Starten beim ersten Start: noch nicht fällig, das erste Datum steht danach in Config.xml
+			var k = new ConfigManager(pfad);
+			Assert.False(k.UmfrageAnzeigen && k.UmfrageDatum <= DateTime.Today);
+			Assert.Equal(UmfrageHelper.GetErstesDatum(), new ConfigHelper(pfad).GetValue(nameof(k.UmfrageDatum), DateTime.MinValue));
+
+			// ein gespeichertes Datum, das vorbei ist, macht die Umfrage beim nächsten Start fällig
+			k.UmfrageDatum = DateTime.Today.AddDays(-1);
+			k = new ConfigManager(pfad);
+			Assert.True(k.UmfrageAnzeigen && k.UmfrageDatum <= DateTime.Today);
 		}
 
 		/// <summary>

@@ -60,7 +60,13 @@ namespace Lib.Config
 
 		public DateTime UmfrageDatum
 		{
-			get => _helper.GetValue(nameof(UmfrageDatum), UmfrageHelper.GetErstesDatum());
+			get
+			{
+				// The first date is fixed at the first read and kept like the dates that DlgUmfrage stores.
+				if (_helper.GetValue(nameof(UmfrageDatum), (string) null) == null)
+					UmfrageDatum = UmfrageHelper.GetErstesDatum();
+				return _helper.GetValue(nameof(UmfrageDatum), UmfrageHelper.GetErstesDatum());
+			}
 			set => Set(nameof(UmfrageDatum), value.ToString(CultureInfo.CurrentCulture));
 		}
 

@@ -63,7 +63,7 @@ namespace Lib.ViewModels.dlgWichtigeInformationen
                                  };
                     // The calendar entry is stored only on the first read of an entry that asks
                     // for one.
-                    new TermineManager(_database).Update(termin);
+                    new TermineManager(Global.Database).Update(termin);
                 }
 
                 // Set last, so the flag changes only after both database updates returned without
