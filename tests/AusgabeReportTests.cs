@@ -97,6 +97,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void EinnahmenjournalHältNurDieZahlungen()
+		{
+			_daten.Anlegen();
+			foreach (var (betrag, art) in new[] { (720.0, EinnahmeArt.Miete), (7.5, EinnahmeArt.Mahngebühr) })
+				new BuchungenManager(Global.Database).UpdateTrans(new Buchung
+				{
+					GebäudeId = _daten.GebäudeId, MieterId = _daten.MieterId, Betrag = betrag, Buchungstext = "Forderung", IstForderung = true,
+					Buchungsdatum = DateTime.Today.AddDays(-2), Erfassungsdatum = DateTime.Today.AddDays(-2), Buchungstyp = Buchungstyp.Einnahme, Einnahmeart = art
+				});
+			var optionen = new Lib.Reports.Einnahmenjournal.EinnahmenjournalOptionen { GebäudeId = _daten.GebäudeId, Von = DateTime.Today.AddDays(-10), Bis = DateTime.Today, NachBuchungsdatum = true };
+			Assert.Equal(450, new Lib.Reports.Einnahmenjournal.EinnahmenjournalTask().GetData(optionen).Single().Slave.Single().Buchung.Betrag);
+		}
+
+		[Fact]
 		public void DruckOhneLayoutOderOhneDatenWirdAbgelehnt()
 		{
 			TestDatenbank.Öffnen();

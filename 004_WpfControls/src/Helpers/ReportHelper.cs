@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
@@ -46,7 +47,10 @@ namespace WpfControls.Helpers
             {
                 if (report.UseWord)
                 {
-                    WordHelper.ProcessReport(report.GetCompleteFilename(Global.ApplicationPath, report.FileName ?? ""), designMode, data);
+                    // Word merges one row per letter, so it gets the address rows themselves, as
+                    // SerienbriefeHelper hands them; only text templates use Word.
+                    var zeilen = data.Cast<Lib.Reports.Textvorlagen.Master>().SelectMany(x => x.Slave).ToList();
+                    WordHelper.ProcessReport(report.GetCompleteFilename(Global.ApplicationPath, report.FileName ?? ""), designMode, zeilen);
                     return;
                 }
 
@@ -202,9 +206,22 @@ namespace WpfControls.Helpers
             Drucken(owner, report, false, slaves);
         }
 
+        /// <summary>
+        /// The layout is designed with the sample data; to print, the user picks the addresses.
+        /// A cancelled choice prints nothing.
+        /// </summary>
         public static void ProcessTextvorlage([NotNull] Window owner, [NotNull] Report report, bool designMode)
         {
-            Drucken(owner, report, designMode, Lib.Reports.Textvorlagen.TextvorlagenTask.GetTestData());
+            if (designMode)
+            {
+                Drucken(owner, report, true, Lib.Reports.Textvorlagen.TextvorlagenTask.GetTestData());
+                return;
+            }
+            var adressen = Forms.Serienbriefe.DlgAdressenAuswahl.GetSelektierteAdressen(owner);
+            if (adressen != null)
+            {
+                Drucken(owner, report, false, new Lib.Reports.Textvorlagen.TextvorlagenTask().GetData(adressen));
+            }
         }
 
         public static void KautionDoWork([NotNull] Window owner, [NotNull] Report report, bool designMode)

@@ -79,7 +79,7 @@ namespace Lib.Reports.Einnahmenjournal
             SystemdataManager systemdataManager = new SystemdataManager(db);
             Systemdata systemdata = systemdataManager.SelectById();
 
-            var list = buchungManager.SelectByGebäude(gebäudeId, optionen.Periode, nichtStorniert: true, nachBuchungsdatum: optionen.NachBuchungsdatum);
+            var list = buchungManager.SelectByGebäude(gebäudeId, optionen.Periode, nichtStorniert: true, nachBuchungsdatum: optionen.NachBuchungsdatum).FindAll(x => x.IstZahlung);
             var mieters = mieterManager.SelectByGebäude(gebäudeId);
             mieterManager.KomplettiereAdressen(mieters);
             var eigentümers = eigentümerManager.SelectByGebäude(gebäudeId);
