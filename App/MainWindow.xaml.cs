@@ -42,6 +42,7 @@ namespace Start
 		public MainWindow()
 		{
 			InitializeComponent();
+			if (Global.Konfig.FensterSpeichern) FensterpositionLaden();
 			Menü.SetRibbon(Gruppe("Start",
 				("ShowAdressen", "Adressen", () => Öffne("Adressen", () => { var c = new CtrlAdressen(); c.SetMenü(Tab("Adressen", c.Menü_Click, "Edit", "Delete", "AdressenImportieren", "Schließen")); c.CloseClick += Schließen; return c; })),
 				("ShowGebäude", "Gebäude", () => Öffne("Gebäude", () => { var c = new CtrlGebäuden(); c.SetMenü(Tab("Gebäude", c.Menü_Click, "Edit", "Delete", "NewMieter", "NewEigentümer", "GebäudenAktivieren", "Schließen")); c.CloseClick += Schließen; return c; })),
@@ -90,6 +91,9 @@ namespace Start
 				("Reportsverwaltung", "Reports", () => Öffne("Reports", () => { var c = new CtrlReportsverwaltung(); c.CloseClick += Schließen; return c; })),
 				("AdressenNachOutlook", "Adressen nach Outlook", () => DlgSerienbriefe.AdressenNachOutliookExportieren(this)),
 				("OutlookImport", "Outlook-Import", () => DlgOutlookImport.ShowMe(this)),
+				("DatenschutzEinwilligung", "Datenschutz: Einwilligung", () => DlgAdressenAuswahl.ShowMe(this, AdressenauswahlTyp.Einwilligung)),
+				("DatenschutzVerschwiegenheit", "Datenschutz: Verschwiegenheit", () => DlgAdressenAuswahl.ShowMe(this, AdressenauswahlTyp.Verschwiegenheit)),
+				("DatenschutzAuskunft", "Datenschutz: Auskunft", () => DlgAdressenAuswahl.ShowMe(this, AdressenauswahlTyp.Auskunft)),
 				("DatenschutzLöschen", "Datenschutz: Löschen", () => DlgDatenschutzLöschen.ShowMe(this)),
 				("Avv", "Auftragsverarbeitung", () => DlgAvv.AvvOk(this))));
 			Menü.SetRibbon(Gruppe("Datei",
@@ -104,7 +108,7 @@ namespace Start
 				("Videos", "Videos", () => DlgVideos.ShowMe(this)),
 				("WichtigeInformationen", "Wichtige Informationen", () => DlgWichtigeInformationen.ShowMe(this)),
 				("NeueVersion", "Neue Version", () => DlgQiNewVersionInfo.InfoAnzeigen(this)),
-				("Update", "Update", () => DlgUpdate.ShowDialog(this, new UpdateHelper())),
+				("Update", "Update", Update),
 				("Umfrage", "Umfrage", () => DlgUmfrage.ShowMe(this)),
 				("Remoteunterstützung", "Remoteunterstützung", () => DlgRemoteunterstützung.Weiter(this)),
 				("Lizenz", "Lizenz eingeben", () => { if (DlgLizenzeingabe.Registrieren(this)) TitelSetzen(); }),
@@ -355,6 +359,37 @@ namespace Start
 			{
 				Fehler(ex);
 			}
+			finally
+			{
+				if (!e.Cancel && Global.Konfig.FensterSpeichern) FensterpositionSpeichern();
+			}
+		}
+
+		/// <summary>
+		/// Position und Größe des Fensters aus der Konfiguration; ohne gespeicherte Werte die des Fensters selbst.
+		/// </summary>
+		private void FensterpositionLaden()
+		{
+			var konfig = Global.Konfig;
+			Left = konfig.FensterLinks;
+			Top = konfig.FensterOben;
+			Width = konfig.FensterBreite;
+			Height = konfig.FensterHöhe;
+			WindowState = konfig.FensterMaximiert ? WindowState.Maximized : WindowState.Normal;
+		}
+
+		/// <summary>
+		/// Behält die Position und Größe im normalen Zustand, und ob das Fenster maximiert ist.
+		/// </summary>
+		private void FensterpositionSpeichern()
+		{
+			var konfig = Global.Konfig;
+			var bounds = RestoreBounds;
+			konfig.FensterLinks = bounds.Left;
+			konfig.FensterOben = bounds.Top;
+			konfig.FensterBreite = bounds.Width;
+			konfig.FensterHöhe = bounds.Height;
+			konfig.FensterMaximiert = WindowState == WindowState.Maximized;
 		}
 
 		private void MainWindow_OnClosed(object sender, EventArgs e)
@@ -530,7 +565,7 @@ namespace Start
 			Öffne("Umlagekonto", () =>
 			{
 				var c = new CtrlUmlagekonto();
-				c.Ini(true);
+				c.Ini(false);
 				c.SetMenü(Tab("Umlagekonto", c.Menü_Click, "Speichern", "SpeichernUndSchließen", "NewUmlagekontoGebäude", "NewUmlagekontoGlobal", "NewUmlagekontoStandard", "UmlagekontoAssistent", "Delete", "Schließen"));
 				c.CloseClick += Schließen;
 				return c;
@@ -596,6 +631,26 @@ namespace Start
 		private int? GebäudeWählen()
 		{
 			return Global.GebäudeId ?? DlgGebäudeAuswahl.GetAuswahl(this, Global.Database, ReportType.None)?.GebäudeId;
+		}
+
+		/// <summary>
+		/// Der Update-Dialog, sobald UpdateHelper die Informationen im Hintergrund gelesen hat.
+		/// </summary>
+		private void Update()
+		{
+			var helper = new UpdateHelper();
+			if (helper.InfoReady) DlgUpdate.ShowDialog(this, helper);
+			else helper.Initialized += (s, e) =>
+			{
+				try
+				{
+					DlgUpdate.ShowDialog(this, helper);
+				}
+				catch (Exception ex)
+				{
+					Fehler(ex);
+				}
+			};
 		}
 
 		private void AdresseSuchen()

@@ -40,6 +40,40 @@ namespace Lib.Config
 			set => Set(nameof(FensterSpeichern), value.ToString());
 		}
 
+		/// <summary>
+		/// Position and size of the main window in its normal state, kept while FensterSpeichern is
+		/// set; the defaults are those of the main window itself (position left to Windows).
+		/// </summary>
+		public double FensterLinks
+		{
+			get => _helper.GetValue(nameof(FensterLinks), double.NaN);
+			set => Set(nameof(FensterLinks), value.ToString(CultureInfo.InvariantCulture));
+		}
+
+		public double FensterOben
+		{
+			get => _helper.GetValue(nameof(FensterOben), double.NaN);
+			set => Set(nameof(FensterOben), value.ToString(CultureInfo.InvariantCulture));
+		}
+
+		public double FensterBreite
+		{
+			get => _helper.GetValue(nameof(FensterBreite), 1280d);
+			set => Set(nameof(FensterBreite), value.ToString(CultureInfo.InvariantCulture));
+		}
+
+		public double FensterHöhe
+		{
+			get => _helper.GetValue(nameof(FensterHöhe), 800d);
+			set => Set(nameof(FensterHöhe), value.ToString(CultureInfo.InvariantCulture));
+		}
+
+		public bool FensterMaximiert
+		{
+			get => _helper.GetValue(nameof(FensterMaximiert), true);
+			set => Set(nameof(FensterMaximiert), value.ToString());
+		}
+
 		public Startmasken Startmaske
 		{
 			get => GetEnum(nameof(Startmaske), Startmasken.Dashboard);
