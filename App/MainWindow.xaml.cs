@@ -71,6 +71,10 @@ namespace Start
 				("Hnd", "Haushaltsnahe Dienstleistungen", () => Abrechnen(ReportType.HaushaltsnaheDienstleistungen, Global.GebäudeId)),
 				("Rücklagenübersicht", "Rücklagenübersicht", () => Abrechnen(ReportType.RücklagenÜbersicht, Global.GebäudeId)),
 				("Heizkostenaufstellung", "Heizkostenaufstellung", () => Abrechnen(ReportType.HeizkostenAufstellung, Global.GebäudeId)),
+				("Heizkostenabrechnung", "Heizkostenabrechnung", () => Abrechnen(ReportType.HeizkostenAbrechnung, Global.GebäudeId)),
+				("Vermögensbericht", "Vermögensbericht", () => Abrechnen(ReportType.Vermögensbericht, Global.GebäudeId)),
+				("Abrechnungsinformation", "Abrechnungsinformation", () => Abrechnen(ReportType.Abrechnungsinformation, Global.GebäudeId)),
+				("Jahresabschluss", "Jahresabschluss", () => Abrechnen(ReportType.Jahresabschluss, Global.GebäudeId)),
 				("Abrechnungsperioden", "Abrechnungsperioden", () => { var g = GebäudeWählen(); if (g != null) DlgAbrechnungsperiode.ShowMe(this, g.Value); }),
 				("Zähler", "Zähler", () => ZählerStarten(Global.GebäudeId)),
 				("Kostenumlagen", "Kostenumlagen", () => Zählern(false, Global.GebäudeId)),
@@ -619,8 +623,11 @@ namespace Start
 
 		/// <summary>
 		/// Gebäude (und Wohnungen) wählen, Optionen, dann rechnen und drucken: die BWA, den Ausweis der
-		/// haushaltsnahen Dienstleistungen, die Rücklagenübersicht, die Heizkostenaufstellung, oder die
-		/// Abrechnung mit Personentageliste und Kontrollliste, wenn die Optionen sie verlangen.
+		/// haushaltsnahen Dienstleistungen, die Rücklagenübersicht, die Heizkostenaufstellung, die
+		/// Heizkostenabrechnung im Layout der Warmwasserverteilung des Gebäudes, den Vermögensbericht, die
+		/// Abrechnungsinformation, oder die Abrechnung mit Personentageliste und Kontrollliste, wenn die
+		/// Optionen sie verlangen. Der Jahresabschluss bucht nach Rückfrage die Vorträge und schaltet die
+		/// Abrechnungsperiode weiter.
 		/// </summary>
 		private void Abrechnen(ReportType typ, int? gebäudeId)
 		{
@@ -658,6 +665,53 @@ namespace Start
 				case ReportType.HeizkostenAufstellung:
 					var journal = new HkJournal(Global.Database, optionen);
 					if (Rechnen(journal)) ReportHelper.HeizkostenauflistungDoWork(this, reports.SelectByName("Heizkostenauflistung"), false, druckOptionen, journal);
+					return;
+				case ReportType.HeizkostenAbrechnung:
+					var hk = new HkAbrechnung(Global.Database, optionen);
+					if (!Rechnen(hk)) return;
+					hk.Save();
+					// Das Layout folgt der Warmwasserverteilung, in die Updater2019 die frühere Abrechnungsart des Gebäudes übernommen hat
+					var layout = hk.Gebäude.WwVerteilungTyp switch
+					{
+						WwVerteilungDb.WärmezählerGlobal or WwVerteilungDb.WärmezählerProWohnung => "Heizkostenabrechnung nach Warmwasserwärmemengenzähler",
+						WwVerteilungDb.WarmwasserBrennwertanlage => "Heizkostenabrechnung nach §9 HKV (Brennwertheizkessel)",
+						WwVerteilungDb.WarmwasserFernwärme => "Heizkostenabrechnung nach §9 HKV (Fernwärme ab 2009)",
+						WwVerteilungDb.MeterHeizkessel => "Heizkostenabrechnung nach Quadratmeter",
+						WwVerteilungDb.MeterBrennwertanlage => "Heizkostenabrechnung m² Brennwertheizkessel (ab 2009)",
+						WwVerteilungDb.MeterFernwärme => "Heizkostenabrechnung m² Fernwärme (ab 2009)",
+						_ => "Heizkostenabrechnung nach §9 HKV (ab 2009)"
+					};
+					ReportHelper.HeizabrechnungDoWork(this, reports.SelectByName(layout), false, druckOptionen, hk);
+					return;
+				case ReportType.Vermögensbericht:
+					ReportHelper.ProcessVermögensbericht(this, reports.SelectByName("Vermögensbericht"), false, druckOptionen, new Lib.Reports.Vermögensbericht.VermögenTask().GetData(druckOptionen));
+					return;
+				case ReportType.Abrechnungsinformation:
+					EventHandler<AbrechnungsinfoEventArgs> frage = (s, e) =>
+					{
+						if (e.FrageTyp == FrageTyp.KeineAbrechnungsinfo) DlgAbrechnungsinfos.ShowMe(this, e.GebäudeId, e.Abrechnungsperiode);
+						else if (MessageBoxEx.Show(this, "Es gibt keine Abrechnungsperiode, die am " + e.Datum.AddDays(-1).ToShortDateString() + " endet.\n\nSoll sie jetzt angelegt werden? Bei 'Nein' wird die Abrechnungsinformation ohne Vorperiode gedruckt.",
+							         "Abrechnungsinformation", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes) DlgAbrechnungsperioden.ShowMe(this, e.GebäudeId);
+						else e.DruckenOhnePeriode = true;
+					};
+					List<Lib.Reports.Abrechnungsinfo.Master> infos;
+					Lib.Reports.Abrechnungsinfo.AbrechnungsinfoTask.FrageMessage += frage;
+					try
+					{
+						using (var task = new Lib.Reports.Abrechnungsinfo.AbrechnungsinfoTask()) infos = task.GetData(druckOptionen);
+					}
+					finally
+					{
+						Lib.Reports.Abrechnungsinfo.AbrechnungsinfoTask.FrageMessage -= frage;
+					}
+
+					ReportHelper.ProcessAbrechungsinformation(this, reports.SelectByName("Abrechnungsinformation"), false, druckOptionen, infos);
+					return;
+				case ReportType.Jahresabschluss:
+					var abschluss = new BwAbrechnung(Global.Database, optionen, typ);
+					if (!Rechnen(abschluss)) return;
+					if (MessageBoxEx.Show(this, "Der Jahresabschluss bucht die Salden der Abrechnungsperiode " + abschluss.Periode.Bezeichnung + " als Vorträge und schaltet auf die nächste Abrechnungsperiode weiter.\n\nSoll der Jahresabschluss jetzt gebucht werden?",
+						    "Jahresabschluss", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes) new Jahresabschluss(abschluss).DoWork(true);
 					return;
 			}
 

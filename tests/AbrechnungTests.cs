@@ -568,6 +568,42 @@ namespace Tests
 		}
 	}
 
+	public class AbrechnungAbrechnungsinfoTests
+	{
+		[Fact]
+		public void Abrechnungsinformation_TeiltBrennstoffInKwhNachHeizkostenverteilern()
+		{
+			var g = new AbrechnungGebäude(heizungSelber: true);
+			g.Hkv(g.W1, 300);
+			g.Hkv(g.W2, 100);
+			g.Ausgabe("4500", 1000, new DateTime(g.Jahr, 3, 1), 2000);
+			// Die Fragen beantworten wie das Hauptfenster: Abrechnungsinfo erfassen, ohne Vorperiode drucken
+			EventHandler<Lib.Events.AbrechnungsinfoEventArgs> frage = (s, e) =>
+			{
+				if (e.FrageTyp == FrageTyp.KeineAbrechnungsinfo) new AbrechnungsinfosManager(Global.Database).Update(new Abrechnungsinfo { AbrechnungsperiodeId = e.Abrechnungsperiode.Id, Klimafaktor = 1.1 });
+				else e.DruckenOhnePeriode = true;
+			};
+			List<Lib.Reports.Abrechnungsinfo.Master> data;
+			Lib.Reports.Abrechnungsinfo.AbrechnungsinfoTask.FrageMessage += frage;
+			try
+			{
+				using (var task = new Lib.Reports.Abrechnungsinfo.AbrechnungsinfoTask()) data = task.GetData(g.Druckoptionen(ReportType.Abrechnungsinformation));
+			}
+			finally
+			{
+				Lib.Reports.Abrechnungsinfo.AbrechnungsinfoTask.FrageMessage -= frage;
+			}
+
+			// 2000 l * 10 kWh/l = 20000 kWh, nach dem Heizungsschlüssel des Gebäudes (HKV 300:100) verteilt
+			Assert.Equal(20000, data[0].Data.KwhMenge, 2);
+			Assert.Equal(200, data[0].Data.Heizung.Referenzverbrauch, 2);
+			Assert.Equal(15000, data[0].Verbräuche4.Single(x => x.Type == "Heizung").IhrVerbrauch.Value, 2);
+			Assert.Equal(5000, data[1].Verbräuche4.Single(x => x.Type == "Heizung").IhrVerbrauch.Value, 2);
+			Assert.Equal(75, data[0].Energiemix.Single(x => x.LineType == 3).Anteil, 2);
+			Assert.Equal(1.1, data[0].Verbräuche5[0].Klimafaktor.Value, 2);
+		}
+	}
+
 	public class AbrechnungUmlagekontenTests
 	{
 		private static double AnteilEigentümer(AbrechnungGebäude g, Wohnung w, string kontonummer)

@@ -303,9 +303,19 @@ namespace WpfControls.Helpers
             }
         }
 
+        public static void ProcessAbrechungsinformation([NotNull] Window owner, [NotNull] Report report, bool designMode, [NotNull] DruckOptionen optionen, [NotNull] List<Lib.Reports.Abrechnungsinfo.Master> data)
+        {
+            Drucken(owner, report, designMode, data, optionen.Archivieren);
+        }
+
         public static void ProcessVermögensbericht([NotNull] Window owner, [NotNull] Report report, bool designMode)
         {
             Drucken(owner, report, designMode, new Lib.Reports.Vermögensbericht.VermögenTask().GetTestData());
+        }
+
+        public static void ProcessVermögensbericht([NotNull] Window owner, [NotNull] Report report, bool designMode, [NotNull] DruckOptionen optionen, [NotNull] List<Lib.Reports.Vermögensbericht.Master> data)
+        {
+            Drucken(owner, report, designMode, data, optionen.Archivieren);
         }
 
         public static void ProcessBeschlussSammlung([NotNull] Window owner, [NotNull] Report report, bool designMode, List<Beschluss> beschlusse = null)
