@@ -488,6 +488,21 @@ namespace Tests
 			Assert.Equal(100, zeilen.Single(x => x.KontoBezeichnung == "NK- und HK-Vorschüsse").Saldo.Value, 2);
 			Assert.Equal(300, zeilen.Single(x => x.KontoBezeichnung == "Hausgeld-/Rücklagen-Vorschüsse").Saldo.Value, 2);
 		}
+
+		[Fact]
+		public void Bwa_NimmtHeizanlageNachErfassungsdatum()
+		{
+			var g = new AbrechnungGebäude(heizungSelber: true);
+			// im Jahr erfasst, auf den Dezember des Vorjahres gebucht
+			new BuchungenManager(Global.Database).Update(new Buchung
+			{
+				GebäudeId = g.Gebäude.Id, UmlagekontoId = g.Konto("4510").Id, Buchungsdatum = new DateTime(g.Jahr - 1, 12, 20), Erfassungsdatum = new DateTime(g.Jahr, 1, 10),
+				Betrag = 100, Gesamtbetrag = 100, Buchungstext = "Test", Buchungstyp = Buchungstyp.Ausgabe
+			});
+			var abr = new BwAuswertung(Global.Database, g.Optionen(ReportType.BetriebswirtschaftlicheAuswertung));
+			Assert.True(abr.DoWork());
+			Assert.Equal(100, abr.Umlagekonten.Single(x => x.IstHeizkosten).SaldoAktJahr, 2);
+		}
 	}
 
 	public class AbrechnungMieterhöhungTests

@@ -360,19 +360,19 @@ namespace Lib.Abrechnung
                 // same unscaled originals. The target account's own bookings are added unscaled.
                 var sourceBuchungenHk = GetBuchungenMitFaktor(heizKonten, kFaktor);
                 sourceBuchungenHk.AddRange(hkUmlagekonto.Buchungen);
-                BeständeVerteilen(hkUmlagekonto, sourceBuchungenHk);
+                BeständeVerteilen(hkUmlagekonto, sourceBuchungenHk, istErfassungsdatumRelevant);
 
                 var sourceBuchungenWw = GetBuchungenMitFaktor(heizKonten, WwFaktor);
                 sourceBuchungenWw.AddRange(wwUmlagekonto.Buchungen);
-                BeständeVerteilen(wwUmlagekonto, sourceBuchungenWw);
+                BeständeVerteilen(wwUmlagekonto, sourceBuchungenWw, istErfassungsdatumRelevant);
             }
             Logger.IndentLevel--;
             Logger.Log("BaseAbrechnungVerbrauch.HeizanlagekontenAufHkWwVerteilen()-finisch");
         }
 
-        private void BeständeVerteilen(Umlagekonto umlagekonto, List<Buchung> buchungen)
+        private void BeständeVerteilen(Umlagekonto umlagekonto, List<Buchung> buchungen, bool istErfassungsdatumRelevant)
         {
-            var bestände = GetBeständeJeMwstPeriode(buchungen, false);
+            var bestände = GetBeständeJeMwstPeriode(buchungen, istErfassungsdatumRelevant);
             umlagekonto.Lagerhelper1.AddBestände(bestände, umlagekonto.Umlageanteil1);
             umlagekonto.Lagerhelper2.AddBestände(bestände, umlagekonto.Umlageanteil2);
         }
