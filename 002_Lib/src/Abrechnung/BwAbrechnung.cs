@@ -185,7 +185,7 @@ namespace Lib.Abrechnung
 		{
 			var result = new InfoabrechnungDaten();
 			var bs = Umlagekonten.Find(x => x.IstBrennstoffkosten);
-			result.Brennstoff = bs.Brennstoff;
+			if (bs != null) { result.Brennstoff = bs.Brennstoff; }
 			result.Heizwert = Gebäude.Heizwert;
 			result.GesamtMenge = BrennstoffHelper.Data.VerbrauchMenge;
 			// The total kWh is the fuel quantity times the heating value. For example, 2000 × 10 =
@@ -444,7 +444,7 @@ namespace Lib.Abrechnung
 				ExamineHeizkontenVorhanden();
 				ExamineUnterkonten();
 			}
-			return true;
+			return result;
 		}
 
 		private void VerträgeSindOk()
