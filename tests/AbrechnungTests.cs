@@ -290,6 +290,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Heizkostenauflistung_ListetDieAusgabenDerHeizanlage()
+		{
+			var g = new AbrechnungGebäude(heizungSelber: true);
+			g.Ausgabe("4500", 1000, new DateTime(g.Jahr, 3, 1), 2000);
+			g.Ausgabe("4510", 100, new DateTime(g.Jahr, 5, 1));
+			var journal = new HkJournal(Global.Database, g.Optionen(ReportType.HeizkostenAufstellung));
+			Assert.True(journal.DoWork());
+			Assert.Equal(new[] { 1000.0, 100.0 }, journal.Data.OrderByDescending(x => x.Kosten).Select(x => x.Kosten));
+		}
+
+		[Fact]
 		public void Einzelabrechnung_VerteiltHeizkostenNachVerbrauchUndBeheizterFläche()
 		{
 			var g = new AbrechnungGebäude(heizungSelber: true);

@@ -93,7 +93,7 @@ namespace Lib.Abrechnung
 		}
 
 		/// <summary>
-		/// The balance is replaced, not added to: it counts only income bookings that are payments,
+		/// The balance is replaced, not added to: it counts only expense bookings that are payments,
 		/// so an account without such bookings gets 0.
 		/// </summary>
 		private void BuchungenSummieren(List<Umlagekonto> umlagekonten)
@@ -102,7 +102,7 @@ namespace Lib.Abrechnung
 
 			foreach (Umlagekonto uk in konten)
 			{
-				uk.SaldoAktJahr = uk.Buchungen.FindAll(x => x != null && x.Buchungstyp == BuBuchungstyp.Einnahme && x.IstZahlung).Sum(x => x.Betrag);
+				uk.SaldoAktJahr = uk.Buchungen.FindAll(x => x != null && x.Buchungstyp == BuBuchungstyp.Ausgabe && x.IstZahlung).Sum(x => x.Betrag);
 			}
 		}
 	}
