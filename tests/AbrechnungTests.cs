@@ -628,6 +628,38 @@ namespace Tests
 			Assert.Equal(75, data[0].Energiemix.Single(x => x.LineType == 3).Anteil, 2);
 			Assert.Equal(1.1, data[0].Verbräuche5[0].Klimafaktor.Value, 2);
 		}
+
+		[Fact]
+		public void Abrechnungsinformation_TeiltNachBeheizterFlächeMitGradtagen()
+		{
+			var g = new AbrechnungGebäude(heizungSelber: true);
+			// Heizungsschlüssel des Gebäudes: beheizte Fläche (60:40), auf Heizkonten nach Gradtagen
+			g.Gebäude.UmlagekeyId = 5;
+			g.Gebäude.EditState = EditState.Modified;
+			new GebäudenManager(Global.Database).Update(g.Gebäude);
+			g.Hkv(g.W1, 300);
+			g.Hkv(g.W2, 100);
+			g.Ausgabe("4500", 1000, new DateTime(g.Jahr, 3, 1), 2000);
+			EventHandler<Lib.Events.AbrechnungsinfoEventArgs> frage = (s, e) =>
+			{
+				if (e.FrageTyp == FrageTyp.KeineAbrechnungsinfo) new AbrechnungsinfosManager(Global.Database).Update(new Abrechnungsinfo { AbrechnungsperiodeId = e.Abrechnungsperiode.Id, Klimafaktor = 1 });
+				else e.DruckenOhnePeriode = true;
+			};
+			List<Lib.Reports.Abrechnungsinfo.Master> data;
+			Lib.Reports.Abrechnungsinfo.AbrechnungsinfoTask.FrageMessage += frage;
+			try
+			{
+				using (var task = new Lib.Reports.Abrechnungsinfo.AbrechnungsinfoTask()) data = task.GetData(g.Druckoptionen(ReportType.Abrechnungsinformation));
+			}
+			finally
+			{
+				Lib.Reports.Abrechnungsinfo.AbrechnungsinfoTask.FrageMessage -= frage;
+			}
+
+			// 20000 kWh über das ganze Jahr: 60 % und 40 %
+			Assert.Equal(12000, data[0].Verbräuche4.Single(x => x.Type == "Heizung").IhrVerbrauch.Value, 2);
+			Assert.Equal(8000, data[1].Verbräuche4.Single(x => x.Type == "Heizung").IhrVerbrauch.Value, 2);
+		}
 	}
 
 	public class AbrechnungUmlagekontenTests

@@ -366,9 +366,10 @@ public class KostenVerteiler
                 }
             }
         }
-        // This always overwrites the amount set above, so every branch ends up divided by the key
-        // total. The Verbrauch branch gets its amount here.
-        kosten.BetragVerteilt = kosten.BetragZuVerteilen * kosten.Anteile / kosten.AnteileSummeSchlüssel;
+        // Except for degree days read from an apartment figure, this overwrites the amount set
+        // above, so those branches end up divided by the key total. The Verbrauch branch gets its amount here.
+        if (wotyp == WohnungszahlTyp.Kein || verteilungstyp != Verteilungstyp.Gradtage)
+            kosten.BetragVerteilt = kosten.BetragZuVerteilen * kosten.Anteile / kosten.AnteileSummeSchlüssel;
 
         return kosten;
     }
