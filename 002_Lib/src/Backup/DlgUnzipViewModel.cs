@@ -356,9 +356,7 @@ namespace Lib.Backup
         }
 
         /// <summary>
-        /// Entries are combined with nothing here, so they resolve against the process working
-        /// directory, whereas ItemsToUnzip created the side copies under ZielDirectory; the two
-        /// only meet when those directories coincide.
+        /// Entries are combined with ZielDirectory, where ItemsToUnzip created the side copies.
         /// </summary>
         private void RestoreBkups()
         {
@@ -366,14 +364,15 @@ namespace Lib.Backup
             {
                 foreach (var f in UnzipList)
                 {
-                    var file = f + _BackupExtension;
+                    var ziel = Path.Combine(ZielDirectory, f);
+                    var file = ziel + _BackupExtension;
                     if (File.Exists(file))
                     {
-                        if (File.Exists(f))
+                        if (File.Exists(ziel))
                         {
-                            File.Delete(f);
+                            File.Delete(ziel);
                         }
-                        File.Copy(file, f);
+                        File.Copy(file, ziel);
                         File.Delete(file);
                     }
                 }
@@ -386,12 +385,13 @@ namespace Lib.Backup
             {
                 foreach (var f in UnzipList)
                 {
-                    var file = f + _BackupExtension;
+                    var ziel = Path.Combine(ZielDirectory, f);
+                    var file = ziel + _BackupExtension;
                     if (File.Exists(file))
                     {
-                        if (!File.Exists(f))
+                        if (!File.Exists(ziel))
                         {
-                            File.Copy(file, f);
+                            File.Copy(file, ziel);
                         }
                         File.Delete(file);
                     }
