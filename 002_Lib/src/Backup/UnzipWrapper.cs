@@ -263,7 +263,7 @@ namespace Lib.Backup
 
                         if (sicherungTyp == SicherungTyp.Documents || sicherungTyp == SicherungTyp.DatabaseAndDocuments)
                         {
-                            if (backupHelper.IsSystemReport(datname) && File.Exists(datname))
+                            if (backupHelper.IsSystemReport(datname) && File.Exists(Path.Combine(_zielDirectory, datname)))
                             {
                                 unzipErlaubt = backupHelper.IsRestoreAllowed(Description);
                             }
