@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.OleDb;
+using System.Globalization;
 using System.Linq;
 
 namespace Lib.DB;
@@ -128,7 +129,9 @@ public class DbDefinition
         var selectStatement = "Select " + fieldName + " from " + tableName;
         // SchemaOnly returns column metadata without reading rows; the size comes from the first
         // schema row, which is fieldName.
-        var columns = _database.GetCommand(selectStatement).ExecuteReader(CommandBehavior.SchemaOnly).GetSchemaTable();
+        using var command = _database.GetCommand(selectStatement);
+        using var reader = command.ExecuteReader(CommandBehavior.SchemaOnly);
+        var columns = reader.GetSchemaTable();
         if (columns != null)
         {
             result = Convert.ToInt32(columns.Rows[0]["ColumnSize"]);
@@ -317,7 +320,7 @@ public class DbDefinition
     public void AddColumnDate(string tableName, string columnName, bool notNull = false, DateTime? defaultValue = null)
     {
         // The format yields an Access date literal, e.g. 2024-03-05 becomes #2024/03/05#.
-        var dstr = defaultValue?.ToString("#yyyy/MM/dd#") ?? "";
+        var dstr = defaultValue?.ToString("#yyyy/MM/dd#", CultureInfo.InvariantCulture) ?? "";
         // notNull without a defaultValue produces "NOT NULL DEFAULT " with no value, which the
         // database rejects.
         var defaultDatumStr = notNull ? $"NOT NULL DEFAULT {dstr}" : "NULL";
@@ -414,7 +417,9 @@ public class DbDefinition
             throw new ApplicationException("Kann nicht DbSchemaTable bekommen!");
         }
 
-        foreach (DataRow fkTable in relTable.Rows)
+        foreach (var fkTable in relTable.Rows.Cast<DataRow>()
+                     .GroupBy(r => new { Fk = (string)r["FK_NAME"], Tab = (string)r["FK_TABLE_NAME"] })
+                     .Select(g => g.First()))
         {
             var fkName = (string)fkTable["FK_NAME"];
             var tableName = (string)fkTable["FK_TABLE_NAME"];
@@ -442,7 +447,9 @@ public class DbDefinition
         }
 
 
-        foreach (DataRow fkTable in relTable.Rows)
+        foreach (var fkTable in relTable.Rows.Cast<DataRow>()
+                     .GroupBy(r => new { Fk = (string)r["FK_NAME"], Tab = (string)r["FK_TABLE_NAME"] })
+                     .Select(g => g.First()))
         {
             var fkName = (string)fkTable["FK_NAME"];
             var tname = (string)fkTable["FK_TABLE_NAME"];
