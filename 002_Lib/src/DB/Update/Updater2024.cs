@@ -44,7 +44,10 @@ namespace Lib.DB.Update
                     Update013(def, currentVersion);
                     // This records 0013 so that step 014 is skipped on a rerun once this batch has
                     // committed.
-                    db.Execute("Update System set Versionsnummer = '2024.00.0013'", CommandType.Text);
+                    if (String.Compare(currentVersion, "2024.00.0013", StringComparison.Ordinal) < 0)
+                    {
+                        db.Execute("Update System set Versionsnummer = '2024.00.0013'", CommandType.Text);
+                    }
                     db.Commit();
 
                     // Step 014 gets its own transaction because it commits and reopens the
@@ -52,7 +55,10 @@ namespace Lib.DB.Update
                     // committed.
                     db.BeginTransaction();
                     Update014(def, currentVersion);
-                    db.Execute("Update System set Versionsnummer = '2024.00.0014'", CommandType.Text);
+                    if (String.Compare(currentVersion, "2024.00.0014", StringComparison.Ordinal) < 0)
+                    {
+                        db.Execute("Update System set Versionsnummer = '2024.00.0014'", CommandType.Text);
+                    }
                     db.Commit();
 
                     db.BeginTransaction();
