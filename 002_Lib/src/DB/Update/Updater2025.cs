@@ -13,9 +13,9 @@ namespace Lib.DB.Update
       // brings a database up to, so a database already at or past it is left untouched.
       if (string.Compare(currentVersion, "2025.00.0013", StringComparison.Ordinal) < 0)
       {
-        // Step 001 gets its own transaction and commit, so the version is stored as "2025.00.0001"
-        // before anything else runs. If a later step fails, the rollback undoes only steps 002 to
-        // 013, and the next start skips 001.
+        // Step 001 gets its own transaction and commit, so a lower version is raised to
+        // "2025.00.0001" before anything else runs. If a later step fails, the rollback undoes only
+        // steps 002 to 013, and the next start skips 001.
         db.BeginTransaction();
         try
         {
@@ -24,12 +24,13 @@ namespace Lib.DB.Update
           // written. So after step 001 commits, steps 002 to 013 still compare against the old
           // value and each runs only if that value is below its own number.
           Update001(def, currentVersion);
-          db.Execute("Update System set Versionsnummer = '2025.00.0001'", CommandType.Text);
+          if (string.Compare(currentVersion, "2025.00.0001", StringComparison.Ordinal) < 0)
+            db.Execute("Update System set Versionsnummer = '2025.00.0001'", CommandType.Text);
           db.Commit();
 
           // Steps 002 to 013 share one transaction, and the version is only written when all of
-          // them succeed. After a failure the database stays at "2025.00.0001", and the next run
-          // repeats the whole block.
+          // them succeed. After a failure the database keeps the version it had after step 001,
+          // and the next run repeats the whole block.
           db.BeginTransaction();
           Update002(def, currentVersion);
           Update003(def, currentVersion);
