@@ -300,36 +300,40 @@ namespace Lib.DB.Update._2019
             // tables can be copied, dropped and recreated. The new relations are created before
             // the fill, so every insert is checked against them and parent tables must be filled
             // first. UpdateHelper2019 still needs the StringId and AltId columns, which are only
-            // dropped in the second stage.
-            db.BeginTransaction();
-
-            try
+            // dropped in the second stage. UmlageschlüsselTmp exists only between a committed first
+            // stage and a committed second stage, so a rerun after a failed second stage skips the first.
+            if (!def.TableExists("UmlageschlüsselTmp"))
             {
-                // Remove all relations
-                def.DropAllRelations();
+                db.BeginTransaction();
 
-                //DropAllQueries
-                DropQueries(def);
+                try
+                {
+                    // Remove all relations
+                    def.DropAllRelations();
 
-                // Create Tables
-                CreateTables(def);
+                    //DropAllQueries
+                    DropQueries(def);
 
-                // Add all Relations
-                CreateRelations(def);
+                    // Create Tables
+                    CreateTables(def);
 
-                // Fill tables
-                FillTables(def);
+                    // Add all Relations
+                    CreateRelations(def);
 
-                // Perform all necessary changes and calculations of inherited fields
-                UpdateHelper2019 helper = new UpdateHelper2019(db);
-                helper.DoWork();
+                    // Fill tables
+                    FillTables(def);
 
-                db.Commit();
-            }
-            catch
-            {
-                db.Rollback();
-                throw;
+                    // Perform all necessary changes and calculations of inherited fields
+                    UpdateHelper2019 helper = new UpdateHelper2019(db);
+                    helper.DoWork();
+
+                    db.Commit();
+                }
+                catch
+                {
+                    db.Rollback();
+                    throw;
+                }
             }
 
             // The old tables are dropped only after the data has been copied and committed. A
@@ -2189,7 +2193,7 @@ namespace Lib.DB.Update._2019
                 "'9F65322C-23FA-46e0-AD79-F6668F3C7129'," +
                 "'47ddf7f8-cb85-4f82-9bc1-7d6ff3290b53'," +
                 "'2dcf71a7-5711-4e37-9a16-9ff639551c1f'," +
-                "'4a690ee4-5b0a-4c39-8316-e087b69bea44',";
+                "'4a690ee4-5b0a-4c39-8316-e087b69bea44'";
         }
 
         private static void FillWohnungen(DbDefinition def)
