@@ -129,10 +129,10 @@ namespace Lib.DB.Update._2019
 
         private Boolean WmzIstGlobal(String gebäudeId)
         {
-            // The account lookup assumes account 4598 exists for the building; without it this
-            // throws.
+            // The account lookup uses account 4598 of the building; without it no heat meter is
+            // assumed.
             return Umlagekonten
-                .Find(x => x.GebäudeId == gebäudeId && x.Nummer == "4598").BenutzeWaermemengenzähler;
+                .Find(x => x.GebäudeId == gebäudeId && x.Nummer == "4598")?.BenutzeWaermemengenzähler ?? false;
         }
 
         private void FillBrennstoff(String gebäudeId)
