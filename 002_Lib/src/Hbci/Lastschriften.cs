@@ -47,9 +47,8 @@ public class Lastschriften : HbciBase
 
         try
         {
-            // Every mandate update, open-item change and booking of the whole run shares this
-            // transaction. An exception anywhere rolls all of them back, even though orders
-            // already accepted by the bank stay submitted.
+            // The changes of each group or debit are committed once it has been processed and a
+            // new transaction is begun, so an exception rolls back only the unit in progress.
             Database.BeginTransaction();
 
             if (doSammel)
@@ -130,6 +129,9 @@ public class Lastschriften : HbciBase
                 }
             }
 
+            Database.Commit();
+            Database.BeginTransaction();
+
             if (!res)
             {
                 // Only the date of the group is shown, because the individual debits of a batch
@@ -171,6 +173,8 @@ public class Lastschriften : HbciBase
                 // them back through the transaction in DoWork.
                 if (info.SepaMandat == null) throw new NullReferenceException("info.SepaMandat");
                 UpdateMandat(info.SepaMandat, info.Ausführungsdatum);
+                Database.Commit();
+                Database.BeginTransaction();
             }
             else
             {
