@@ -31,8 +31,9 @@ namespace Lib.Hbci
 
       try
       {
-        // One transaction spans every order and its bookings; any exception rolls all bookings
-        // back, but orders already sent to the bank stay sent.
+        // The open-item and invoice changes of each executed transfer are committed right after
+        // it; an exception rolls back only the uncommitted work, and orders already sent to the
+        // bank stay sent. The bookings stay in the Buchungshelper, which the caller saves.
         Database.BeginTransaction();
 
         if (doSammelüberweisungen)
@@ -44,8 +45,8 @@ namespace Lib.Hbci
           erg = await DoEinzelÜberweisungen(infos);
         }
 
-        // A declined order does not throw, so its report entry and any bookings already made for
-        // earlier orders are committed here.
+        // A declined order does not throw, so its report entry and any work not yet committed
+        // are committed here.
         Database.Commit();
       }
       catch
@@ -81,6 +82,8 @@ namespace Lib.Hbci
         if (success)
         {
           ProcessBuchungen(info);
+          Database.Commit();
+          Database.BeginTransaction();
         }
       }
 
@@ -123,6 +126,8 @@ namespace Lib.Hbci
         if (success)
         {
           ProcessBuchungen(info);
+          Database.Commit();
+          Database.BeginTransaction();
         }
         else
         {
