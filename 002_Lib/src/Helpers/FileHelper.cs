@@ -57,7 +57,14 @@ namespace Lib.Helpers
 			//traverse the list, using foreach.
 			foreach (string dir in directoryInDirectory)
 			{
-				DeleteDirectoryNachMuster(dir, dirsToDelete);
+				if (dirsToDelete.Exists(x => x == Path.GetFileName(dir)))
+				{
+					Directory.Delete(dir, true);
+				}
+				else
+				{
+					DeleteDirectoryNachMuster(dir, dirsToDelete);
+				}
 			}
 		}
 
@@ -66,6 +73,13 @@ namespace Lib.Helpers
 			if (!Directory.Exists(dirPath))
 			{
 				return;
+			}
+			foreach (string onePath in Directory.GetFiles(dirPath))
+			{
+				if (StringContainsMuster(onePath, musters))
+				{
+					File.Delete(onePath);
+				}
 			}
 			//get the info for all directories found in parentDir.
 			string[] directoryInDirectory = Directory.GetDirectories(dirPath);
@@ -144,7 +158,7 @@ namespace Lib.Helpers
 			foreach (string subDir in subDirsOfSource)
 			{
 				string nextTargetSubDir = subDir.Replace(sourceDir, targetDir);
-				CopyDirectory(subDir, nextTargetSubDir, null);
+				CopyDirectory(subDir, nextTargetSubDir, searchPattern);
 			}
 		}
 
