@@ -314,6 +314,21 @@ namespace Tests
 			Assert.Equal(700 * 0.75 + 300 * 0.6, data[0].Eigentümer.Original.AnteilGesamtAusgaben, 2);
 			Assert.Equal(700 * 0.25 + 300 * 0.4, data[1].Eigentümer.Original.AnteilGesamtAusgaben, 2);
 		}
+
+		[Fact]
+		public void Lagerberechnung_ZähltKaufAmMesstagUndBewertetDenLetztenTagMitDemNächstenKauf()
+		{
+			var jahr = DateTime.Today.Year;
+			var periode = new Periode(new DateTime(jahr, 1, 1), new DateTime(jahr, 1, 3));
+			var lager = new Lib.Helpers.LagerberechnungHelper(new Lib.Helpers.GradtagePeriodeHelper(periode, new List<Mwst>()), false);
+			var messungen = new List<UmlagekontoBestand> { new UmlagekontoBestand(periode.Von, 0), new UmlagekontoBestand(periode.Von.AddDays(1), 40), new UmlagekontoBestand(periode.Bis, 0) };
+			// 50 Liter am Tag der Zwischenmessung zu 1 €, 10 Liter am letzten Tag zu 2 €
+			var käufe = new List<Lib.Parameters.Bestand> { new Lib.Parameters.Bestand(periode.Von.AddDays(1), 50, 50), new Lib.Parameters.Bestand(periode.Bis, 10, 20) };
+			lager.AddLagerKonto(messungen, käufe);
+			var bestand = lager.GetBestandFürPeriode(periode);
+			Assert.Equal(60, bestand.Menge, 2);
+			Assert.Equal(70, bestand.Betrag, 2);
+		}
 	}
 
 	public class AbrechnungWarmwasserTests

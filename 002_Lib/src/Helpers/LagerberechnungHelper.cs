@@ -317,11 +317,11 @@ namespace Lib.Helpers
             Logger.Log("LagerberechnungHelper.VerteileMenge()");
             Logger.IndentLevel++;
 
-            // bei der letzten Messung (also am 'Bis' der Periode) kommen die Käufe am gleichen Tag mit dazu...
+            // bei der letzten Messung (also am 'Bis' der Periode) kommt der Tag der Messung mit dazu...
             DateTime bis = nachMessung.Datum == _gesamtPeriode.Bis ? nachMessung.Datum : nachMessung.Datum.AddDays(-1);
-            // Purchases on the day of the earlier measurement are excluded, since they are taken
-            // to be in that measurement's stock.
-            double mengeKäufe = käufe.FindAll(x => x != null && x.Datum > vorMessung.Datum && x.Datum <= bis).Sum(x => x.Menge);
+            // Purchases on the day of the earlier measurement are excluded and those on the day of
+            // the later one included, since they are taken to be in that measurement's stock.
+            double mengeKäufe = käufe.FindAll(x => x != null && x.Datum > vorMessung.Datum && x.Datum <= nachMessung.Datum).Sum(x => x.Menge);
             // Example: 1000 in stock, 500 bought and 800 measured later gives a consumption of
             // 700.
             double verbrauch = vorMessung.Bestand + mengeKäufe - nachMessung.Bestand;
@@ -374,7 +374,7 @@ namespace Lib.Helpers
                 {
                     break;
                 }
-                if (par.AktuelleNr >= maxTagNr)
+                if (par.AktuelleNr >= maxTagNr && !(tage[maxTagNr]?.MöglichMenge > 0))
                 {
                     return;
                 }
