@@ -100,9 +100,13 @@ namespace Lib.Manager
         [NotNull]
         public List<Bankkonto> SelectByIdList([NotNull] List<int> idList)
         {
+            if (idList.Count == 0)
+            {
+                return new List<Bankkonto>();
+            }
             string sql = _getSelectSQL();
-            // Gives "1,2,3" for [1,2,3]. An empty list gives "Id in ()", and the query is sent
-            // that way; only the other list selects check for this first.
+            // Gives "1,2,3" for [1,2,3]. An empty list returns an empty result and no query is
+            // sent, as in the other list selects.
             var ids = string.Join(",", idList) ?? "";
             sql = sql + $" WHERE Id in ({ids})";
             var retList = Select(sql);
