@@ -63,10 +63,11 @@ namespace Lib.Manager
 			}
 			catch
 			{
-				// Exceptions are swallowed; only an own transaction is rolled back, a caller's
-				// transaction stays open.
+				// Only an own transaction is rolled back, a caller's transaction stays open;
+				// the exception is passed on to the caller.
 				if (workNotOpen && Db.TransactionIsOpen())
 					Db.Rollback();
+				throw;
 			}
 		}
 
