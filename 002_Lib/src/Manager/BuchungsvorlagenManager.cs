@@ -35,11 +35,12 @@ namespace Lib.Manager
             // keep no Bankkonto.
             var bankkonten = new BankkontenManager(Database).SelectGlobale();
 
-            // Inner joins: a template missing its building or account is simply left unfilled, not
-            // dropped, since the original list is returned.
+            // Inner join on building, outer join on account: a template missing its building or
+            // account is simply left unfilled, not dropped, since the original list is returned.
             var joinResult = (from vorlage in result
                               join gebäude in gebäuden on vorlage.GebäudeId equals gebäude.Id
-                              join bankkonto in bankkonten on vorlage.BankkontoId equals bankkonto.Id
+                              join bankkonto in bankkonten on vorlage.BankkontoId equals bankkonto.Id into konten
+                              from bankkonto in konten.DefaultIfEmpty()
                  select new { vorlage, gebäude, bankkonto });
 
             foreach (var join in joinResult)
