@@ -225,12 +225,12 @@ namespace Lib.Manager
 			}
 			else
 			{
-				// If no fuel account exists, this may return null, and the BrennstoffId access
-				// below would then fail.
+				// If no fuel account exists, this may return null, and then no fuel is found and
+				// the result stays empty.
 				var ulkBrennstoff = new UmlagekontenManager(Database).SelectBrennstoffkonto(gebäude.Id);
 
 				var brennstoff = new BrennstoffeManager(Database).SelectWithEinheiten()
-					.Find(x => x != null && x.Id == ulkBrennstoff.BrennstoffId.GetValueOrDefault());
+					.Find(x => x != null && x.Id == ulkBrennstoff?.BrennstoffId.GetValueOrDefault());
 				if (brennstoff != null)
 				{
 					// This can set result to null when the fuel has no consumption unit.
