@@ -78,7 +78,7 @@ namespace Lib.Model
             {
                 if (value == _eigentümerId) return;
                 _eigentümerId = value;
-                OnPropertyChanged(nameof(MieterId));
+                OnPropertyChanged();
             }
         }
 
@@ -89,7 +89,7 @@ namespace Lib.Model
             {
                 if (value == _umlagekontoId) return;
                 _umlagekontoId = value;
-                OnPropertyChanged(nameof(MieterId));
+                OnPropertyChanged();
             }
         }
 
@@ -519,9 +519,9 @@ namespace Lib.Model
                 // that day.
                 if (result == 0)
                 {
-                    if (x.IstAutomaticAnfangsstand)
+                    if (x.IstAutomaticAnfangsstand && !y.IstAutomaticAnfangsstand)
                         result = -1;
-                    else if (y.IstAutomaticAnfangsstand)
+                    else if (y.IstAutomaticAnfangsstand && !x.IstAutomaticAnfangsstand)
                         result = 1;
                 }
                 return result;
