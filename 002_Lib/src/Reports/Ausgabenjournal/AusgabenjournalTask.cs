@@ -70,9 +70,6 @@ namespace Lib.Reports.Ausgabenjournal
                             };
 
                 res.Add(m);
-                // Leaves the loop after the first building that has rows, so the result holds at
-                // most one Master.
-                break;
             }
 
             return res;
