@@ -189,14 +189,14 @@ namespace Lib.Reports.Einzelabrechnung
 
         /// <summary>
         /// Cost rows (type 10 with Gesamtkosten &gt;= 0) add their allocable share and credit rows
-        /// subtract theirs. Because credit Umlegbar values are negative, kosten - gutschrift adds
-        /// their size back.
+        /// subtract theirs. Because credit Umlegbar values are negative, kosten + gutschrift subtracts
+        /// their size.
         /// </summary>
         private static double GetMieterAnteilService(List<Slave> details)
         {
             var kosten = details.FindAll(x => x.Typ == 10 && x.Data.Gesamtkosten >= 0).Sum(x => x.Data.Umlegbar);
             var gutschrift = details.FindAll(x => x.Typ == 10 && x.Data.Gesamtkosten < 0).Sum(x => x.Data.Umlegbar);
-            return kosten - gutschrift;
+            return kosten + gutschrift;
         }
 
         public class MyParameter
