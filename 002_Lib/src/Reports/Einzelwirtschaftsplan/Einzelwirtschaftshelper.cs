@@ -380,9 +380,9 @@ namespace Lib.Reports.Einzelwirtschaftsplan
                 foreach (var slave in slaves)
                 {
                     var dto = slave.Abrechnungsdaten;
-                    // Only AntKostSchl1 is used whenever Abrechnungsdaten is set. AntKostSchl2 is
-                    // reached only if AntKostSchl1 is null.
-                    var summe = dto?.AntKostSchl1 ?? slave.Abrechnungsdaten?.AntKostSchl2 ?? 0;
+                    // Both key shares are summed and scaled to a full year, as in
+                    // GetRücklageParameter.
+                    var summe = ((dto?.AntKostSchl1 ?? 0) + (dto?.AntKostSchl2 ?? 0)) * _periodeKoeffizient;
                     slave.ZuZahlen = summe / teiler;
                     summe = slave.ZuZahlen.Round();
                     slave.ZuZahlen = summe;
