@@ -97,6 +97,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void KontoauszugOhneKontoEnthältJedesKontoMitBuchungen()
+		{
+			_daten.Anlegen();
+			var konto = new Bankkonto { Institut = "Volksbank", Iban = "DE02120300000000202051", Kontoinhaber = "WEG Lindenweg" };
+			new BankkontenManager(Global.Database).UpdateTrans(konto);
+			new BuchungenManager(Global.Database).UpdateTrans(new Buchung
+			{
+				GebäudeId = _daten.GebäudeId, MieterId = _daten.MieterId, BankkontoId = konto.Id, Betrag = 50, Buchungstext = "Miete",
+				Buchungsdatum = DateTime.Today.AddDays(-2), Erfassungsdatum = DateTime.Today.AddDays(-2), Buchungstyp = Buchungstyp.Einnahme, Einnahmeart = EinnahmeArt.Miete
+			});
+			var masters = new Lib.Reports.Kontoauszug.KontoauszugTask().GetData(null, DateTime.Today.AddDays(-10), DateTime.Today);
+			Assert.Equal(new[] { "Sparkasse", "Volksbank" }, masters.Select(x => x.Bankname).OrderBy(x => x));
+		}
+
+		[Fact]
 		public void EinnahmenjournalHältNurDieZahlungen()
 		{
 			_daten.Anlegen();

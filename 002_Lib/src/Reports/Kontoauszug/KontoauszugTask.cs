@@ -96,8 +96,8 @@ namespace Lib.Reports.Kontoauszug
 
 
       var masters = new List<Master>();
-      // Accounts with no bookings in the period are skipped. The break below ends the loop after
-      // the first account that has bookings, so at most one master is returned.
+      // Accounts with no bookings in the period are skipped. Every account that has bookings
+      // gets its own master.
       foreach (var konto in data.Bankkonten)
       {
         // Buchungen bescheid, egal welche Periode
@@ -126,7 +126,6 @@ namespace Lib.Reports.Kontoauszug
             .ToList();
           var master = new Master {Bankname = konto.Institut, Bic = konto.Bic, Bis = bis, Von = von, Iban = konto.Iban, Startsaldo = startsaldo, Slave = slaves};
           masters.Add(master);
-          break;
         }
       }
 
