@@ -264,7 +264,7 @@ namespace Lib.Reports.Mieterabrechnung
 
             slaveList.Add(this.GetSlaveCo2(1, "Berechnung"));
 
-            string text = $"1)          {helper.Energiegehalt:N} kWh x {helper.Emissionsfaktor:##,####} kg CO2/kWh = {helper.Co2Ausstoß:N} kg CO2";
+            string text = $"1)          {helper.Energiegehalt:N} kWh x {helper.Emissionsfaktor:#,##0.####} kg CO2/kWh = {helper.Co2Ausstoß:N} kg CO2";
 
             slaveList.Add(this.GetSlaveCo2(2, text));
 
@@ -566,9 +566,8 @@ namespace Lib.Reports.Mieterabrechnung
             else
             {
                 double betrag3;
-                // Only lfkosten is printed here, so when every day has Menge 0 nothing is printed
-                // and the total stays 0.
-                slaves.AddRange(this.DruckeEineTabelle(lfkosten, out betrag3));
+                // Only one kind exists here, so that kind is printed as a single table.
+                slaves.AddRange(this.DruckeEineTabelle(lfkosten.Count > 0 ? lfkosten : nlfkosten, out betrag3));
                 gesamtBetrag = gesamtBetrag + betrag3;
             }
 
