@@ -61,7 +61,8 @@ namespace Lib.Reports.Personentage
             var fläche = _abrechnung.Wohnungen.Sum(x => x.GetFläche(new Periode(druckOptionen.Von, druckOptionen.Bis)));
             foreach (var mieter in _abrechnung.Mieters)
             {
-                // May be null when a unit has no owner; the owner branch below would then throw.
+                // May be null when a unit has no owner; the owner branch below then assigns no
+                // address, only the test-version block there still reads it.
                 var eigentuemer = eigentümers.Find(x => x.WohnungId == mieter.WohnungId);
                 if (wohnungs.Exists(x => x != null && x.Id == mieter.WohnungId))
                 {
@@ -89,7 +90,10 @@ namespace Lib.Reports.Personentage
                             eigentuemer.Adresse.Firma = "EigFirma";
                             eigentuemer.Adresse.Nachname = "EigNachname";
                         }
-                        absender.AdresseZuweisen(eigentuemer.Adresse);
+                        if (eigentuemer != null)
+                        {
+                            absender.AdresseZuweisen(eigentuemer.Adresse);
+                        }
                         master.Absender = absender;
                     }
                     master.AbrStart = _abrechnung.Periode.Von;
