@@ -100,9 +100,8 @@ namespace Lib.Reports.Serienbriefe
             result.AppendLine(kopf);
             foreach (object o in list)
             {
-                // A null item is replaced by an empty string, whose type has no matching
-                // properties, so it yields an empty line.
-                string values = GetWordValues(o ?? "").TrimEnd(';');
+                // A null item yields one empty cell for each header column.
+                string values = (o == null ? GetEmptyValues(type.GetGenericArguments()[0]) : GetWordValues(o)).TrimEnd(';');
                 if (values != null)
                 {
                     int valuesLaenge = values.Split(';').Length;
@@ -134,14 +133,29 @@ namespace Lib.Reports.Serienbriefe
             {
                 foreach (var property in properties.Where(x => x != null))
                 {
-                    // A null nested object becomes "" so the recursion still runs, but it then
-                    // yields no cells, and the length check in GetWordString fails for that row.
-                    value = GetWordValues(property.GetValue(obj) ?? "");
+                    // A null nested object yields one empty cell for each of its header columns.
+                    object nested = property.GetValue(obj);
+                    value = nested == null ? GetEmptyValues(property.PropertyType) : GetWordValues(nested);
                     builder.Append(value);
                 }
             }
             value = builder.ToString();
             return value;
+        }
+
+        [NotNull]
+        private static string GetEmptyValues([NotNull] Type type)
+        {
+            var builder = new StringBuilder();
+            foreach (var info in GetSimpleProperties(type))
+            {
+                builder.Append(_C).Append(_C).Append(";");
+            }
+            foreach (var property in GetClassProperties(type))
+            {
+                builder.Append(GetEmptyValues(property.PropertyType));
+            }
+            return builder.ToString();
         }
 
         [NotNull]
