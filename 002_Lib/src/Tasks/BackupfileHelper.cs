@@ -67,10 +67,10 @@ namespace Lib.Tasks
             if (!string.IsNullOrEmpty(dbName))
             {
                 // Spaces become underscores; today's short date follows in the current culture's
-                // format, so separators in that format end up in the file name.
+                // format, with slashes in that format replaced by dots.
                 dbName = dbName.Replace(' ', '_');
                 var zusatz = GetZusatzName(sicherungTyp);
-                var datum = DateTime.Today.ToShortDateString();
+                var datum = DateTime.Today.ToShortDateString().Replace('/', '.').Replace('\\', '.');
                 zipName = dbName + "_" + zusatz + "_" + datum + ".hds";
             }
 
