@@ -154,5 +154,22 @@ namespace Tests
 			h.SaveChanges();
 			Assert.Equal(-100, Assert.Single(new OffenepostenManager(f.Db).SelectByGebäude(f.Gebäude.Id)).Betrag);
 		}
+
+		[Fact]
+		public void ZahlungEinesVierteljährlichenMietersGleichtDenOpAusDessenFälligkeitInEinenAnderenMonatFällt()
+		{
+			var f = GeldFixture.Anlegen();
+			f.Mieter.Zahlungsweise = Zahlungsweise.Vierteljährlich;
+			f.Mieter.Zahlungsmonat = 2;
+			new MieterManager(f.Db).Update(f.Mieter);
+			// OP 01.2024, fällig am 03.02.2024
+			GeldOffenePostenTests.Fordern(f, new DateTime(2024, 1, 1), 650);
+			var h = new Buchungshelper(f.Db);
+			h.LoadData(f.Gebäude.Id);
+			h.DoImportBuchung(new Buchung { GebäudeId = f.Gebäude.Id, MieterId = f.Mieter.Id, BankkontoId = f.Bankkonto.Id, Buchungstyp = Buchungstyp.Einnahme, Einnahmeart = EinnahmeArt.Sonstiges, Betrag = 650, Buchungsdatum = new DateTime(2024, 2, 5), Erfassungsdatum = new DateTime(2024, 2, 5), Buchungstext = "Miete" });
+			Assert.Equal(new DateTime(2024, 1, 1), Assert.Single(h.GetNewBuchungen()).Buchungsdatum);
+			h.SaveChanges();
+			Assert.Empty(new OffenepostenManager(f.Db).SelectByGebäude(f.Gebäude.Id));
+		}
 	}
 }

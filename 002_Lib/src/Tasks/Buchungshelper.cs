@@ -235,7 +235,9 @@ namespace Lib.Tasks
                 // and 80.00 gives 100.00 and 50.00.
                 b.Betrag = posten.Betrag > zuBuchen ? zuBuchen : posten.Betrag;
                 b.Gesamtbetrag = b.Betrag;
-                b.Buchungsdatum = posten.FälligAm;
+                // The due date is kept unless it lies in another month than the item, as for
+                // quarterly or yearly payers; then the item's month is taken so DoOp finds the item.
+                b.Buchungsdatum = posten.FälligAm.ToString("MM.yyyy") == posten.Monat ? posten.FälligAm : posten.MonatDatum;
                 b.GebäudekontoId = posten.GebäudekontoId;
 
                 zuBuchen -= b.Betrag;
