@@ -155,7 +155,7 @@ namespace Lib.Tasks
                     // Find returns only the first item per account, so a second item with the same
                     // IBAN gets no BacAccount here and ends up in the unmatched tail. IBAN
                     // comparison is ordinal and case-sensitive.
-                    var importItem = importItems.Find(x => x?.Bankkonto != null && !string.IsNullOrWhiteSpace(x.Bankkonto.Iban) && x.Bankkonto.Iban.Equals(bacAccount.IBAN));
+                    var importItem = importItems.Find(x => x?.Bankkonto != null && !string.IsNullOrWhiteSpace(x.Bankkonto.Iban) && x.Bankkonto.Iban.Equals(bacAccount.IBAN) && !imports.Contains(x));
                     if (importItem != null)
                     {
                         importItem.BacAccount = bacAccount;
