@@ -34,6 +34,11 @@ namespace Lib.Tasks
             {
                 IniHelper();
             }
+            else
+            {
+                _helper.Buchungen = new List<Buchung>();
+                _helper.OffenePostens = new List<OffenePosten>();
+            }
 
             DoBuchungen(gebäudeId);
 
