@@ -305,8 +305,8 @@ namespace Lib.Tasks
         }
 
         /// <summary>
-        /// For special levies the third value is AnteilIst, not Soll minus Ist as in GetBewegungen,
-        /// so the total in GetAnlagaBeiträgeUndRückstände sums paid amounts in its third column for
+        /// For special levies the third value is AnteilSoll minus AnteilIst, as in GetBewegungen,
+        /// so the total in GetAnlagaBeiträgeUndRückstände sums arrears in its third column for
         /// these rows.
         /// </summary>
         private List<RücklageZeile> GetBewegungenSonder(int gebäudekontoId, int buchungszielId,
@@ -320,7 +320,7 @@ namespace Lib.Tasks
                 if (Math.Abs(rücklagenSummen.AnteilIst) > _Toleranze || Math.Abs(rücklagenSummen.AnteilSoll) > _Toleranze)
                 {
                     RücklageZeile rücklageZeile = new RücklageZeile(eigentümer.BezeichnungOhneDatum, rücklagenSummen.AnteilSoll,
-                        rücklagenSummen.AnteilIst, rücklagenSummen.AnteilIst, 0);
+                        rücklagenSummen.AnteilIst, rücklagenSummen.AnteilSoll - rücklagenSummen.AnteilIst, 0);
                     ret.Add(rücklageZeile);
                 }
             }
@@ -555,7 +555,7 @@ namespace Lib.Tasks
         /// <summary>
         /// Returns exactly two rows, Zugänge and Abgänge, always present even at zero. A negative
         /// Ausgabe, for example a refund, counts as an addition. Abgänge is kept negative in
-        /// Summe1, so the end balance simply sums Summe1. This list does not filter on IstZahlung.
+        /// Summe1, so the end balance simply sums Summe1. Only payments (IstZahlung) are counted.
         /// </summary>
         [NotNull]
         private List<RücklageZeile> GetGebäudekontoBewegungen(int bankkontoId)
@@ -563,7 +563,8 @@ namespace Lib.Tasks
             List<RücklageZeile> ret = new List<RücklageZeile>();
             List<Buchung> buchungen = BuchungenErfassungInPeriode.FindAll(
                 x => x != null
-                    && x.BankkontoId == bankkontoId);
+                    && x.BankkontoId == bankkontoId
+                    && x.IstZahlung);
             double zug = 0;
             double abg = 0;
             foreach (Buchung buchung in buchungen)
