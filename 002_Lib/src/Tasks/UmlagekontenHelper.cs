@@ -127,9 +127,10 @@ namespace Lib.Tasks
       }
       catch (Exception)
       {
-        // The exception is swallowed, so the caller cannot tell that the save failed.
+        // The exception is passed on to the caller after rolling back a transaction opened here.
         if (!transActive)
           _database.Rollback();
+        throw;
       }
     }
 
