@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Lib;
 using Lib.Enums;
 using Lib.Manager;
 using Lib.Model;
+using Lib.Tasks;
 using Lib.ViewModels.wohnung;
 using Xunit;
 
@@ -54,6 +56,17 @@ namespace Tests
 			wvm.Dispose();
 			miete.Dispose();
 			zahlen.Dispose();
+		}
+
+		[Fact]
+		public void RücklageOhneGebäudekontoZähltNurDenGültigenBetrag()
+		{
+			var kosten = new List<Wohnungskosten>
+			{
+				new Wohnungskosten { WohnungId = 1, Typ = EinnahmeArt.Rücklage, GültigAb = new DateTime(2020, 1, 1), Betrag = 50 },
+				new Wohnungskosten { WohnungId = 1, Typ = EinnahmeArt.Rücklage, GültigAb = new DateTime(2023, 1, 1), Betrag = 60 }
+			};
+			Assert.Equal(60, WohnungskostenHelper.GetRücklageKosten(kosten, 1, new DateTime(2024, 1, 1)));
 		}
 	}
 }

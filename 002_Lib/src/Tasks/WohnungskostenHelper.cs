@@ -37,17 +37,19 @@ namespace Lib.Tasks
                                   .ThenByDescending(x => x.GültigAb)
                                   .ToList();
             List<Wohnungskosten> result = new List<Wohnungskosten>();
-            int gebäudekontoId = 0;
+            int? gebäudekontoId = null;
+            bool erster = true;
             foreach (Wohnungskosten wk in baList)
             {
-                if (wk.GebäudekontoId != gebäudekontoId)
+                if (erster || wk.GebäudekontoId != gebäudekontoId)
                 {
                     result.Add(wk);
                 }
 
                 // Remembering the account lets the later, older entries of the same account be
                 // skipped.
-                gebäudekontoId = wk.GebäudekontoId ?? 0;
+                gebäudekontoId = wk.GebäudekontoId;
+                erster = false;
             }
 
             return result;
