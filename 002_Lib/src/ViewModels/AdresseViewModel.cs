@@ -10,7 +10,7 @@ namespace Lib.ViewModels
 	public class AdresseViewModel : BaseViewModel, IComparable<AdresseViewModel>
 	{
 		/// <summary>
-		/// This value is shared by all instances and set by the picker's constructor.
+		/// Set by the picker's constructor; each row keeps the value current when it was created.
 		/// </summary>
 		private static AdressenauswahlTyp _auswahlTyp;
 
@@ -19,9 +19,12 @@ namespace Lib.ViewModels
 			_auswahlTyp = typ;
 		}
 
+		private readonly AdressenauswahlTyp _typ;
+
 		public AdresseViewModel(Model.Adresse adresse)
 		{
 			Original = adresse;
+			_typ = _auswahlTyp;
 		}
 
 		[Browsable(false)]
@@ -47,7 +50,7 @@ namespace Lib.ViewModels
 			get
 			{
 				// Auskunft and any unlisted type read AuskunftErteiltAm.
-				switch (_auswahlTyp)
+				switch (_typ)
 				{
 					case AdressenauswahlTyp.Einwilligung:
 						return Original.EinwilligungGedrucktAm;
@@ -65,7 +68,7 @@ namespace Lib.ViewModels
 				{
 					return;
 				}
-				switch (_auswahlTyp)
+				switch (_typ)
 				{
 					case AdressenauswahlTyp.Einwilligung:
 						Original.EinwilligungGedrucktAm = value;
@@ -87,7 +90,7 @@ namespace Lib.ViewModels
 			{
 				// Every type except Einwilligung, Auskunft included, reads the Verschwiegenheit
 				// signature date.
-				switch (_auswahlTyp)
+				switch (_typ)
 				{
 					case AdressenauswahlTyp.Einwilligung:
 						return Original.EinwilligungUnterschriebenAm;
@@ -102,7 +105,7 @@ namespace Lib.ViewModels
 					return;
 				}
 				// For Auskunft nothing is written, but the change is still announced.
-				switch (_auswahlTyp)
+				switch (_typ)
 				{
 					case AdressenauswahlTyp.Einwilligung:
 						Original.EinwilligungUnterschriebenAm = value;
