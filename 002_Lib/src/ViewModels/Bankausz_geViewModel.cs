@@ -317,9 +317,8 @@ namespace Lib.ViewModels
             {
                 if (Kontoauszüge == null)
                 {
-                    // A delete that arrives before the grid was ever filled throws instead of
-                    // being skipped.
-                    throw new NullReferenceException(nameof(Kontoauszüge));
+                    // A delete that arrives before the grid was ever filled is skipped.
+                    return;
                 }
 
                 // Rows are matched by the statement's Id, not by reference.
@@ -338,7 +337,7 @@ namespace Lib.ViewModels
             {
                 if (Kontoauszüge == null)
                 {
-                    throw new NullReferenceException(nameof(Kontoauszüge));
+                    return;
                 }
 
                 var alt = Kontoauszüge.FirstOrDefault(x => x?.Original.Id == auszug.Id);
