@@ -53,7 +53,14 @@ namespace Lib.ViewModels
         public void Clear()
         {
             _changedProperties.Clear();
-            _originalValues.Clear();
+            if (_enabled)
+            {
+                CopyOriginalValues();
+            }
+            else
+            {
+                _originalValues.Clear();
+            }
         }
 
         public Dictionary<string, object> OriginalValues
@@ -94,6 +101,11 @@ namespace Lib.ViewModels
         {
             if (Enabled == false)
             {
+                return;
+            }
+            if (string.IsNullOrEmpty(args.PropertyName))
+            {
+                _changedProperties.UnionWith(_originalValues.Keys);
                 return;
             }
             _changedProperties.Add(args.PropertyName);
