@@ -502,27 +502,32 @@ namespace Lib.ViewModels.CsvImport
 
         void SetDefaultParameter()
         {
-            // Keeps every setter below from re-reading the file; it must be reset at the end, and
-            // an exception before that would leave the grid blocked.
+            // Keeps every setter below from re-reading the file; it is reset at the end, also when
+            // an exception occurs before that.
             _onIni = true;
-            var helper = new CsvImportHelper(this.Dateipfad);
-
-            var tk = helper.TexterkennungErmitteln();
-            this.Texterkennungszeichen = tk == null ? "{kein}" : tk.ToString();
-
-            char t = helper.Trennzeichenermitteln();
-            this.TrennzeichenTyp = GetTrennzeichen(t);
-
-            var kopfzeilenNr = helper.GetKopfZeileNr();
-            // With no detected header row, the first row number and header flag keep their earlier
-            // values.
-            if (kopfzeilenNr != null)
+            try
             {
-                this.ErsteZeileNr = (int)kopfzeilenNr;
-                this.SpaltenbezeichnungVorhanden = true;
-            }
+                var helper = new CsvImportHelper(this.Dateipfad);
 
-            _onIni = false;
+                var tk = helper.TexterkennungErmitteln();
+                this.Texterkennungszeichen = tk == null ? "{kein}" : tk.ToString();
+
+                char t = helper.Trennzeichenermitteln();
+                this.TrennzeichenTyp = GetTrennzeichen(t);
+
+                var kopfzeilenNr = helper.GetKopfZeileNr();
+                // With no detected header row, the first row number and header flag keep their earlier
+                // values.
+                if (kopfzeilenNr != null)
+                {
+                    this.ErsteZeileNr = (int)kopfzeilenNr;
+                    this.SpaltenbezeichnungVorhanden = true;
+                }
+            }
+            finally
+            {
+                _onIni = false;
+            }
         }
         /// <summary>
         /// Any separator other than ';' or tab, including ',', is treated as a space.
