@@ -388,8 +388,8 @@ namespace Lib.ViewModels.CtrlZähler
                     throw new ApplicationException("Anlage des Wärmezählers ist nur bei der Verteilung nach Wärmezähler erlaubt!");
 
 
-                // Checks only the entries currently in Zählern, which depend on the selected flat
-                // and the type filter.
+                // Checks every entry of the building, independent of the selected flat and the
+                // type filter.
                 if (GibtEsEinGültigerWärmezähler())
                 {
                     var globalWm = istGanzeGlobalWmz ? "globalen" : "";
@@ -411,14 +411,15 @@ namespace Lib.ViewModels.CtrlZähler
 
             // Key id 13 is the same id FillZählern uses to tell these entries apart; entries whose
             // calibration period has run out do not count.
-            var list = Zählern.ToList().FindAll(x => x != null
-                                                     && x.Original.UmlageschlüsselId == 13
-                                                     && !x.Original.EichfristAbgelafuen);
+            var manager = new ZählerManager(_database);
+            var list = manager.SelectByGebäude(Gebäude.Id).FindAll(x => x != null
+                                                     && x.UmlageschlüsselId == 13
+                                                     && !x.EichfristAbgelafuen);
             // With a global heat meter only entries without a flat count; otherwise only those of
             // the selected flat.
             var gefilterteList = Gebäude.BenutzeGlobalWmz
-                                     ? list.FindAll(x => x != null && x.Original.WohnungId == null)
-                                     : list.FindAll(x => x != null && x.Original.WohnungId == Wohnung.Id);
+                                     ? list.FindAll(x => x != null && x.WohnungId == null)
+                                     : list.FindAll(x => x != null && x.WohnungId == Wohnung.Id);
 
 
             return gefilterteList.Count > 0;
@@ -517,7 +518,7 @@ namespace Lib.ViewModels.CtrlZähler
                 else if (Gebäude.WwVerteilungTyp == WwVerteilungDb.WärmezählerProWohnung)
                 {
                     // Kostenumlage && Wärmezähler
-                    zählerList = zählerList.FindAll(x => x != null && x.WohnungId != null);
+                    zählerList = zählerList.FindAll(x => x != null && ((x.UmlageschlüsselId != 13) || (x.WohnungId != null)));
                 }
 
 
