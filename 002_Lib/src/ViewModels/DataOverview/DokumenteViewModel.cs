@@ -198,15 +198,14 @@ namespace Lib.ViewModels.DataOverview
 
         /// <summary>
         /// For example, null gives "Dokumentenarchiv - Alle Dokumente". For a set id, Find returns
-        /// null if that id is not in the list loaded at construction, and reading Bezeichnung then
-        /// throws.
+        /// null if that id is not in the list loaded at construction, and the default text is kept.
         /// </summary>
         private string GetListBezeichung(int? id)
         {
             var text = "Alle Dokumente";
             if (id.HasValue)
             {
-                text = _dokumentKategorien.Find(x =>x.Id == id).Bezeichnung;
+                text = _dokumentKategorien.Find(x =>x.Id == id)?.Bezeichnung ?? text;
             }
 
             return "Dokumentenarchiv - " + text;
