@@ -70,19 +70,24 @@ namespace Lib.ViewModels.DataOverview {
             Umlagekonto neuesObjekt = sender as Umlagekonto;
             if (neuesObjekt != null) {
                 if (Items != null) {
-                    // Looks the account up by Id under its current building, so an account that
-                    // moved to another building is not found and stays where it was.
+                    // Looks the account up by Id under any building, so an account that moved to
+                    // another building is taken from its old building and added to the new one.
                     GebäudeUmlagen gebäude = neuesObjekt.GebäudeId == null ? Items[0] : Items.FirstOrDefault(x => x?.Original.Id == neuesObjekt.GebäudeId);
+                    GebäudeUmlagen altesGebäude = Items.FirstOrDefault(x => x?.Umlagekonten?.Any(y => y?.Original.Id == neuesObjekt.Id) == true);
 
-                    UmlagekontoOverview alterUmlagekonto = gebäude?.Umlagekonten?.FirstOrDefault(x => x?.Original.Id == neuesObjekt.Id);
+                    UmlagekontoOverview alterUmlagekonto = altesGebäude?.Umlagekonten?.FirstOrDefault(x => x?.Original.Id == neuesObjekt.Id);
                     if (alterUmlagekonto != null) {
-                        int index = gebäude.Umlagekonten.IndexOf(alterUmlagekonto);
+                        int index = altesGebäude.Umlagekonten.IndexOf(alterUmlagekonto);
                         if (index >= 0) {
                             UmlagekontoHelper.KomplettiereUmlageschlüsseln(neuesObjekt, _umlageschlüsseln);
                             UmlagekontoOverview neuerUmlagekonto = new UmlagekontoOverview(neuesObjekt);
                             // Replacing by index keeps the row position and raises a Replace
                             // change instead of Remove plus Add.
-                            gebäude.Umlagekonten[index] = neuerUmlagekonto;
+                            if (altesGebäude == gebäude) gebäude.Umlagekonten[index] = neuerUmlagekonto;
+                            else {
+                                altesGebäude.Umlagekonten.Remove(alterUmlagekonto);
+                                gebäude?.Umlagekonten?.Add(neuerUmlagekonto);
+                            }
                         }
                     }
                 }
@@ -107,6 +112,7 @@ namespace Lib.ViewModels.DataOverview {
         /// A different database invalidates everything, so the whole tree is reloaded.
         /// </summary>
         private void DatabaseFactory_DatabaseChanged(object sender, EventArgs e) {
+            _umlageschlüsseln = null;
             Refresh();
         }
 
@@ -168,8 +174,8 @@ namespace Lib.ViewModels.DataOverview {
         }
 
         /// <summary>
-        /// Runs on the worker; the allocation keys are cached after the first load and not reloaded
-        /// even after a database change.
+        /// Runs on the worker; the allocation keys are cached after the first load and reloaded
+        /// only after a database change.
         /// </summary>
         protected override void BackgroundWork(Database db) {
             if (_umlageschlüsseln == null) _umlageschlüsseln = new UmlageschlüsselManager(db).Select();
