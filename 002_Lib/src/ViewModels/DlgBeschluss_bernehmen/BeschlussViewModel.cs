@@ -172,13 +172,14 @@ namespace Lib.ViewModels.DlgBeschlussÜbernehmen
         }
 
         /// <summary>
-        /// Both collections are cleared first so that nothing from the previous building stays
-        /// visible if loading fails below.
+        /// Both collections and the plan data are cleared first so that nothing from the previous
+        /// building stays if loading fails below.
         /// </summary>
         private void GebäudeChanged()
         {
             Rücklagekonten = new ObservableCollection<GebäudekontoViewModel>();
             Zuordnungen = new ObservableCollection<BeschlussZuordnung>();
+            _abrechnungsdaten = null;
             if (Gebäude != null)
             {
                 var man=new GebäudekontenManager(_database);
