@@ -60,7 +60,7 @@ namespace Lib.ViewModels
                 {
                     // Items is null while no parent id is set or before the first load has
                     // finished.
-                    throw new NullReferenceException(nameof(Items));
+                    return;
                 }
 
                 DokumentKategorie dokKat = _dokumentKategorien.Find(x => x.Id == dok.DokumentKategorieId);
@@ -79,7 +79,7 @@ namespace Lib.ViewModels
                 // ReSharper disable once AssignNullToNotNullAttribute
                 if (Items == null)
                 {
-                    throw new NullReferenceException(nameof(Items));
+                    return;
                 }
 
                 // Matching is by Id only; if no row matches, the event is ignored.
@@ -102,7 +102,7 @@ namespace Lib.ViewModels
                 // ReSharper disable once AssignNullToNotNullAttribute
                 if (Items == null)
                 {
-                    throw new NullReferenceException(nameof(Items));
+                    return;
                 }
 
                 DokumentViewModel item = (from x in Items
