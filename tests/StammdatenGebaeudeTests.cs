@@ -95,6 +95,38 @@ namespace Tests
 			kontakte.Dispose();
 			wvm.Dispose();
 		}
+
+		[Fact]
+		public void BrennstoffbestandEinesNeuenGebäudesWirdGespeichert()
+		{
+			TestDatenbank.Öffnen();
+			Database db = Global.Database;
+			var gvm = StammdatenVertragTests.Bedienen(new FrmGebäudeViewModel());
+			var umlage = StammdatenVertragTests.Bedienen(new FrmUmlagekontoViewModel { MitCombo = true });
+			var heizung = StammdatenVertragTests.Bedienen(new HeizanlageViewModel());
+			gvm.LoadData(null);
+			umlage.LoadData(0, false);
+			heizung.IniGebäude(gvm.Gebäude);
+			gvm.Gebäude.Bezeichnung = "Haus B";
+			gvm.Gebäude.Strasse = "Ringstr. 7";
+			gvm.Gebäude.Ort = "Köln";
+			heizung.Brennstoff = heizung.Brennstoffe[0];
+			heizung.AddBestand().Bestand = 500;
+			heizung.FillObjekt();
+			Assert.True(gvm.DataOk() && heizung.DataOk());
+			db.BeginTransaction();
+			gvm.SaveData(db);
+			umlage.SetGebäudeId(gvm.Gebäude.Id);
+			umlage.SaveData();
+			heizung.SaveData(gvm.Gebäude.Id);
+			db.Commit();
+
+			var konto = new UmlagekontenManager(db).SelectBrennstoffkonto(gvm.Gebäude.Id);
+			Assert.Equal(500, Assert.Single(new UmlagekontobeständeManager(db).SelectByUmlagekonto(konto.Id)).Bestand);
+			gvm.Dispose();
+			umlage.Dispose();
+			heizung.Dispose();
+		}
 	
 		[Fact]
 		public void StatistikZähltFlächeMieteUndLeerstand()

@@ -297,7 +297,16 @@ namespace Lib.ViewModels
 						{
 							var brennstoffKonto = new UmlagekontenManager(_helper.Database).SelectBrennstoffkonto(gebäudeId);
 							brennstoffKonto.BrennstoffId = BrennstoffUmlagekonto.BrennstoffId;
+							var bestände = Bestände;
 							BrennstoffUmlagekonto = brennstoffKonto;
+							if (bestände != null)
+							{
+								foreach (var vm in bestände.Where(x => x?.Original != null && x.Original.EditState == EditState.New))
+								{
+									vm.Original.UmlagekontoId = brennstoffKonto.Id;
+								}
+								Bestände = bestände;
+							}
 						}
 
             // The account is written only when it was edited.
