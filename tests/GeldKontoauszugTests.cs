@@ -59,6 +59,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void NurDieZuletztGewählteDateiWirdImportiert()
+		{
+			var f = GeldFixture.Anlegen();
+			var andere = Path.Combine(f.Ordner, "anderes.sta");
+			File.WriteAllText(andere, Mt940.Replace("/0532013000", "/0532013001"));
+			var datei = Path.Combine(f.Ordner, "umsatz.sta");
+			File.WriteAllText(datei, Mt940);
+
+			var vm = new ImportkontoauszügeViewModel();
+			vm.DateiVerarbeiten(andere);
+			vm.DateiVerarbeiten(datei);
+			vm.Importieren();
+
+			var auszug = Assert.Single(new KontoauszugManager(f.Db).Select());
+			Assert.Equal(2, new KontoauszugpositionManager(f.Db).SelectByKontoauszug(auszug.Id).Count);
+		}
+
+		[Fact]
 		public void CsvDateiWirdNachSpaltenzuordnungImportiert()
 		{
 			var f = GeldFixture.Anlegen();

@@ -181,6 +181,7 @@ namespace Lib.ViewModels
         public void DateiVerarbeiten([NotNull] string path)
         {
             Dateipfad = path;
+            _kontoauszügeOrig = new List<Kontoauszug>();
             var list = DatenAuslesen();
             FillErrors(list);
             Positionen = list;
