@@ -152,13 +152,12 @@ namespace Lib.ViewModels.MahnungenDrucken
       List<Gebäude> list = gebäudeManager.SelectSortiertAktive();
       Gebäuden = GebäudeViewModel.GetList( list );
 
-      // Without an id the first active building is preselected, which throws
-      // ArgumentOutOfRangeException when there is no active building. With an id that is not among
-      // the active buildings, Find leaves the selection null.
+      // Without an id the first active building is preselected, or none when there is none. With
+      // an id that is not among the active buildings, Find leaves the selection null.
       if (gebäudeId.HasValue)
         SelectedGebäude = Gebäuden.Find( x => x != null && x.Id == gebäudeId.Value );
       else
-        SelectedGebäude = Gebäuden[0];
+        SelectedGebäude = Gebäuden.Count > 0 ? Gebäuden[0] : null;
     }
 
     /// <summary>
