@@ -198,7 +198,10 @@ namespace Lib.ViewModels.Serienbriefe
         {
             var cc = Briefarten.ToList().FindAll(x => x.Original.EditState != EditState.Unchanged);
             foreach (var x in cc)
+            {
                 Speichern(x.Original);
+                x.Original.EditState = EditState.Unchanged;
+            }
         }
 
         private void FillBriefarten()
