@@ -195,7 +195,7 @@ namespace Lib.ViewModels.Serienbriefe
             {
                 // Name plus extension, e.g. " Brief " with ".docx" gives "Brief.docx".
                 v.Dateiname = (Dateiname ?? "").Trim() + Dateierweiterung;
-                if (string.IsNullOrEmpty(Vorlage.Dateiname))
+                if (string.IsNullOrEmpty((Dateiname ?? "").Trim()))
                 {
                     throw new ApplicationException("Dateiname darf nicht leer sein!");
                 }
