@@ -117,6 +117,7 @@ namespace Lib.ViewModels.Serienbriefe
                     if (Vorlagen == null) throw new NullReferenceException("Vorlagen");
                     int i = Vorlagen.IndexOf(Vorlage);
                     Vorlagen.RemoveAt(i);
+                    _alleVorlagen.Remove(vvm.Original);
                     // Id 0 means the template was never saved, so there is no database row to
                     // delete.
                     if (vvm.Id != 0)
@@ -170,6 +171,7 @@ namespace Lib.ViewModels.Serienbriefe
             VorlagenManager.Inserted += VorlagenManager_Inserted;
             VorlagenManager.Updated += VorlagenManager_Updated;
             VorlagenManager.Deleted += VorlagenManager_Deleted;
+            VorlageViewModel.BezeichnungChange += BezeichnungChange;
         }
 
         private void RemoveEvents()
@@ -180,7 +182,7 @@ namespace Lib.ViewModels.Serienbriefe
             VorlagenManager.Inserted -= VorlagenManager_Inserted;
             VorlagenManager.Updated -= VorlagenManager_Updated;
             VorlagenManager.Deleted -= VorlagenManager_Deleted;
-            // BezeichnungChange is detached here, but AddEvents never attaches it.
+            // BezeichnungChange is attached in AddEvents and detached here.
             VorlageViewModel.BezeichnungChange -= BezeichnungChange;
         }
 
@@ -342,15 +344,16 @@ namespace Lib.ViewModels.Serienbriefe
                         {
                             throw new NullReferenceException("Vorlagen");
                         }
+                        int j = _alleVorlagen.FindIndex(x => x != null && x.Dateiname == vorlage.Dateiname);
+                        if (j >= 0) _alleVorlagen[j] = vorlage2; else _alleVorlagen.Add(vorlage2);
                         VorlageViewModel vvm2 = Vorlagen.FirstOrDefault(x => x != null && x.Dateiname == vorlage.Dateiname);
                         if (vvm2 != null)
                         {
                             int i = Vorlagen.IndexOf(vvm2);
                             vvm2.Original.EditState = EditState.Unchanged;
-                            // The replacement is built from the event sender, not from the
-                            // reloaded vorlage2, so file information from the reload is not used
-                            // here.
-                            Vorlagen[i] = new VorlageViewModel(vorlage);
+                            // The replacement is built from the reloaded vorlage2, so the file
+                            // information from the reload is kept here.
+                            Vorlagen[i] = vvm;
                         }
                         else
                         {
