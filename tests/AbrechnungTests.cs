@@ -715,6 +715,30 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Umlagekontoassistent_TeilumlagefähigesKontoWirdVollUmlagefähig()
+		{
+			var g = new AbrechnungGebäude();
+			var konto = g.Konto("4100");
+			konto.Umlageprozent = 50;
+			new UmlagekontenManager(Global.Database).Update(konto);
+			var vm = new UmlagekontoAssistentViewModel(konto.Id, false);
+			Assert.Equal(Umlagefähigkeit.TeilUmlagefähig, vm.Umlagefähigkeit);
+			vm.NextPage();
+			vm.NextPage();
+			vm.NextPage();
+			vm.NextPage();
+			vm.MwstType = MwstTypen.Voll;
+			vm.NextPage();
+			vm.Umlagefähigkeit = Umlagefähigkeit.Umlagefähig;
+			vm.NextPage();
+			vm.NextPage();
+			Assert.Equal(UmlagekontoassistentPages.UmlagekontoFertig, vm.SelectedTab);
+			vm.NextPage();
+
+			Assert.Equal(100, g.Konto("4100").Umlageprozent);
+		}
+
+		[Fact]
 		public void Umlageschlüssel_NeuerGebäudeschlüsselImUmlagekontoVerteiltNachWohnungswerten()
 		{
 			var g = new AbrechnungGebäude();

@@ -791,9 +791,9 @@ public class UmlagekontoAssistentViewModel : BaseViewModel
         k.Standardbuchungstext = Standardbuchungstext;
         k.IstUnterkonto = IstUnterkonto;
         k.Umlagefähig = Umlagefähigkeit != Umlagefähigkeit.NichtUmlagefähig;
-        // Umlageprozent is stored only for allocatable accounts. A fully allocatable account keeps
-        // the current Umlageprozent field, which defaults to 100; a non-allocatable one gets 0.
-        k.Umlageprozent = k.Umlagefähig ? Umlageprozent : 0;
+        // Umlageprozent is stored only for allocatable accounts. A fully allocatable account gets
+        // 100, a partly allocatable one the form value; a non-allocatable one gets 0.
+        k.Umlageprozent = Umlagefähigkeit == Umlagefähigkeit.Umlagefähig ? 100 : k.Umlagefähig ? Umlageprozent : 0;
         k.UmlageschlüsselId1 = Umlageschlüssel1 == null ? null : Umlageschlüssel1.Id;
         // Without a second key the second key id is written as 1, not null; with a second key it
         // is the chosen key's id, which may be null.
