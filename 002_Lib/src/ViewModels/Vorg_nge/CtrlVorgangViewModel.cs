@@ -201,7 +201,7 @@ namespace Lib.ViewModels.Vorgänge
 
                     // Renumbering runs before the changed list is built, so the new order numbers
                     // are already on the objects that get written.
-                    if (_aktivitätMoved)
+                    if (_aktivitätMoved || Aktivitäten?.Any(x => x.Original.EditState == EditState.New) == true)
                     {
                         SetNewAktivitätenOrder();
                     }
@@ -480,7 +480,7 @@ namespace Lib.ViewModels.Vorgänge
 
         private List<VorgangAdresse> GetAktuelleVorgangAdressen()
         {
-            return Beteiligten.ToList().Select(x => x.Original).ToList();
+            return Beteiligten.Where(x => x.KeinAutoRecord).Select(x => x.Original).ToList();
         }
 
         /// <summary>
@@ -985,16 +985,16 @@ namespace Lib.ViewModels.Vorgänge
         {
             if (Konten != null)
             {
-                // The tenant id takes priority over the owner id. First throws if no account in
-                // Konten has the id, so Konten must already hold the apartment's accounts.
+                // The tenant id takes priority over the owner id. If no account in Konten has the
+                // id, no account is returned.
                 if (mieterId.HasValue)
                 {
-                    return Konten.First(x => x.MieterId == mieterId);
+                    return Konten.FirstOrDefault(x => x.MieterId == mieterId);
                 }
                     
                 if (eigentümerId.HasValue)
                 {
-                    return Konten.First(x => x.EigentümerId == eigentümerId);
+                    return Konten.FirstOrDefault(x => x.EigentümerId == eigentümerId);
                 }
             }
             return null;
