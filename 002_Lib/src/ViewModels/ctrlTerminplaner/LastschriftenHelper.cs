@@ -32,14 +32,16 @@ namespace Lib.ViewModels.ctrlTerminplaner
             {
                 var fällig = item.op.FälligAm;
 
-                // Unlike the owner entries, tenant entries set neither Bis nor Ganztägig, so they
-                // keep the Termin defaults.
+                // Like the owner entries, tenant entries are all-day entries ending one day after
+                // Von.
                 var t = new Termin()
                 {
                     GebäudeId = item.op.GebäudeId,
                     WohnungId = item.mieter.WohnungId,
                     Art = TerminArten.Lastschriften,
                     Von = fällig,
+                    Bis = fällig.AddDays(1),
+                    Ganztägig = true,
                     Summe = item.op.Betrag,
                     EinnahmeArt = item.op.Einnahmeart.ToString(),
                     FälligAm = item.op.FälligAm,
