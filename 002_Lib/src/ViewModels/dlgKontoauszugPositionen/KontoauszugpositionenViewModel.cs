@@ -258,6 +258,8 @@ namespace Lib.ViewModels.dlgKontoauszugPositionen
                     return;
             }
 
+            var gebuchtVorher = list.Where(x => x != null).Select(x => new { Position = x, x.Gebucht }).ToList();
+
             try
             {
                 _database.BeginTransaction();
@@ -284,8 +286,13 @@ namespace Lib.ViewModels.dlgKontoauszugPositionen
             }
             catch
             {
-                // Rolls back only when the transaction is still open, then rethrows the original
-                // error.
+                // Restores the booked flags, rolls back only when the transaction is still open,
+                // then rethrows the original error.
+                foreach (var vorher in gebuchtVorher)
+                {
+                    vorher.Position.Gebucht = vorher.Gebucht;
+                }
+
                 if (_database.TransactionIsOpen())
                 {
                     _database.Rollback();
