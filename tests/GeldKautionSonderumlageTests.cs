@@ -78,5 +78,30 @@ namespace Tests
 				Assert.Equal(betrag, Assert.Single(new OffenepostenManager(db).SelectByEigentümer(e.Id)).Betrag);
 			}
 		}
+
+		[Fact]
+		public void RücklageFolgtDemGewähltenGebäude()
+		{
+			var f = GeldFixture.Anlegen();
+			var zweites = Gebäude.GetNewGebäude();
+			zweites.Nummer = "2";
+			zweites.Bezeichnung = "Lindenweg 5";
+			zweites.Baujahr = 1995;
+			new GebäudenManager(f.Db).Update(zweites);
+			foreach (var heizung in new[] { false, true })
+			{
+				var p = Abrechnungsperiode.GetNewAbrechnungsperiodeAktuell(zweites.Id, heizung);
+				p.IstAktiv = true;
+				new AbrechnungsperiodenManager(f.Db).Update(p);
+			}
+			foreach (var gebäude in new[] { f.Gebäude, zweites })
+				new GebäudekontenManager(f.Db).Update(new Gebäudekonto { GebäudeId = gebäude.Id, BankkontoId = f.Bankkonto.Id, Bezeichnung = "Rücklage", Typ = GebäudekontoTyp.Rücklage });
+
+			var vm = new SonderumlagenViewModel(f.Gebäude.Id);
+			Assert.Equal(f.Gebäude.Id, vm.Rücklage.GebäudeId);
+			vm.Gebäude = vm.Gebäuden.Single(x => x.Id == zweites.Id);
+			Assert.Equal(zweites.Id, vm.Rücklage.GebäudeId);
+			vm.Dispose();
+		}
 	}
 }

@@ -585,6 +585,9 @@ namespace Lib.ViewModels.frmBuchungen
         {
             if (Gebäude == null) throw new NullReferenceException("Gebäude");
             _helper = new AnteileHelper(_database, Gebäude.Id);
+            Rücklagen = new ObservableCollection<Gebäudekonto>(
+                new GebäudekontenManager(_database).SelectByGebäude(Gebäude.Id, GebäudekontoTyp.Rücklage, false));
+            Rücklage = Rücklagen.Count > 0 ? Rücklagen[0] : null;
             Umlageschlüsseln = new ObservableCollection<Umlageschlüssel>(_helper.UmlageschlüsselList);
             // The key with id 8 is preselected; without it no key is chosen and the grid stays
             // empty.
