@@ -57,10 +57,12 @@ namespace Lib.ViewModels.frmDashboard
 
     private void GebäudenManager_UpdateTransactionBeendet(object sender, EventArgs e)
     {
+      _operation = null;
       Refresh();
     }
     private void Global_DatabaseChanged(object sender, EventArgs e)
     {
+      _operation = null;
       Refresh();
     } 
 
