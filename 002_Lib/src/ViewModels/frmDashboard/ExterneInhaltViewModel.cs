@@ -24,6 +24,7 @@ public class ExterneInhaltViewModel : BaseViewModel
 		// Anything that is not an HTTP address counts as a document, so an empty entry starts in
 		// document mode.
 		IstDokument = !UriHelper.IstDasHttp(_inhalt.Inhalt);
+		SetLabelText();
 	}
 
 	public bool IstDokument
