@@ -67,6 +67,7 @@ public class OffenePostenViewModel : BaseWorkerViewModel
 
 	private void Global_DatabaseChanged(object sender, EventArgs e)
 	{
+		_gebäudeId = null;
 		Refresh();
 	}
 
