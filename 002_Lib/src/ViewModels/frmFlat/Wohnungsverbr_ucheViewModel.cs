@@ -161,11 +161,9 @@ namespace Lib.ViewModels.frmFlat
     public void SaveUmlageschlüssel()
     {
       List<WohnungsverbrauchView> changes = GetChangesUmlageschlüssel();
-      // Only the first modified key is saved per call; further modified keys wait for the next
-      // save.
-      if (changes.Count > 0 && changes[0] != null)
+      // Every modified key is saved in this call.
+      foreach (WohnungsverbrauchView view in changes.Where(x => x != null))
       {
-        WohnungsverbrauchView view = changes[0];
         string mess = UmlageschlüsselIstOk(view.Umlageschlüssel);
         if (mess != null)
         {
