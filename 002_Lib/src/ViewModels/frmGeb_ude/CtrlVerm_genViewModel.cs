@@ -86,6 +86,7 @@ namespace Lib.ViewModels.frmGebäude
             // never reloads and never throws away unsaved edits in VermögenItems.
             if (gebäudeId == _gebäudeId) return;
             _gebäudeId = gebäudeId;
+            _deletedItems.Clear();
             AddIsEnabled = _gebäudeId != null;
             Refresh();
           }
