@@ -267,7 +267,7 @@ namespace Lib.ViewModels.frmGebäude
 
 				if (changedKonten.Count > 0)
 				{
-					new GebäudekontenManager(this._database).Update(changedKonten);
+					new GebäudekontenManager(database).Update(changedKonten);
 				}
 			}
 
