@@ -498,9 +498,8 @@ namespace Lib.ViewModels.frmUmlagekonto
                 Umlagekonten = new ObservableCollection<UmlagekontoViewModel>(vml);
                 if (umlagekontoId == null)
                 {
-                    // This assumes that at least one account is present. An empty list would throw
-                    // here when accessing index 0.
-                    Umlagekonto = Umlagekonten[0];
+                    // The first account is selected. An empty list leaves the selection null.
+                    Umlagekonto = Umlagekonten.FirstOrDefault();
                 }
                 else
                 {
