@@ -1016,6 +1016,8 @@ namespace Lib.ViewModels.frmUmlagekonto
             {
                 if (BeständeOk())
                 {
+                    foreach (var b in changed.Where(x => x.EditState == Enums.EditState.New))
+                        b.UmlagekontoId = Original.Id;
                     new UmlagekontobeständeManager(Global.Database).Update(changed);
                     _removedBestände.Clear();
                     // Reloads from the database after saving so that new rows get their stored ids
