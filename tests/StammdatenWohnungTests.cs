@@ -68,5 +68,27 @@ namespace Tests
 			};
 			Assert.Equal(60, WohnungskostenHelper.GetRücklageKosten(kosten, 1, new DateTime(2024, 1, 1)));
 		}
+
+		[Fact]
+		public void GelöschteMieteWirdNurEinmalGespeichert()
+		{
+			TestDatenbank.Öffnen();
+			var db = Global.Database;
+			var wohnungId = StammdatenVertragTests.NeueWohnung(db, out _);
+			var miete = StammdatenVertragTests.Bedienen(new CtrlKostenViewModel());
+			miete.Ini(db, EinnahmeArt.Miete);
+			miete.SetWohnungId(wohnungId);
+			miete.Add(new Wohnungskosten { GültigAb = new DateTime(2020, 1, 1), Betrag = 500 });
+			miete.SaveData();
+			miete.SetWohnungId(wohnungId);
+
+			miete.Kosten = miete.List.Single();
+			miete.Remove();
+			miete.SaveData();
+			Assert.False(miete.DataChanged());
+			miete.SaveData();
+			Assert.Empty(new WohnungskostenManager(db).SelectByWohnung(wohnungId));
+			miete.Dispose();
+		}
 	}
 }

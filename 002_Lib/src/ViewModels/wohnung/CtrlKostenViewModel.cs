@@ -210,6 +210,7 @@ namespace Lib.ViewModels.wohnung
                 {
                     WohnungskostenManager m = new WohnungskostenManager(_database);
                     m.Update(updateList);
+                    _deletedKosten.Clear();
                 }
             }
 
