@@ -178,6 +178,7 @@ namespace Lib.ViewModels.wohnung
                 if (myKosten.Count > 0)
                 {
                     new WohnungskostenManager(_database).Update(myKosten);
+                    _deletedKosten.Clear();
                 }
             }
 
