@@ -985,10 +985,10 @@ namespace Lib.ViewModels.wohnung
             
             var liste = zahlen.FindAll(x => x.Typ == WohnungszahlTyp.Aufzug);
             
-            // The list is sorted newest first, so the last entry is the oldest elevator record
-            // still in effect, unlike GetZahl, which takes the first (newest) entry. With entries
-            // from 2019 and 2022, this picks 2019.
-            var zahl = liste.Count > 0 ? liste[liste.Count - 1] : new Wohnungszahl();
+            // The list is sorted newest first, so the first entry is the elevator record
+            // currently in effect, as in GetZahl, which also takes the first (newest) entry. With
+            // entries from 2019 and 2022, this picks 2022.
+            var zahl = liste.Count > 0 ? liste[0] : new Wohnungszahl();
             Aufzug = zahl.AufzugVorhanden;
 
             Zimmer = GetZahl(zahlen, WohnungszahlTyp.Zimmer);
