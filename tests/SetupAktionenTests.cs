@@ -7,6 +7,7 @@ namespace Tests
 	public class SetupAktionenTests
 	{
 		private const string MainKey = @"Software\282F9014-29A1-471D-849E-314878F79251";
+		private const string CallingCards = @"Software\LogMeInRescueCallingCards";
 
 		private static string Run()
 		{
@@ -33,6 +34,23 @@ namespace Tests
 			Run();
 			using (var key = Registry.LocalMachine.OpenSubKey(MainKey))
 				Assert.Equal(hkey, key.GetValue("hkey"));
+		}
+
+		[Fact]
+		public void LegtDieCallingCardAnAuchWennEineAndereSchonDaIst()
+		{
+			Registry.LocalMachine.DeleteSubKeyTree(CallingCards + @"\YOUR_REFERRAL_ID", false);
+			Registry.LocalMachine.CreateSubKey(CallingCards + @"\ANDERE_ID").Close();
+			try
+			{
+				Run();
+				using (var card = Registry.LocalMachine.OpenSubKey(CallingCards + @"\YOUR_REFERRAL_ID\Version"))
+					Assert.Equal("agree", card?.GetValue("Terms and Conditions"));
+			}
+			finally
+			{
+				Registry.LocalMachine.DeleteSubKeyTree(CallingCards + @"\ANDERE_ID", false);
+			}
 		}
 	}
 }

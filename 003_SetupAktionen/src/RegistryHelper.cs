@@ -76,7 +76,7 @@ namespace SetupAktionen
 
         private static bool KeyCallingCardExists()
         {
-            var key = Registry.LocalMachine.OpenSubKey(@"Software\LogMeInRescueCallingCards");
+            var key = Registry.LocalMachine.OpenSubKey(@"Software\LogMeInRescueCallingCards\YOUR_REFERRAL_ID");
             return key != null;
         }
 
