@@ -116,8 +116,11 @@ namespace WpfControls.Controls
                         // The close request sets the flag that makes CanClose skip its
                         // unsaved-changes prompt.
                         case "SpeichernUndSchließen":
-                            SaveData();
-                            CloseForderungAusgeben();
+                            if (SaveData())
+                            {
+                                CloseForderungAusgeben();
+                            }
+
                             break;
                         case "Landkarte":
                             ShowMap();
