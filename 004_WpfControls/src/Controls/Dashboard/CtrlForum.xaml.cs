@@ -22,9 +22,11 @@ namespace WpfControls.Controls.Dashboard
         [NotNull]
         private readonly ForumViewModel _model;
 
+        private bool _startseiteGeladen;
+
         /// <summary>
-        /// Browser_OnNavigating cancels every navigation it receives and opens the target outside
-        /// the control.
+        /// Browser_OnNavigating lets the initial navigation through, cancels every later one and
+        /// opens its target outside the control.
         /// </summary>
         public CtrlForum()
         {
@@ -32,8 +34,8 @@ namespace WpfControls.Controls.Dashboard
 
             if (WebBrowser!=null)
             {
-                WebBrowser.Source = new Uri("https://forum.vendor.example/");
                 WebBrowser.Navigating += Browser_OnNavigating;
+                WebBrowser.Source = new Uri("https://forum.vendor.example/");
             }
 
             _model = new ForumViewModel();
@@ -209,13 +211,18 @@ namespace WpfControls.Controls.Dashboard
         }
 
         /// <summary>
-        /// Every navigation is cancelled. A non-null target is handed to an external process, and a
-        /// null one is just dropped.
+        /// Every navigation after the initial one is cancelled. A non-null target is handed to an
+        /// external process, and a null one is just dropped.
         /// </summary>
         private void Browser_OnNavigating(object sender, [NotNull] NavigatingCancelEventArgs e)
         {
             try
             {
+                if (!_startseiteGeladen)
+                {
+                    _startseiteGeladen = true;
+                    return;
+                }
                 e.Cancel = true;
                 if (e.Uri != null)
                 {
