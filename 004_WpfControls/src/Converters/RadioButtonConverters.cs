@@ -5,8 +5,8 @@ using System.Windows.Data;
 namespace WpfControls.Converters
 {
     /// <summary>
-    /// ConvertBack returns null for an unchecked button, so unchecking never writes back. Only the
-    /// checked button writes its value.
+    /// ConvertBack returns Binding.DoNothing for an unchecked button, so unchecking never writes
+    /// back. Only the checked button writes its value.
     /// </summary>
     public class RadioButtonBoolConverter : IValueConverter
     {
@@ -24,7 +24,7 @@ namespace WpfControls.Converters
             var boolValue = value != null && (bool)value;
             if (!boolValue)
             {
-                return null;
+                return Binding.DoNothing;
             }
             return !Inverse;
         }
