@@ -195,6 +195,8 @@ namespace WpfControls.Elements
 		/// </summary>
 		private bool ProcessTextInput(string text)
 		{
+			if (IsReadOnly) return true;
+
 			int caretIndex = CaretIndex;
 			string inputText = Text;
 
