@@ -303,7 +303,10 @@ namespace WpfControls.Forms
                 // New rows get a temporary id in the range 1000 to 99999, because the upper bound
                 // of Next is exclusive. The checkbox Tag and SetAktiv identify rows by Id, so a
                 // new row needs one before it can be activated.
-                periode.Original.Id = r.Next(1000, 100000);
+                do
+                {
+                    periode.Original.Id = r.Next(1000, 100000);
+                } while (HeizkostenPerioden.Concat(NebenkostenPerioden).Any(x => x.Original.Id == periode.Original.Id));
                 if (istHeizkosten)
                 {
                     HeizkostenPerioden.Add(periode);
@@ -362,6 +365,7 @@ namespace WpfControls.Forms
                 if (DataChanged() && DataOk())
                 {
                     //Daten speichern:
+                    EditState gebäudeState = _gebäude.EditState;
                     try
                     {
                         // The building and all periods are written in one transaction. On any
@@ -372,7 +376,7 @@ namespace WpfControls.Forms
                         result = Speichern_();
                         _database.Commit();
                     }
-                    catch { _database.Rollback(); throw; }
+                    catch { _database.Rollback(); _gebäude.EditState = gebäudeState; throw; }
                 }
                 return result;
             }
