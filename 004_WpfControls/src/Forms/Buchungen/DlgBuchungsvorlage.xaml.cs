@@ -369,7 +369,7 @@ namespace WpfControls.Forms.Buchungen
         var list = Main.EditState == EditState.New ? new List<BuchungsvorlageVerteilung>()
                         : new BuchungsvorlageVerteilungenManager(_database).SelectByBuchungsvorlage(Main.Id);
         Verteilungen = new ObservableCollection<BuchungsvorlageverteilungViewModel>(
-          BuchungsvorlageverteilungViewModel.GetList(list, Umlagekonten.ToList()));
+          BuchungsvorlageverteilungViewModel.GetList(list, Umlagekonten?.ToList() ?? new List<Umlagekonto>()));
       }
 
       /// <summary>
