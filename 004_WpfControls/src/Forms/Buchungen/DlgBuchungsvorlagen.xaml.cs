@@ -51,6 +51,7 @@ namespace WpfControls.Forms.Buchungen
                 // and this window shows them.
                 _model.FrageMessage += _model_FrageMessage;
                 _model.ExceptionPassiert += _model_ExceptionPassiert;
+                Closed += (sender, args) => _model.Dispose();
                 //
                 DataContext = _model;
             }
@@ -385,10 +386,10 @@ namespace WpfControls.Forms.Buchungen
             private bool IstLöschbar(Buchungsvorlage buchungsvorlage)
             {
                 // Templates still in state New skip the invoice check. Otherwise invoices of the
-                // filtered building that reference this template block the delete.
+                // template's own building that reference this template block the delete.
                 if (buchungsvorlage.EditState != EditState.New)
                 {
-                    var rechnungen = new RechnungManager(_database).SelectByGebäude(_gebäude.Id);
+                    var rechnungen = new RechnungManager(_database).SelectByGebäude(buchungsvorlage.GebäudeId);
                     var rechnungen2 = rechnungen.FindAll(x => x.BuchungsvorlageId == buchungsvorlage.Id);
                     if (rechnungen2.Count > 0)
                     {
