@@ -97,9 +97,10 @@ namespace WpfControls.Forms
             {
                 // Only a fixed local drive needs confirmation with the model's warning text. Any
                 // answer other than Yes keeps the previous directory.
-                DriveInfo drive = new DriveInfo(Path.GetPathRoot(folderBrowserDialog.SelectedPath));
+                string pathRoot = Path.GetPathRoot(folderBrowserDialog.SelectedPath);
+                DriveInfo drive = pathRoot.StartsWith(@"\\") ? null : new DriveInfo(pathRoot);
 
-                if (drive.DriveType == DriveType.Fixed)
+                if (drive != null && drive.DriveType == DriveType.Fixed)
                 {
                     var ergebnis = MessageBox.Show(this, _model.LokaleSicherungPfadMessage, Title, MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
                     if (ergebnis != MessageBoxResult.Yes) return;
