@@ -134,6 +134,7 @@ namespace WpfControls.Forms
 					catch
 					{
 						_database.Rollback();
+						throw;
 					}
 				}
 			}
