@@ -220,12 +220,13 @@ namespace WpfControls.Forms
             }
 
             /// <summary>
-            /// Sets the checkbox from the loaded item; ErledigtChanged then only rewrites
-            /// ErledigtAm if the flag differs from the current value.
+            /// Sets the checkbox from the loaded item without calling ErledigtChanged, so the
+            /// stored ErledigtAm is kept.
             /// </summary>
             private void ItemChanged()
             {
-                IstErledigt = Item != null && Item.ErledigtAm.HasValue;
+                _istErledigt = Item != null && Item.ErledigtAm.HasValue;
+                OnPropertyChanged(nameof(IstErledigt));
             }
 
             /// <summary>
