@@ -123,7 +123,10 @@ namespace WpfControls.Forms.Kontoauszug
           }
         }
 
-        RemoveEvents();
+        if (!e.Cancel)
+        {
+          RemoveEvents();
+        }
       }
       catch (Exception ex)
       {
