@@ -44,8 +44,9 @@ namespace WpfControls.Forms.Kontoauszug
             }
             catch (Exception ex)
             {
-                // On an error Cancel stays untouched and the full exception text is shown, not
+                // On an error the posting is cancelled and the full exception text is shown, not
                 // just its message.
+                e.Cancel = true;
                 MessageBoxEx.Show(this, ex.ToString());
             }
         }
