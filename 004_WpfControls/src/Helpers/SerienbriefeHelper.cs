@@ -42,7 +42,7 @@ namespace WpfControls.Helpers
             }
             IList data = GetData(owner, vorlage, designMode);
             // Null data means the user cancelled a selection dialog; then nothing runs, and the
-            // wait cursor is not reset here.
+            // wait cursor is reset after this block.
             if (data != null)
             {
                 try
@@ -61,6 +61,7 @@ namespace WpfControls.Helpers
                     Mouse.OverrideCursor = null;
                 }
             }
+            Mouse.OverrideCursor = null;
             Logger.IndentLevel--;
             Logger.Log("SerienbriefeHelper.ProcessSerienbrief()-finisch");
         }
