@@ -28,7 +28,7 @@ namespace WpfControls
         private static string GetRootVerzeichnis()
         {
             string content = Lib.Settings.IsQuickimmo ? "produkt-eins" : "produkt-zwei";
-            string root = Lib.Global.IstTestUser ? "https://test.docs.example/" + content : "https://medien." + content + ".example/";
+            string root = Lib.Global.IstTestUser ? "https://test.docs.example/" + content + "/" : "https://medien." + content + ".example/";
             // The root always ends in "/", so page names are appended to it directly.
             root += "2025/";
             return root;
