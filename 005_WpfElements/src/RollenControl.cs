@@ -18,7 +18,8 @@ namespace WpfElements
         public static DependencyProperty ControlTypeProperty = DependencyProperty.Register("ControlType", typeof(RollenType), typeof(RollenControl), new PropertyMetadata(RollenType.Sonstige));
         /// <summary>
         /// Visibility is pushed into the template's PART_CloseButton. That part exists only after
-        /// the template is applied, so setting this earlier has no visible effect on it.
+        /// the template is applied, so the current value is also pushed when the template is
+        /// applied.
         /// </summary>
         public static DependencyProperty CloseVisibilityProperty = DependencyProperty.Register("CloseVisibility", typeof(bool), typeof(RollenControl), new PropertyMetadata(false, PropertyChangedCallback));
 
@@ -87,6 +88,7 @@ namespace WpfElements
             if (GetTemplateChild("PART_CloseButton") is Button closeButton)
             {
                 closeButton.Click += CloseButton_Click;
+                closeButton.Visibility = CloseVisibility ? Visibility.Visible : Visibility.Hidden;
             }
         }
         public static readonly RoutedEvent CloseClickedEvent = EventManager.RegisterRoutedEvent("CloseClicked", RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<int>), typeof(RollenControl));
