@@ -100,11 +100,12 @@ namespace WpfElements
         {
             base.OnApplyTemplate();
 
-            // The initial placeholder state is not set here. It is only updated on the next
+            // The initial placeholder state is set here. It is updated again on every
             // Suchtext change.
             if (GetTemplateChild("PART_NoText") is TextBlock noTextBlock)
             {
                 TextBlock = noTextBlock;
+                SetTextblockVisibility(this);
             }
 
             if (GetTemplateChild("PART_SearchButton") is Button searchButton)
