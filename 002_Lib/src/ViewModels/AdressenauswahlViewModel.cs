@@ -40,9 +40,8 @@ namespace Lib.ViewModels
 
 		public AdressenauswahlViewModel(AdressenauswahlTyp auswahlTyp, bool test = false)
 		{
-			// The document type is static on AdresseViewModel, so it applies to every row
-			// instance. The most recent picker to set it decides which dates all rows read and
-			// write.
+			// The document type is static on AdresseViewModel; each row created afterwards keeps
+			// it, so it decides which dates the rows of this picker read and write.
 			AdresseViewModel.SetAuswahlTyp(auswahlTyp);
 
 			_database = Global.Database;
