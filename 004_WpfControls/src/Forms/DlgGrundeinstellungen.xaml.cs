@@ -88,10 +88,11 @@ namespace WpfControls.Forms
 
                 // Reduces the chosen folder to its drive root, e.g. "D:\Daten\Sicherung" becomes
                 // "D:\", to ask for the drive type.
-                var info = new DriveInfo(Directory.GetDirectoryRoot(dlg.SelectedPath));
+                var root = Directory.GetDirectoryRoot(dlg.SelectedPath);
+                var info = root.StartsWith(@"\\") ? null : new DriveInfo(root);
                 // Only fixed disks trigger the warning. Removable and network drives are accepted
                 // without asking.
-                if (info.DriveType == DriveType.Fixed)
+                if (info != null && info.DriveType == DriveType.Fixed)
                 {
                     var txt = "Ihr Sicherungspfad befindet sich auf einer lokalen Festplatte!\n" +
                               "Bitte beachten Sie, dass bei einem möglichen Defekt dieses Datenträgers\n" +
