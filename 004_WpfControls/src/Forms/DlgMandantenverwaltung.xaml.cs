@@ -41,6 +41,7 @@ namespace WpfControls.Forms
                 // are hidden there rather than here.
                 SourceInitialized += (sender, args) => { this.HideMinimizeAndMaximizeButtons(); };
                 _model = new MyViewModel();
+                Closed += (sender, args) => _model.Dispose();
                 DataContext = _model;
             }
             finally
