@@ -290,6 +290,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Heizkostenauflistung_ListetDieAusgabenDerHeizanlage()
+		{
+			var g = new AbrechnungGebäude(heizungSelber: true);
+			g.Ausgabe("4500", 1000, new DateTime(g.Jahr, 3, 1), 2000);
+			g.Ausgabe("4510", 100, new DateTime(g.Jahr, 5, 1));
+			var journal = new HkJournal(Global.Database, g.Optionen(ReportType.HeizkostenAufstellung));
+			Assert.True(journal.DoWork());
+			Assert.Equal(new[] { 1000.0, 100.0 }, journal.Data.OrderByDescending(x => x.Kosten).Select(x => x.Kosten));
+		}
+
+		[Fact]
 		public void Einzelabrechnung_VerteiltHeizkostenNachVerbrauchUndBeheizterFläche()
 		{
 			var g = new AbrechnungGebäude(heizungSelber: true);
@@ -302,6 +313,21 @@ namespace Tests
 			// 70 % nach Verbrauch (300:100), 30 % nach beheizter Fläche (60:40)
 			Assert.Equal(700 * 0.75 + 300 * 0.6, data[0].Eigentümer.Original.AnteilGesamtAusgaben, 2);
 			Assert.Equal(700 * 0.25 + 300 * 0.4, data[1].Eigentümer.Original.AnteilGesamtAusgaben, 2);
+		}
+
+		[Fact]
+		public void Lagerberechnung_ZähltKaufAmMesstagUndBewertetDenLetztenTagMitDemNächstenKauf()
+		{
+			var jahr = DateTime.Today.Year;
+			var periode = new Periode(new DateTime(jahr, 1, 1), new DateTime(jahr, 1, 3));
+			var lager = new Lib.Helpers.LagerberechnungHelper(new Lib.Helpers.GradtagePeriodeHelper(periode, new List<Mwst>()), false);
+			var messungen = new List<UmlagekontoBestand> { new UmlagekontoBestand(periode.Von, 0), new UmlagekontoBestand(periode.Von.AddDays(1), 40), new UmlagekontoBestand(periode.Bis, 0) };
+			// 50 Liter am Tag der Zwischenmessung zu 1 €, 10 Liter am letzten Tag zu 2 €
+			var käufe = new List<Lib.Parameters.Bestand> { new Lib.Parameters.Bestand(periode.Von.AddDays(1), 50, 50), new Lib.Parameters.Bestand(periode.Bis, 10, 20) };
+			lager.AddLagerKonto(messungen, käufe);
+			var bestand = lager.GetBestandFürPeriode(periode);
+			Assert.Equal(60, bestand.Menge, 2);
+			Assert.Equal(70, bestand.Betrag, 2);
 		}
 	}
 
@@ -488,6 +514,21 @@ namespace Tests
 			Assert.Equal(100, zeilen.Single(x => x.KontoBezeichnung == "NK- und HK-Vorschüsse").Saldo.Value, 2);
 			Assert.Equal(300, zeilen.Single(x => x.KontoBezeichnung == "Hausgeld-/Rücklagen-Vorschüsse").Saldo.Value, 2);
 		}
+
+		[Fact]
+		public void Bwa_NimmtHeizanlageNachErfassungsdatum()
+		{
+			var g = new AbrechnungGebäude(heizungSelber: true);
+			// im Jahr erfasst, auf den Dezember des Vorjahres gebucht
+			new BuchungenManager(Global.Database).Update(new Buchung
+			{
+				GebäudeId = g.Gebäude.Id, UmlagekontoId = g.Konto("4510").Id, Buchungsdatum = new DateTime(g.Jahr - 1, 12, 20), Erfassungsdatum = new DateTime(g.Jahr, 1, 10),
+				Betrag = 100, Gesamtbetrag = 100, Buchungstext = "Test", Buchungstyp = Buchungstyp.Ausgabe
+			});
+			var abr = new BwAuswertung(Global.Database, g.Optionen(ReportType.BetriebswirtschaftlicheAuswertung));
+			Assert.True(abr.DoWork());
+			Assert.Equal(100, abr.Umlagekonten.Single(x => x.IstHeizkosten).SaldoAktJahr, 2);
+		}
 	}
 
 	public class AbrechnungMieterhöhungTests
@@ -602,6 +643,38 @@ namespace Tests
 			Assert.Equal(75, data[0].Energiemix.Single(x => x.LineType == 3).Anteil, 2);
 			Assert.Equal(1.1, data[0].Verbräuche5[0].Klimafaktor.Value, 2);
 		}
+
+		[Fact]
+		public void Abrechnungsinformation_TeiltNachBeheizterFlächeMitGradtagen()
+		{
+			var g = new AbrechnungGebäude(heizungSelber: true);
+			// Heizungsschlüssel des Gebäudes: beheizte Fläche (60:40), auf Heizkonten nach Gradtagen
+			g.Gebäude.UmlagekeyId = 5;
+			g.Gebäude.EditState = EditState.Modified;
+			new GebäudenManager(Global.Database).Update(g.Gebäude);
+			g.Hkv(g.W1, 300);
+			g.Hkv(g.W2, 100);
+			g.Ausgabe("4500", 1000, new DateTime(g.Jahr, 3, 1), 2000);
+			EventHandler<Lib.Events.AbrechnungsinfoEventArgs> frage = (s, e) =>
+			{
+				if (e.FrageTyp == FrageTyp.KeineAbrechnungsinfo) new AbrechnungsinfosManager(Global.Database).Update(new Abrechnungsinfo { AbrechnungsperiodeId = e.Abrechnungsperiode.Id, Klimafaktor = 1 });
+				else e.DruckenOhnePeriode = true;
+			};
+			List<Lib.Reports.Abrechnungsinfo.Master> data;
+			Lib.Reports.Abrechnungsinfo.AbrechnungsinfoTask.FrageMessage += frage;
+			try
+			{
+				using (var task = new Lib.Reports.Abrechnungsinfo.AbrechnungsinfoTask()) data = task.GetData(g.Druckoptionen(ReportType.Abrechnungsinformation));
+			}
+			finally
+			{
+				Lib.Reports.Abrechnungsinfo.AbrechnungsinfoTask.FrageMessage -= frage;
+			}
+
+			// 20000 kWh über das ganze Jahr: 60 % und 40 %
+			Assert.Equal(12000, data[0].Verbräuche4.Single(x => x.Type == "Heizung").IhrVerbrauch.Value, 2);
+			Assert.Equal(8000, data[1].Verbräuche4.Single(x => x.Type == "Heizung").IhrVerbrauch.Value, 2);
+		}
 	}
 
 	public class AbrechnungUmlagekontenTests
@@ -639,6 +712,30 @@ namespace Tests
 			Assert.Single(new UmlagekontenManager(Global.Database).SelectGlobaleKonten(), x => x.Nummer == "4140");
 			g.Ausgabe("4140", 400, new DateTime(g.Jahr, 6, 1));
 			Assert.Equal(200, AnteilEigentümer(g, g.W1, "4140"), 2);
+		}
+
+		[Fact]
+		public void Umlagekontoassistent_TeilumlagefähigesKontoWirdVollUmlagefähig()
+		{
+			var g = new AbrechnungGebäude();
+			var konto = g.Konto("4100");
+			konto.Umlageprozent = 50;
+			new UmlagekontenManager(Global.Database).Update(konto);
+			var vm = new UmlagekontoAssistentViewModel(konto.Id, false);
+			Assert.Equal(Umlagefähigkeit.TeilUmlagefähig, vm.Umlagefähigkeit);
+			vm.NextPage();
+			vm.NextPage();
+			vm.NextPage();
+			vm.NextPage();
+			vm.MwstType = MwstTypen.Voll;
+			vm.NextPage();
+			vm.Umlagefähigkeit = Umlagefähigkeit.Umlagefähig;
+			vm.NextPage();
+			vm.NextPage();
+			Assert.Equal(UmlagekontoassistentPages.UmlagekontoFertig, vm.SelectedTab);
+			vm.NextPage();
+
+			Assert.Equal(100, g.Konto("4100").Umlageprozent);
 		}
 
 		[Fact]
