@@ -147,17 +147,17 @@ namespace WpfControls.Forms
     /// </summary>
     private bool DatenSpeichern()
     {
-      bool flag = false;
+      bool gespeichert = false;
       try
       {
         this._model.Speichern();
-        flag = true;
+        gespeichert = true;
       }
       catch (Exception ex)
       {
         this.ShowException(ex);
       }
-      return flag;
+      return gespeichert;
     }
 
     private void ShowHelp() => Hilfe.Show(HilfeId.Anreden);
@@ -293,7 +293,7 @@ namespace WpfControls.Forms
         // Inserted rows are not in the database yet, so no address can refer to them.
         if (anrede.EditState != EditState.New)
         {
-          List<Adresse> list = new AdressenManager(this._database).Select().FindAll((Predicate<Adresse>) (x =>
+          List<Adresse> adressenMitAnrede = new AdressenManager(this._database).Select().FindAll((Predicate<Adresse>) (x =>
           {
             if (x == null)
               return false;
@@ -303,7 +303,7 @@ namespace WpfControls.Forms
             // AnredeId never matches.
             return anredeId.GetValueOrDefault() == id & anredeId.HasValue;
           }));
-          if (list.Count > 0)
+          if (adressenMitAnrede.Count > 0)
           {
             string str = "Anrede kann nicht gelöscht werden, da sie bereits mindestens einer Adresse zugeordnet wurde. Bitte wählen Sie in den entsprechenden Adressen eine andere Anrede aus und probieren Sie es dann erneut!";
             throw new ApplicationException(str);
