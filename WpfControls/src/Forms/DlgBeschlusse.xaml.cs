@@ -128,8 +128,8 @@ namespace WpfControls.Forms
             throw new ApplicationException("Wählen Sie bitte mindestens ein Beschluss zum Drucken!");
           // The report layout is looked up by its fixed name, so renaming that report breaks
           // printing.
-          Report byName = new ReportManager(Lib.Global.Database).SelectByName("Beschluss-Sammlung", true);
-          ReportHelper.ProcessBeschlussSammlung((Window) this, byName, false, beschlusseSortiert);
+          Report report = new ReportManager(Lib.Global.Database).SelectByName("Beschluss-Sammlung", true);
+          ReportHelper.ProcessBeschlussSammlung((Window) this, report, false, beschlusseSortiert);
         }
         catch (Exception ex)
         {
