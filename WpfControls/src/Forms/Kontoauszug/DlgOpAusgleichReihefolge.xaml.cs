@@ -123,19 +123,19 @@ namespace WpfControls.Forms.Kontoauszug
 
         // Positions 0 to 3 are tenant income types and 4 to 5 are owner income types. The parsed
         // list needs at least six entries, or indexing throws.
-        List<EinnahmeArt> list1 = new List<EinnahmeArt>();
+        List<EinnahmeArt> einnahmeartenMieter = new List<EinnahmeArt>();
         for (int i = 0; i < 4; i++)
         {
-          list1.Add(op.Einnahmearten[i]);
+          einnahmeartenMieter.Add(op.Einnahmearten[i]);
         }
-        _einnahmeartenMieter = new ObservableCollection<EinnahmeArt>(list1);
+        _einnahmeartenMieter = new ObservableCollection<EinnahmeArt>(einnahmeartenMieter);
 
-        List<EigentümerEinnahmeart> list2 = new List<EigentümerEinnahmeart>();
+        List<EigentümerEinnahmeart> einnahmeartenEigentümer = new List<EigentümerEinnahmeart>();
         for (int i = 4; i < 6; i++)
         {
-          list2.Add((EigentümerEinnahmeart)op.Einnahmearten[i]);
+          einnahmeartenEigentümer.Add((EigentümerEinnahmeart)op.Einnahmearten[i]);
         }
-        _einnahmeartenEigentümer = new ObservableCollection<EigentümerEinnahmeart>(list2);
+        _einnahmeartenEigentümer = new ObservableCollection<EigentümerEinnahmeart>(einnahmeartenEigentümer);
 
         ErstEinnahmeart = op.ErstEinnahmeart;
         DatumAbsteigend = op.DatumAbsteigend;
