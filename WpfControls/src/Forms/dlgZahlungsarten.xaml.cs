@@ -368,18 +368,18 @@ namespace WpfControls.Forms
 
                     // All tenants are loaded and filtered in memory. One match is enough to block
                     // the delete, and the same applies to owners below.
-                    var manager1 = new MieterManager(_database);
-                    var list1 = manager1.Select().FindAll(x => x.ZahlungsartId == zahlungsart.Id);
-                    if (list1.Count > 0)
+                    var mieterManager = new MieterManager(_database);
+                    var mieterMitZahlungsart = mieterManager.Select().FindAll(x => x.ZahlungsartId == zahlungsart.Id);
+                    if (mieterMitZahlungsart.Count > 0)
                     {
                         var txt = "Die Zahlungsart '" + zahlungsart.Bezeichnung + "' kann nicht gelöscht werden, da sie bereits mindestens einem Mieter zugeordnet wurde. " +
                                   "Bitte wählen Sie in den entsprechenden Mietern eine andere Zahlungsart aus und probieren Sie es dann erneut!";
                         throw new ApplicationException(txt);
                     }
 
-                    var manager2 = new EigentümerManager(_database);
-                    var list2 = manager2.Select().FindAll(x => x.ZahlungsartId == zahlungsart.Id);
-                    if (list2.Count > 0)
+                    var eigentümerManager = new EigentümerManager(_database);
+                    var eigentümerMitZahlungsart = eigentümerManager.Select().FindAll(x => x.ZahlungsartId == zahlungsart.Id);
+                    if (eigentümerMitZahlungsart.Count > 0)
                     {
                         var txt = "Die Zahlungsart '" + zahlungsart.Bezeichnung + "' kann nicht gelöscht werden, da sie bereits mindestens einem Eigentümer zugeordnet wurde. " +
                                   "Bitte wählen Sie in den entsprechenden Eigentümern eine andere Zahlungsart aus und probieren Sie es dann erneut!";
