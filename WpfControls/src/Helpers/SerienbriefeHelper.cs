@@ -123,10 +123,10 @@ namespace WpfControls.Helpers
                         List<VertragViewModel> vms = VertragViewModel.ToList(eigentümer);
                         // Owners go through the same contract dialog as tenants, only with false
                         // as the last argument.
-                        List<VertragViewModel> selectedMieters = Forms.Serienbriefe.DlgMieterAuswahl.GetSelektierteVerträge(owner, vms, false);
-                        if (selectedMieters != null)
+                        List<VertragViewModel> selectedEigentümers = Forms.Serienbriefe.DlgMieterAuswahl.GetSelektierteVerträge(owner, vms, false);
+                        if (selectedEigentümers != null)
                         {
-                            List<Eigentümers.Slave> eigentümersAusViewModel = GetEigentümersAusViewModel(selectedMieters);
+                            List<Eigentümers.Slave> eigentümersAusViewModel = GetEigentümersAusViewModel(selectedEigentümers);
                             data = eigentümersAusViewModel;
                         }
                     }
