@@ -46,22 +46,22 @@ namespace WpfControls.Forms
         this.InitializeComponent();
         // Hooked to SourceInitialized because the window has its native handle only from that
         // point on.
-        this.SourceInitialized += (EventHandler) ((sender, args) => WindowExtensions.HideMinimizeAndMaximizeButtons((Window) this));
+        this.SourceInitialized += (sender, args) => WindowExtensions.HideMinimizeAndMaximizeButtons(this);
         this._model = new DlgAnreden.MyViewModel();
         // The view model asks its yes/no questions through this event and reads the answer back
         // from IntResult.
         this._model.FrageMessage += new EventHandler<FrageEventArgs>(this.Model_FrageMessage);
-        this.DataContext = (object) this._model;
+        this.DataContext = this._model;
       }
       finally
       {
-        Mouse.OverrideCursor = (Cursor) null;
+        Mouse.OverrideCursor = null;
       }
     }
 
     private void Model_FrageMessage(object? sender, [NotNull] FrageEventArgs e)
     {
-      MessageBoxResult messageBoxResult = MessageBoxEx.Show((Window) this, e.Message, e.Header, MessageBoxButton.YesNoCancel, MessageBoxImage.Question, MessageBoxResult.None, (string) null, (string) null);
+      MessageBoxResult messageBoxResult = MessageBoxEx.Show(this, e.Message, e.Header, MessageBoxButton.YesNoCancel, MessageBoxImage.Question, MessageBoxResult.None, null, null);
       // This must be set before the handler returns, because the view model evaluates the answer
       // right after raising the event.
       e.IntResult = (int) messageBoxResult;
@@ -116,7 +116,7 @@ namespace WpfControls.Forms
 
     private void ShowException(Exception ex, string header = "Fehler")
     {
-      MessageBoxEx.ShowException((Window) this, ex, header);
+      MessageBoxEx.ShowException(this, ex, header);
     }
 
     /// <summary>
@@ -129,7 +129,7 @@ namespace WpfControls.Forms
         if (this._model.DataChanged())
         {
           string message = "Daten in diesem Formular wurden geändert. Möchten Sie die Daten speichern?";
-          if (MessageBoxEx.Show((Window) this, message, "Anreden speichern", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+          if (MessageBoxEx.Show(this, message, "Anreden speichern", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             e.Cancel = !this.DatenSpeichern();
         }
       }
@@ -194,7 +194,7 @@ namespace WpfControls.Forms
         get => this._anreden;
         set
         {
-          if (object.Equals((object) value, (object) this._anreden))
+          if (object.Equals(value, this._anreden))
             return;
           this._anreden = value;
           this.OnPropertyChanged();
@@ -206,7 +206,7 @@ namespace WpfControls.Forms
         get => this._anrede;
         set
         {
-          if (object.Equals((object) value, (object) this._anrede))
+          if (object.Equals(value, this._anrede))
             return;
           this._anrede = value;
           this.OnPropertyChanged();
@@ -263,14 +263,14 @@ namespace WpfControls.Forms
 
       private bool DataOk()
       {
-        List<Anrede> list = Enumerable.ToList<Anrede>((IEnumerable<Anrede>) this.Anreden);
+        List<Anrede> list = Enumerable.ToList<Anrede>(this.Anreden);
         // A null row also fails this test, so nulls never reach the duplicate check below.
-        if (list.Exists((Predicate<Anrede>) (x => string.IsNullOrWhiteSpace((x != null ? x.Bezeichnung : (string) null)))))
+        if (list.Exists(x => string.IsNullOrWhiteSpace(x != null ? x.Bezeichnung : null)))
           throw new ApplicationException("Anreden dürfen nicht leere Bezeichnungen haben!");
         // Exact, case-sensitive comparison: "Herr","Herr" gives 1 distinct < 2 and throws, while
         // "Herr","herr" passes. Deleted rows are no longer in the list, so their names may be
         // reused.
-        if (Enumerable.Count<string>(Enumerable.Distinct<string>(Enumerable.Select<Anrede, string>(Enumerable.Where<Anrede>((IEnumerable<Anrede>) list, (Func<Anrede, bool>) (x => x != null)), (Func<Anrede, string>) (x => x.Bezeichnung)))) < list.Count)
+        if (Enumerable.Count<string>(Enumerable.Distinct<string>(Enumerable.Select<Anrede, string>(Enumerable.Where<Anrede>(list, x => x != null), x => x.Bezeichnung))) < list.Count)
           throw new ApplicationException("Alle Bezeichnungen müssen sich unterscheiden!");
         return true;
       }
@@ -281,10 +281,10 @@ namespace WpfControls.Forms
         if (this.Anreden == null)
           throw new NullReferenceException("Anreden");
         List<Anrede> anredeList = new List<Anrede>();
-        anredeList.AddRange((IEnumerable<Anrede>) this._removedList);
+        anredeList.AddRange(this._removedList);
         // Rows with EditState None are unchanged and left out. Deletions come first, then the
         // inserted and edited rows.
-        anredeList.AddRange((IEnumerable<Anrede>) Enumerable.ToList<Anrede>((IEnumerable<Anrede>) this.Anreden).FindAll((Predicate<Anrede>) (x => x != null && x.EditState != EditState.Unchanged)));
+        anredeList.AddRange(Enumerable.ToList<Anrede>(this.Anreden).FindAll(x => x != null && x.EditState != EditState.Unchanged));
         return anredeList;
       }
 
@@ -293,7 +293,7 @@ namespace WpfControls.Forms
         // Inserted rows are not in the database yet, so no address can refer to them.
         if (anrede.EditState != EditState.New)
         {
-          List<Adresse> adressenMitAnrede = new AdressenManager(this._database).Select().FindAll((Predicate<Adresse>) (x =>
+          List<Adresse> adressenMitAnrede = new AdressenManager(this._database).Select().FindAll(x =>
           {
             if (x == null)
               return false;
@@ -302,7 +302,7 @@ namespace WpfControls.Forms
             // Only an address whose AnredeId is set and equal to this Id blocks deletion. A null
             // AnredeId never matches.
             return anredeId.GetValueOrDefault() == id & anredeId.HasValue;
-          }));
+          });
           if (adressenMitAnrede.Count > 0)
           {
             string str = "Anrede kann nicht gelöscht werden, da sie bereits mindestens einer Adresse zugeordnet wurde. Bitte wählen Sie in den entsprechenden Adressen eine andere Anrede aus und probieren Sie es dann erneut!";
