@@ -32,13 +32,13 @@ namespace WpfControls.Forms
       {
         Mouse.OverrideCursor = Cursors.Wait;
         this.InitializeComponent();
-        this.SourceInitialized += (EventHandler) ((sender, args) => WindowExtensions.HideMinimizeAndMaximizeButtons((Window) this));
+        this.SourceInitialized += (sender, args) => WindowExtensions.HideMinimizeAndMaximizeButtons(this);
         this._model = new DlgBeschlussViewModel(gebäudeId, beschlussId);
-        this.DataContext = (object) this._model;
+        this.DataContext = this._model;
       }
       finally
       {
-        Mouse.OverrideCursor = (Cursor) null;
+        Mouse.OverrideCursor = null;
       }
     }
 
@@ -61,7 +61,7 @@ namespace WpfControls.Forms
 
     private void ExceptionAusgeben(Exception ex, string header = "Fehler")
     {
-      MessageBoxEx.ShowException((Window) this, ex, header);
+      MessageBoxEx.ShowException(this, ex, header);
     }
 
     private void ShowHelp() => Hilfe.Show(HilfeId.BeschlussSammlung);

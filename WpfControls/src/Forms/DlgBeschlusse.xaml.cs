@@ -38,17 +38,17 @@ namespace WpfControls.Forms
       {
         Mouse.OverrideCursor = Cursors.Wait;
         this.InitializeComponent();
-        this.SourceInitialized += (EventHandler) ((sender, args) =>
+        this.SourceInitialized += (sender, args) =>
         {
-          WindowExtensions.HideMinimizeAndMaximizeButtons((Window) this);
-          Mouse.OverrideCursor = (Cursor) null;
-        });
+          WindowExtensions.HideMinimizeAndMaximizeButtons(this);
+          Mouse.OverrideCursor = null;
+        };
         this._model = new DlgBeschlusseViewModel();
-        this.DataContext = (object) this._model;
+        this.DataContext = this._model;
       }
       finally
       {
-        Mouse.OverrideCursor = (Cursor) null;
+        Mouse.OverrideCursor = null;
       }
     }
 
@@ -66,8 +66,8 @@ namespace WpfControls.Forms
         // With no selection the click does nothing, without a message.
         if (this._model.Beschluss == null)
           return;
-        string message = string.Format("Möchten Sie den Beschluss Nr:{0} löschen?", (object) this._model.Beschluss.Nummer);
-        if (WpfElements.MessageBoxEx.Show((Window) this, message, "Löschen", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.None, (string) null, (string) null) != MessageBoxResult.Yes)
+        string message = string.Format("Möchten Sie den Beschluss Nr:{0} löschen?", this._model.Beschluss.Nummer);
+        if (WpfElements.MessageBoxEx.Show(this, message, "Löschen", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.None, null, null) != MessageBoxResult.Yes)
           return;
         this._model.Löschen();
       }
@@ -86,7 +86,7 @@ namespace WpfControls.Forms
         if (this._model.Beschluss == null)
           throw new ApplicationException("Wählen Sie bitte eine Zeile zum Bearbeiten!");
         // Only the resolution id is passed, so DlgBeschluss edits an existing row.
-        DlgBeschluss.ShowMe((Window) this, new int?(), new int?(this._model.Beschluss.Id));
+        DlgBeschluss.ShowMe(this, null, this._model.Beschluss.Id);
       }
       catch (Exception ex)
       {
@@ -102,7 +102,7 @@ namespace WpfControls.Forms
           throw new ApplicationException("Wählen Sie bitte ein Gebäude aus!");
         // Only the building id is passed, so DlgBeschluss creates a new resolution for that
         // building.
-        DlgBeschluss.ShowMe((Window) this, new int?(this._model.Gebäude.Id), new int?());
+        DlgBeschluss.ShowMe(this, this._model.Gebäude.Id, null);
       }
       catch (Exception ex)
       {
@@ -129,7 +129,7 @@ namespace WpfControls.Forms
           // The report layout is looked up by its fixed name, so renaming that report breaks
           // printing.
           Report report = new ReportManager(Lib.Global.Database).SelectByName("Beschluss-Sammlung", true);
-          ReportHelper.ProcessBeschlussSammlung((Window) this, report, false, beschlusseSortiert);
+          ReportHelper.ProcessBeschlussSammlung(this, report, false, beschlusseSortiert);
         }
         catch (Exception ex)
         {
@@ -138,7 +138,7 @@ namespace WpfControls.Forms
       }
       finally
       {
-        Mouse.OverrideCursor = (Cursor) null;
+        Mouse.OverrideCursor = null;
       }
     }
 
@@ -150,10 +150,10 @@ namespace WpfControls.Forms
     private List<Beschluss> GetBeschlusseSortiert()
     {
       List<Beschluss> beschlusseSortiert = new List<Beschluss>();
-      DataPresenterBase dataGrid = (DataPresenterBase) this.DataGrid;
-      if ((dataGrid != null ? dataGrid.ViewableRecords : (ViewableRecordCollection) null) != null)
+      DataPresenterBase dataGrid = this.DataGrid;
+      if ((dataGrid != null ? dataGrid.ViewableRecords : null) != null)
       {
-        foreach (DataRecord viewableRecord in (IEnumerable<Record>) ((DataPresenterBase) this.DataGrid).ViewableRecords)
+        foreach (DataRecord viewableRecord in (IEnumerable<Record>) this.DataGrid.ViewableRecords)
         {
           if (viewableRecord.IsSelected && viewableRecord.DataItem is Beschluss dataItem)
             beschlusseSortiert.Add(dataItem);
@@ -174,7 +174,7 @@ namespace WpfControls.Forms
 
     private void ShowException(Exception ex, string header = "Fehler")
     {
-      WpfElements.MessageBoxEx.ShowException((Window) this, ex, header);
+      WpfElements.MessageBoxEx.ShowException(this, ex, header);
     }
   }
 }
