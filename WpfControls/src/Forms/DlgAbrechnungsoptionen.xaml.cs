@@ -38,7 +38,7 @@ namespace WpfControls.Forms
     /// <summary>
     /// Stays null until OK is confirmed, so callers can tell cancel from accept.
     /// </summary>
-    public AbrechnungsoptionenViewModel? Model => this._istOk ? this._model : (AbrechnungsoptionenViewModel) null;
+    public AbrechnungsoptionenViewModel? Model => this._istOk ? this._model : null;
 
     public DlgAbrechnungsoptionen(int gebäudeId, ReportType reportType)
     {
@@ -47,7 +47,7 @@ namespace WpfControls.Forms
         Mouse.OverrideCursor = Cursors.Wait;
         this.InitializeComponent();
         this._model = new AbrechnungsoptionenViewModel(gebäudeId, reportType);
-        this.DataContext = (object) this._model;
+        this.DataContext = this._model;
         // A money-account statement allows only a single sort criterion. All other report types
         // allow several.
         bool multiSelect = reportType != ReportType.GeldkontoAbrechnung;
@@ -55,7 +55,7 @@ namespace WpfControls.Forms
       }
       finally
       {
-        Mouse.OverrideCursor = (Cursor) null;
+        Mouse.OverrideCursor = null;
       }
     }
 
@@ -70,7 +70,7 @@ namespace WpfControls.Forms
         if (this._model.Testdruck)
         {
           string message = "Bitte beachten Sie, dass Sie die Fehleranalyse ausführen. Die vom System festgestellten Differenzen werden in dem Druck angezeigt. Sie sollten diese Option nur für interne Zwecke nutzen.";
-          if (WpfElements.MessageBoxEx.Show((Window) this, message, "Hinweis", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk, MessageBoxResult.None, (string) null, (string) null) == MessageBoxResult.OK)
+          if (WpfElements.MessageBoxEx.Show(this, message, "Hinweis", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk, MessageBoxResult.None, null, null) == MessageBoxResult.OK)
             this._istOk = true;
         }
         else
@@ -99,7 +99,7 @@ namespace WpfControls.Forms
 
     private void ShowException(Exception ex, string header = "Fehler")
     {
-      WpfElements.MessageBoxEx.ShowException((Window) this, ex, header);
+      WpfElements.MessageBoxEx.ShowException(this, ex, header);
     }
   }
 }
