@@ -263,14 +263,14 @@ namespace WpfControls.Forms
 
       private bool DataOk()
       {
-        List<Anrede> list = Enumerable.ToList<Anrede>(this.Anreden);
+        List<Anrede> list = this.Anreden.ToList();
         // A null row also fails this test, so nulls never reach the duplicate check below.
         if (list.Exists(x => string.IsNullOrWhiteSpace(x != null ? x.Bezeichnung : null)))
           throw new ApplicationException("Anreden dürfen nicht leere Bezeichnungen haben!");
         // Exact, case-sensitive comparison: "Herr","Herr" gives 1 distinct < 2 and throws, while
         // "Herr","herr" passes. Deleted rows are no longer in the list, so their names may be
         // reused.
-        if (Enumerable.Count<string>(Enumerable.Distinct<string>(Enumerable.Select<Anrede, string>(Enumerable.Where<Anrede>(list, x => x != null), x => x.Bezeichnung))) < list.Count)
+        if (list.Where(x => x != null).Select(x => x.Bezeichnung).Distinct().Count() < list.Count)
           throw new ApplicationException("Alle Bezeichnungen müssen sich unterscheiden!");
         return true;
       }
@@ -284,7 +284,7 @@ namespace WpfControls.Forms
         anredeList.AddRange(this._removedList);
         // Rows with EditState None are unchanged and left out. Deletions come first, then the
         // inserted and edited rows.
-        anredeList.AddRange(Enumerable.ToList<Anrede>(this.Anreden).FindAll(x => x != null && x.EditState != EditState.Unchanged));
+        anredeList.AddRange(this.Anreden.ToList().FindAll(x => x != null && x.EditState != EditState.Unchanged));
         return anredeList;
       }
 
