@@ -61,19 +61,17 @@ namespace WpfControls.Forms
 
     private void Model_FrageMessage(object? sender, [NotNull] FrageEventArgs e)
     {
-      MessageBoxResult messageBoxResult = MessageBoxEx.Show(this, e.Message, e.Header, MessageBoxButton.YesNoCancel, MessageBoxImage.Question, MessageBoxResult.None, null, null);
       // This must be set before the handler returns, because the view model evaluates the answer
       // right after raising the event.
-      e.IntResult = (int) messageBoxResult;
+      e.IntResult = (int) MessageBoxEx.Show(this, e.Message, e.Header, MessageBoxButton.YesNoCancel, MessageBoxImage.Question, MessageBoxResult.None, null, null);
     }
 
     private void AddItem(object? sender, RoutedEventArgs e)
     {
       try
       {
-        Anrede anrede = this._model.AddItem();
         // Puts the new row straight into edit mode so the user can type its Bezeichnung.
-        this.DataGrid.SetEditMode(anrede);
+        this.DataGrid.SetEditMode(this._model.AddItem());
       }
       catch (Exception ex)
       {
@@ -128,8 +126,7 @@ namespace WpfControls.Forms
       {
         if (this._model.DataChanged())
         {
-          string message = "Daten in diesem Formular wurden geändert. Möchten Sie die Daten speichern?";
-          if (MessageBoxEx.Show(this, message, "Anreden speichern", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+          if (MessageBoxEx.Show(this, "Daten in diesem Formular wurden geändert. Möchten Sie die Daten speichern?", "Anreden speichern", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             e.Cancel = !this.DatenSpeichern();
         }
       }
@@ -297,16 +294,13 @@ namespace WpfControls.Forms
           {
             if (x == null)
               return false;
-            int? anredeId = x.AnredeId;
-            int id = anrede.Id;
             // Only an address whose AnredeId is set and equal to this Id blocks deletion. A null
             // AnredeId never matches.
-            return anredeId.GetValueOrDefault() == id & anredeId.HasValue;
+            return x.AnredeId == anrede.Id;
           });
           if (adressenMitAnrede.Count > 0)
           {
-            string str = "Anrede kann nicht gelöscht werden, da sie bereits mindestens einer Adresse zugeordnet wurde. Bitte wählen Sie in den entsprechenden Adressen eine andere Anrede aus und probieren Sie es dann erneut!";
-            throw new ApplicationException(str);
+            throw new ApplicationException("Anrede kann nicht gelöscht werden, da sie bereits mindestens einer Adresse zugeordnet wurde. Bitte wählen Sie in den entsprechenden Adressen eine andere Anrede aus und probieren Sie es dann erneut!");
           }
         }
         return true;
@@ -314,8 +308,7 @@ namespace WpfControls.Forms
 
       private void FillGrid()
       {
-        List<Anrede> list = new AnredenManager(this._database).SelectSortiert();
-        this.Anreden = new ObservableCollection<Anrede>((IEnumerable<Anrede>) list);
+        this.Anreden = new ObservableCollection<Anrede>((IEnumerable<Anrede>) new AnredenManager(this._database).SelectSortiert());
       }
     }
   }
