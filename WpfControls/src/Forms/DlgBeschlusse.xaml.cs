@@ -66,8 +66,7 @@ namespace WpfControls.Forms
         // With no selection the click does nothing, without a message.
         if (this._model.Beschluss == null)
           return;
-        string message = string.Format("Möchten Sie den Beschluss Nr:{0} löschen?", this._model.Beschluss.Nummer);
-        if (WpfElements.MessageBoxEx.Show(this, message, "Löschen", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.None, null, null) != MessageBoxResult.Yes)
+        if (WpfElements.MessageBoxEx.Show(this, string.Format("Möchten Sie den Beschluss Nr:{0} löschen?", this._model.Beschluss.Nummer), "Löschen", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.None, null, null) != MessageBoxResult.Yes)
           return;
         this._model.Löschen();
       }
@@ -150,8 +149,7 @@ namespace WpfControls.Forms
     private List<Beschluss> GetBeschlusseSortiert()
     {
       List<Beschluss> beschlusseSortiert = new List<Beschluss>();
-      DataPresenterBase dataGrid = this.DataGrid;
-      if ((dataGrid != null ? dataGrid.ViewableRecords : null) != null)
+      if (this.DataGrid?.ViewableRecords != null)
       {
         foreach (DataRecord viewableRecord in (IEnumerable<Record>) this.DataGrid.ViewableRecords)
         {
