@@ -50,8 +50,7 @@ namespace WpfControls.Forms
         this.DataContext = this._model;
         // A money-account statement allows only a single sort criterion. All other report types
         // allow several.
-        bool multiSelect = reportType != ReportType.GeldkontoAbrechnung;
-        this.MyCtrlSortierungUmlagekonten.Ini(Global.Konfig.AbrechnungSortierungUmlagekonten, multiSelect);
+        this.MyCtrlSortierungUmlagekonten.Ini(Global.Konfig.AbrechnungSortierungUmlagekonten, reportType != ReportType.GeldkontoAbrechnung);
       }
       finally
       {
@@ -69,8 +68,7 @@ namespace WpfControls.Forms
         this._model.SaveEinstellungen();
         if (this._model.Testdruck)
         {
-          string message = "Bitte beachten Sie, dass Sie die Fehleranalyse ausführen. Die vom System festgestellten Differenzen werden in dem Druck angezeigt. Sie sollten diese Option nur für interne Zwecke nutzen.";
-          if (WpfElements.MessageBoxEx.Show(this, message, "Hinweis", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk, MessageBoxResult.None, null, null) == MessageBoxResult.OK)
+          if (WpfElements.MessageBoxEx.Show(this, "Bitte beachten Sie, dass Sie die Fehleranalyse ausführen. Die vom System festgestellten Differenzen werden in dem Druck angezeigt. Sie sollten diese Option nur für interne Zwecke nutzen.", "Hinweis", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk, MessageBoxResult.None, null, null) == MessageBoxResult.OK)
             this._istOk = true;
         }
         else
