@@ -353,8 +353,7 @@ namespace WpfControls.Forms
                 {
                     join.bestand.GebäudekontoBezeichnung = join.konto.Bezeichnung;
                 }
-                var result = beständeAll;
-                return result;
+                return beständeAll;
             }
 
             private void FillGridMitException()

@@ -153,8 +153,7 @@ namespace WpfControls.Helpers
             {
                 newList.Add((Slave)viewModel.Vertrag);
             }
-            List<Slave> selectedMieters = newList;
-            return selectedMieters;
+            return newList;
         }
 
         [NotNull]
@@ -167,8 +166,7 @@ namespace WpfControls.Helpers
                 // InvalidCastException.
                 newList.Add((Eigentümers.Slave)viewModel.Vertrag);
             }
-            List<Eigentümers.Slave> selectedMieters = newList;
-            return selectedMieters;
+            return newList;
         }
 
         [NotNull]
