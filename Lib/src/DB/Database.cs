@@ -675,11 +675,11 @@ namespace Lib.DB
 			// Jet compacts into a new file, so a temporary file next to the original is written
 			// and then copied back.
 			var pdb = pathToDatabase + "_tmp";
-			var true_ath = Database.GetConnectionString(pathToDatabase);
-			var neu_ath = Database.GetConnectionString(pdb);
+			var quelleVerbindung = Database.GetConnectionString(pathToDatabase);
+			var zielVerbindung = Database.GetConnectionString(pdb);
 
 			var jet = new JRO.JetEngine();
-			jet.CompactDatabase(true_ath, neu_ath);
+			jet.CompactDatabase(quelleVerbindung, zielVerbindung);
 
 			// The original is replaced only when the compacted copy exists; a leftover "_tmp" file
 			// from an earlier run makes CompactDatabase fail.
