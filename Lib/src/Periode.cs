@@ -265,10 +265,10 @@ namespace Lib
 
       public override bool Equals(object obj)
       {
-         var obj1 = obj as Periode;
-         if (obj1 == null) return false;
+         var periode = obj as Periode;
+         if (periode == null) return false;
 
-         return Von == obj1.Von && Bis == obj1.Bis;
+         return Von == periode.Von && Bis == periode.Bis;
       }
 
       /// <summary>
