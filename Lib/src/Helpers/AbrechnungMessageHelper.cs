@@ -26,16 +26,16 @@ namespace Lib.Helpers
     {
       string result = null;
       StringBuilder stringBuilder = new StringBuilder();
-      foreach (Wohnung individual in wohnungen)
+      foreach (Wohnung wohnung in wohnungen)
       {
-        string messageNichtAbgedeckt = GetMessageNichtAbgedeckt(individual, personen);
+        string messageNichtAbgedeckt = GetMessageNichtAbgedeckt(wohnung, personen);
         stringBuilder.Append(messageNichtAbgedeckt);
       }
-      string str = stringBuilder.ToString();
-      if (str.Length > 0)
+      string lücken = stringBuilder.ToString();
+      if (lücken.Length > 0)
       {
-        string str1 = (mieters ? "Mietverträge" : "Eigentümerverträge");
-        result = string.Concat(new string[] { "Für den von Ihnen gewählten Abrechnungszeitraum liegen die ", str1, " nicht vollständig vor.", Environment.NewLine, " Zu den folgenden Zeiträumen fehlen Vertragsdaten:", Environment.NewLine, Environment.NewLine, str });
+        string vertragsart = (mieters ? "Mietverträge" : "Eigentümerverträge");
+        result = string.Concat(new string[] { "Für den von Ihnen gewählten Abrechnungszeitraum liegen die ", vertragsart, " nicht vollständig vor.", Environment.NewLine, " Zu den folgenden Zeiträumen fehlen Vertragsdaten:", Environment.NewLine, Environment.NewLine, lücken });
       }
       return result;
     }
