@@ -151,17 +151,17 @@ namespace Lib.DB.Update {
 					query = "ALTER TABLE [R2Report] ADD [Von] datetime, [Bis] datetime";
 					_database.Execute(query, CommandType.Text);
 
-					// Hole Brauchwassergebäude
-					ArrayList brauchwasserGebäude = BrauchwasserGebäude(true);
-
 					// Hole HeizGebäude
-					ArrayList heizGebäude = BrauchwasserGebäude(false);
+					ArrayList heizGebäude = BrauchwasserGebäude(true);
 
-					// Update Umlagekonten der Brauchwassergebäude
-					UpdateBrauchwasserUmlagekonten(brauchwasserGebäude, "4599");
+					// Hole Brauchwassergebäude
+					ArrayList brauchwasserGebäude = BrauchwasserGebäude(false);
 
 					// Update Umlagekonten der HeizGebäude
-					UpdateBrauchwasserUmlagekonten(heizGebäude, "4598");
+					UpdateBrauchwasserUmlagekonten(heizGebäude, "4599");
+
+					// Update Umlagekonten der Brauchwassergebäude
+					UpdateBrauchwasserUmlagekonten(brauchwasserGebäude, "4598");
 
 					// This step jumps straight to 2009.00.0001, so Updater2009 takes over from
 					// here.
