@@ -15,7 +15,7 @@ namespace Lib.ViewModels.wohnung
     /// report named "Mieterhöhung", edits a fill-in text and sets the letter and consent dates, all
     /// written back to the given Wohnungskosten.
     /// </summary>
-    public class DlgMieterhöungstextViewModel : BaseViewModel
+    public class DlgMieterhöhungstextViewModel : BaseViewModel
     {
         private readonly Report              _report;
         private readonly Database            _database;
@@ -29,7 +29,7 @@ namespace Lib.ViewModels.wohnung
         [NotNull]
         private readonly Wohnungskosten      _wohnungskosten;
 
-        public DlgMieterhöungstextViewModel([NotNull] Wohnungskosten wohnungskosten)
+        public DlgMieterhöhungstextViewModel([NotNull] Wohnungskosten wohnungskosten)
         {
             _database = Global.Database;
             _wohnungskosten = wohnungskosten;

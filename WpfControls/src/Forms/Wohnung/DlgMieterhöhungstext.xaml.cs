@@ -10,7 +10,7 @@ namespace WpfControls.Forms.Wohnung
     public partial class DlgMieterhöhungstext : Window
     {
         [NotNull]
-        private readonly Lib.ViewModels.wohnung.DlgMieterhöungstextViewModel _model;
+        private readonly Lib.ViewModels.wohnung.DlgMieterhöhungstextViewModel _model;
         private bool _res;
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace WpfControls.Forms.Wohnung
                 this.HideMinimizeAndMaximizeButtons();
             };
 
-            _model = new Lib.ViewModels.wohnung.DlgMieterhöungstextViewModel(wohnungskosten);
+            _model = new Lib.ViewModels.wohnung.DlgMieterhöhungstextViewModel(wohnungskosten);
             DataContext = _model;
         }
 
