@@ -28,8 +28,7 @@ namespace Lib.Helpers
       StringBuilder stringBuilder = new StringBuilder();
       foreach (Wohnung wohnung in wohnungen)
       {
-        string messageNichtAbgedeckt = GetMessageNichtAbgedeckt(wohnung, personen);
-        stringBuilder.Append(messageNichtAbgedeckt);
+        stringBuilder.Append(GetMessageNichtAbgedeckt(wohnung, personen));
       }
       string lücken = stringBuilder.ToString();
       if (lücken.Length > 0)

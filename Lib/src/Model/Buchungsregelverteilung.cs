@@ -17,11 +17,9 @@ public class Buchungsregelverteilung : EditableViewModel
         get => _mieterId;
         set
         {
-            var nullable1 = value;
-            var nullable2 = _mieterId;
             // Equal only when both are null or both hold the same value, so a switch between null
             // and 0 still raises an event.
-            if (nullable1.GetValueOrDefault() == nullable2.GetValueOrDefault() && nullable1.HasValue == nullable2.HasValue) return;
+            if (value == _mieterId) return;
             _mieterId = value;
             OnPropertyChanged("MieterId");
         }
@@ -33,9 +31,7 @@ public class Buchungsregelverteilung : EditableViewModel
         get => _eigentümerId;
         set
         {
-            var nullable1 = value;
-            var nullable2 = _eigentümerId;
-            if (nullable1.GetValueOrDefault() == nullable2.GetValueOrDefault() && nullable1.HasValue == nullable2.HasValue) return;
+            if (value == _eigentümerId) return;
             _eigentümerId = value;
             OnPropertyChanged("EigentümerId");
         }
@@ -47,9 +43,7 @@ public class Buchungsregelverteilung : EditableViewModel
         get => _umlagekontoId;
         set
         {
-            var nullable1 = value;
-            var nullable2 = _umlagekontoId;
-            if (nullable1.GetValueOrDefault() == nullable2.GetValueOrDefault() && nullable1.HasValue == nullable2.HasValue) return;
+            if (value == _umlagekontoId) return;
             _umlagekontoId = value;
             OnPropertyChanged("UmlagekontoId");
         }
