@@ -47,19 +47,19 @@ namespace Lib.Abrechnung
                 // default.
                 switch (verbrauch.UmlageschlüsselId)
                 {
-                    case (int)Umlageschlüsselart.HeizkostenVerbrauchseinheiten:
+                    case Umlageschlüsselart.HeizkostenVerbrauchseinheiten:
                         gesamt.HkVerbrauchseinheiten += verbrauch.Verbrauch;
                         break;
-                    case (int)Umlageschlüsselart.Stromverbrauch:
+                    case Umlageschlüsselart.Stromverbrauch:
                         gesamt.Stromverbrauch += verbrauch.Verbrauch;
                         break;
-                    case (int)Umlageschlüsselart.WasserverbrauchKalt:
+                    case Umlageschlüsselart.WasserverbrauchKalt:
                         gesamt.Kaltwasserverbrauch += verbrauch.Verbrauch;
                         break;
-                    case (int)Umlageschlüsselart.WasserverbrauchWarm:
+                    case Umlageschlüsselart.WasserverbrauchWarm:
                         gesamt.Warmwasserverbrauch += verbrauch.Verbrauch;
                         break;
-                    case (int)Umlageschlüsselart.Wärmezähler:
+                    case Umlageschlüsselart.Wärmezähler:
                         gesamt.Wärmezähler += verbrauch.Verbrauch;
                         break;
                     default:
@@ -189,7 +189,7 @@ namespace Lib.Abrechnung
 
             if (globalWmz)
             {
-                var wwkWmz = umlagekontos.Exists(x => x?.UmlageschlüsselId1 == (int) Umlageschlüsselart.Wärmezähler || x?.UmlageschlüsselId2 == (int)Umlageschlüsselart.Wärmezähler);
+                var wwkWmz = umlagekontos.Exists(x => x?.UmlageschlüsselId1 == Umlageschlüsselart.Wärmezähler || x?.UmlageschlüsselId2 == Umlageschlüsselart.Wärmezähler);
                 if (wwkWmz)
                     return $"Im Gebäude {gebäudeNr} - {gebäudeBezeichnung}{Environment.NewLine}" +
                     "ist die Verwendung des objektbezogenen Wärmezähler aktiviert." + Environment.NewLine +

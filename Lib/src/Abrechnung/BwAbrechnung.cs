@@ -195,8 +195,8 @@ namespace Lib.Abrechnung
 			result.HeizungKwh = result.GesamtKwh - result.WarmwasserKwh;
 			result.HkUmlageschlüsselId = Gebäude.UmlagekeyId;
 			result.WwUmlageschlüsselId = GetWwUmlageschlüsselId();
-			result.HkVerteilungstyp = GetVerteilungstyp((int)result.HkUmlageschlüsselId, true);
-			result.WwVerteilungstyp = GetVerteilungstyp((int)result.WwUmlageschlüsselId, false);
+			result.HkVerteilungstyp = GetVerteilungstyp(result.HkUmlageschlüsselId, true);
+			result.WwVerteilungstyp = GetVerteilungstyp(result.WwUmlageschlüsselId, false);
 			return result;
 		}
 
@@ -333,14 +333,14 @@ namespace Lib.Abrechnung
 			if (Math.Abs(umlagekontenCollection.GetHeizkosten()) < _Tolerance && Math.Abs(umlagekontenCollection.GetWwKosten()) < _Tolerance
 				&& Math.Abs(umlagekontenCollection.GetKostenOhneHeizung()) < _Tolerance)
 			{
-				if ((Math.Abs(anlagenKostenTotal) < _Tolerance) || (!(bool)Gebäude!.HeizkostenabrechnungSelber))
+				if ((Math.Abs(anlagenKostenTotal) < _Tolerance) || (!Gebäude!.HeizkostenabrechnungSelber))
 				{
 					throw new ApplicationException("Zum Gebäude " + Gebäude.Nummer + " - " + Gebäude.Bezeichnung +
 						" sind im Abrechnungszeitraum keine Kosten gebucht worden." + "\n\nDie Abrechnung wird abgebrochen!");
 				}
 			}
 			// This is only a warning, and the run continues.
-			if ((bool)Gebäude!.HeizkostenabrechnungSelber && AbrechnungMitHeizkosten() && Math.Abs(anlagenKostenTotal) < _Tolerance)
+			if (Gebäude!.HeizkostenabrechnungSelber && AbrechnungMitHeizkosten() && Math.Abs(anlagenKostenTotal) < _Tolerance)
 			{
 				var msg = "Achtung: Im Gebäude " + Gebäude.BezeichnungMitNummer + " wurden keine Kosten der Heizanlage gefunden, obwohl " +
 					"in den Gebäudedaten eingestellt wurde, dass Sie die Heizkostenabrechnung selber durchführen möchten. " +
@@ -475,7 +475,7 @@ namespace Lib.Abrechnung
 		{
 			// Heating-plant sub-accounts must belong to heating costs only when the service-charge
 			// and heating periods differ.
-			if ((bool)Gebäude!.DiffAbrZeiträume)
+			if (Gebäude!.DiffAbrZeiträume)
 			{
 				var allUnterkonten = Umlagekonten.FindAll(x => x is { IstUnterkonto: true, IstNebenkosten: true });
 				if (allUnterkonten.Count > 0)

@@ -271,7 +271,7 @@ namespace Lib.Manager
 		{
 			// Ausgabe counts negative, everything else positive, null entries as 0. Example:
 			// Einnahme 100 and Ausgabe 30 give 70.
-			return buchungen.Sum(buchung => buchung?.Buchungstyp == Buchungstyp.Ausgabe ? -buchung.Betrag : (double?)buchung?.Betrag ?? 0);
+			return buchungen.Sum(buchung => buchung?.Buchungstyp == Buchungstyp.Ausgabe ? -buchung.Betrag : buchung?.Betrag ?? 0);
 		}
 
 
