@@ -129,14 +129,14 @@ public class KostenVerteiler
         if (konto == null)
             throw new ApplicationException($"Umlagekonto mit Id={umlagekontoId} wurde an KostenVerteiler nicht übergeben!");
 
-        var umlagekosten = new Umlagekosten((int)(konto.Schlüssel1 ?? 0), (int)(konto.Schlüssel2 ?? 0));
+        var umlagekosten = new Umlagekosten(konto.Schlüssel1 ?? 0, konto.Schlüssel2 ?? 0);
         // Only the overlap of the contract period with the statement period counts.
         var periode = vertragsperiode.GetGemeinsamesTeil(this.Periode);
         // At booking level, the Verteilungskonten were created per booking id, so the lookup has
         // to use buchungId instead of the account id.
         var id = Buchungsebene ? buchungId : umlagekontoId;
-        umlagekosten.K1 = konto.Schlüssel1 == null ? new Kosten((int)(konto.Schlüssel1 ?? 0)) : GetAnteilKosten_(wohnungId, periode, id, (int)konto.Schlüssel1, true);
-        umlagekosten.K2 = konto.Schlüssel2 == null ? new Kosten((int)(konto.Schlüssel2 ?? 0)) : GetAnteilKosten_(wohnungId, periode, id, (int)konto.Schlüssel2, false);
+        umlagekosten.K1 = konto.Schlüssel1 == null ? new Kosten(konto.Schlüssel1 ?? 0) : GetAnteilKosten_(wohnungId, periode, id, (int)konto.Schlüssel1, true);
+        umlagekosten.K2 = konto.Schlüssel2 == null ? new Kosten(konto.Schlüssel2 ?? 0) : GetAnteilKosten_(wohnungId, periode, id, (int)konto.Schlüssel2, false);
 
         return umlagekosten;
     }
