@@ -32,9 +32,9 @@ public class OffenePosten : EditableViewModel
             };
             // A kind missing from the list gets index -1 and sorts before every listed kind.
             // Example: kind 1 has index 1 and kind 0 has index 3, so kind 1 comes first.
-            var num = list.IndexOf((int)x.Einnahmeart);
-            var y2 = list.IndexOf((int)y.Einnahmeart);
-            return num.CompareTo(y2);
+            var rangX = list.IndexOf((int)x.Einnahmeart);
+            var rangY = list.IndexOf((int)y.Einnahmeart);
+            return rangX.CompareTo(rangY);
         }
     }
 
