@@ -22,13 +22,13 @@ public class OffenePosten : EditableViewModel
             }
             var list = new List<int>
             {
-                2,
-                1,
-                3,
-                0,
-                11,
-                10,
-                -1
+                (int)EinnahmeArt.Heizkosten,
+                (int)EinnahmeArt.Nebenkosten,
+                (int)EinnahmeArt.Garage,
+                (int)EinnahmeArt.Miete,
+                (int)EinnahmeArt.Rücklage,
+                (int)EinnahmeArt.Hausgeld,
+                (int)EinnahmeArt.Sonstiges
             };
             // A kind missing from the list gets index -1 and sorts before every listed kind.
             // Example: kind 1 has index 1 and kind 0 has index 3, so kind 1 comes first.
