@@ -1,4 +1,5 @@
 using Lib.Annotations;
+using Lib.Constants;
 using Lib.DB;
 using Lib.Enums;
 using Lib.Events;
@@ -322,8 +323,8 @@ namespace Lib.Abrechnung
                                     x != null
                                     && x.Buchungen.Count > 0
                                     && !x.GehörtZuHeizanlage
-                                    && (x.UmlageschlüsselId1 == 1 || x.Umlageschlüssel1 == null)
-                                    && (x.UmlageschlüsselId2 == 1 || x.Umlageschlüssel2 == null));
+                                    && (x.UmlageschlüsselId1 == UmlageschlüsselIds.Keiner || x.Umlageschlüssel1 == null)
+                                    && (x.UmlageschlüsselId2 == UmlageschlüsselIds.Keiner || x.Umlageschlüssel2 == null));
 
             if (liste.Count > 0)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Lib.Constants;
 using Lib.DB;
 using Lib.Enums;
 using Lib.Events;
@@ -219,7 +220,7 @@ namespace Lib.Abrechnung
 
         private void HeizkostenverbrauchseinheitenVorhanden()
         {
-            var zählerns = Zählern.FindAll(x => x.UmlageschlüsselId == 6);
+            var zählerns = Zählern.FindAll(x => x.UmlageschlüsselId == UmlageschlüsselIds.HeizkostenVerbrauchseinheiten);
             ThrowExceptionWennNotOk(zählerns, @"Heizkosten-Verbrauchseinheiten");
         }
 
@@ -250,13 +251,13 @@ namespace Lib.Abrechnung
             {
                 // For a global heat meter, at least one key-13 meter must exist that is not tied
                 // to any flat.
-                if (Zählern.Find(x => x.UmlageschlüsselId == 13 && x.WohnungId == null) == null)
+                if (Zählern.Find(x => x.UmlageschlüsselId == UmlageschlüsselIds.Wärmezähler && x.WohnungId == null) == null)
                     throw new InfoException(@"Es wurde kein globaler Wärmezähler im Gebäude erfasst." + Environment.NewLine + @"Erfassen Sie einen globalen Wärmezähler für die Berechnung des Energieverbrauchs.", @"Kein globaler Wärmezähler", InfoException.MessageBoxImage.Information);
             }
 
             if (Gebäude.WwVerteilungTyp == WwVerteilungDb.WärmezählerProWohnung)
             {
-                var zählerns = Zählern.FindAll(x => x.UmlageschlüsselId == 13 && x.WohnungId != null);
+                var zählerns = Zählern.FindAll(x => x.UmlageschlüsselId == UmlageschlüsselIds.Wärmezähler && x.WohnungId != null);
                 ThrowExceptionWennNotOk(zählerns, "Wärmezähler");
             }
 
@@ -264,7 +265,7 @@ namespace Lib.Abrechnung
             // type are split by water use.
             if (Gebäude.WwVerteilungTyp == WwVerteilungDb.WarmwasserBrennwertanlage || Gebäude.WwVerteilungTyp == WwVerteilungDb.WarmwasserFernwärme || Gebäude.WwVerteilungTyp == WwVerteilungDb.WarmwasserHeizkessel || Gebäude.WwVerteilungTyp == WwVerteilungDb.WärmezählerGlobal)
             {
-                var zählerns = Zählern.FindAll(x => x.UmlageschlüsselId == 16);
+                var zählerns = Zählern.FindAll(x => x.UmlageschlüsselId == UmlageschlüsselIds.WasserverbrauchWarm);
                 ThrowExceptionWennNotOk(zählerns, @"Warmwasserzähler");
             }
         }

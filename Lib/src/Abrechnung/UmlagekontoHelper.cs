@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Lib;
 using Lib.Annotations;
+using Lib.Constants;
 using Lib.Enums;
 using Lib.Model;
 using Lib.Abrechnung.Net;
@@ -48,7 +49,7 @@ namespace Lib.Abrechnung
 				case Verbrauchsart.Wohnungsbezogen:
 					// Flat-based keys with Id 5 or 12 are spread by degree days, but only on
 					// heating accounts; on any other account the same keys are spread per flat.
-					if (istHeizkosten && (schlüsselId == 5 || schlüsselId == 12))
+					if (istHeizkosten && (schlüsselId == UmlageschlüsselIds.BeheizteFläche || schlüsselId == UmlageschlüsselIds.UmbauterRaum))
 						result = Verteilungstyp.Gradtage;
 					else
 					    result = Verteilungstyp.Wohnung;

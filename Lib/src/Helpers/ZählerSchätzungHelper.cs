@@ -1,5 +1,6 @@
 using System;
 using Lib;
+using Lib.Constants;
 using Lib.Model;
 using System.Collections.Generic;
 
@@ -38,8 +39,8 @@ namespace Lib.Helpers
             // With no later reading, succ copies pred's Stand, so the estimate equals pred.Stand.
             Zählerstand succ = succList.Count > 0 ? succList[0] : new Zählerstand { Stichtag = periode.Bis, Stand = pred.Stand };
 
-            double zählerPeriode1 = zähler.UmlageschlüsselId == 6 ? GradtageHelper.GetGradtage(pred.Stichtag, datum) : new Periode(pred.Stichtag, datum).Tage;
-            double zählerPeriode2 = zähler.UmlageschlüsselId == 6 ? GradtageHelper.GetGradtage(datum, succ.Stichtag) : new Periode(datum, succ.Stichtag).Tage;
+            double zählerPeriode1 = zähler.UmlageschlüsselId == UmlageschlüsselIds.HeizkostenVerbrauchseinheiten ? GradtageHelper.GetGradtage(pred.Stichtag, datum) : new Periode(pred.Stichtag, datum).Tage;
+            double zählerPeriode2 = zähler.UmlageschlüsselId == UmlageschlüsselIds.HeizkostenVerbrauchseinheiten ? GradtageHelper.GetGradtage(datum, succ.Stichtag) : new Periode(datum, succ.Stichtag).Tage;
             double zählerStandDifferenz = succ.Stand - pred.Stand;
             double zählerPeriode = zählerPeriode1 + zählerPeriode2;
             double zählerStandTägl = zählerStandDifferenz / zählerPeriode;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Lib.Constants;
 using Lib.Enums;
 using Lib.Model;
 using Lib.Parameters;
@@ -35,7 +36,7 @@ public class ZählerverbrauchHelper
 
         // With globalWmz, flat meters are kept and key 13 meters only when they have no flat;
         // otherwise only meters assigned to a flat are kept.
-        List<Zähler> returns = globalWmz ? zählern.FindAll(x => x != null && (x.UmlageschlüsselId != 13 || x.UmlageschlüsselId == 13 && x.WohnungId == null)) : zählern.FindAll(x => x?.WohnungId != null);
+        List<Zähler> returns = globalWmz ? zählern.FindAll(x => x != null && (x.UmlageschlüsselId != UmlageschlüsselIds.Wärmezähler || x.UmlageschlüsselId == UmlageschlüsselIds.Wärmezähler && x.WohnungId == null)) : zählern.FindAll(x => x?.WohnungId != null);
 
         foreach (Zähler zähler in returns)
         {
@@ -184,9 +185,9 @@ public class ZählerverbrauchHelper
     private double GetSchlüsselVerbrauch(List<Zähler> list, int umlageschlüsselId, Periode periode)
     {
         // Key 14 is the sum of the key 16 and key 15 meters; its own meters are not counted.
-        if (umlageschlüsselId == 14)
+        if (umlageschlüsselId == UmlageschlüsselIds.WasserverbrauchGesamt)
         {
-            list = list.FindAll(x => x != null && (x.UmlageschlüsselId == 16 || x.UmlageschlüsselId == 15));
+            list = list.FindAll(x => x != null && (x.UmlageschlüsselId == UmlageschlüsselIds.WasserverbrauchWarm || x.UmlageschlüsselId == UmlageschlüsselIds.WasserverbrauchKalt));
         }
         else
         {

@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using Lib.Model;
 using Lib.Annotations;
+using Lib.Constants;
 using Lib.DB;
 using static Lib.DB.DbTools;
 
@@ -80,12 +81,12 @@ namespace Lib.Manager
 
             // Only these allocation key ids take part in the check; any other key is ignored even
             // with an expired meter.
-            var eichfristrelevant = zus.FindAll(x => x != null && (x.UmlageschlüsselId == 6 || x.UmlageschlüsselId == 11 || x.UmlageschlüsselId == 13
-                                                                || x.UmlageschlüsselId == 15 || x.UmlageschlüsselId == 16 || x.UmlageschlüsselId == 14));
+            var eichfristrelevant = zus.FindAll(x => x != null && (x.UmlageschlüsselId == UmlageschlüsselIds.HeizkostenVerbrauchseinheiten || x.UmlageschlüsselId == UmlageschlüsselIds.Stromverbrauch || x.UmlageschlüsselId == UmlageschlüsselIds.Wärmezähler
+                                                                || x.UmlageschlüsselId == UmlageschlüsselIds.WasserverbrauchKalt || x.UmlageschlüsselId == UmlageschlüsselIds.WasserverbrauchWarm || x.UmlageschlüsselId == UmlageschlüsselIds.WasserverbrauchGesamt));
 
             // kalte Betriebskosten und kalte Betriebskosten Tiefgarage immer draufpacken zusammen mit den entsprechenden Abwasser-Ids
-            if (eichfristrelevant.Exists(x => x != null && (x.UmlageschlüsselId == 15 || x.UmlageschlüsselId == 16)))
-                eichfristrelevant.Add(new Zähler { UmlageschlüsselId = 14 });
+            if (eichfristrelevant.Exists(x => x != null && (x.UmlageschlüsselId == UmlageschlüsselIds.WasserverbrauchKalt || x.UmlageschlüsselId == UmlageschlüsselIds.WasserverbrauchWarm)))
+                eichfristrelevant.Add(new Zähler { UmlageschlüsselId = UmlageschlüsselIds.WasserverbrauchGesamt });
 
             // Distinct keeps each key once, so several expired meters on one key yield one entry.
             return eichfristrelevant.Select(x=>x.UmlageschlüsselId).Distinct().ToList();

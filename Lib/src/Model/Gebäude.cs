@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Lib.Annotations;
+using Lib.Constants;
 using Lib.Enums;
 using Lib.Interfaces;
 using Lib.ViewModels;
@@ -24,7 +25,7 @@ namespace Lib.Model {
         public static Gebäude GetNewGebäude() {
             var gebäude = new Gebäude {
                 Baujahr = 1900, Brauchwassertemperatur = 60, MwstTypId = 3,
-                UmlagekeyId = 6, _abrechnungsperiodeNebenkosten = Abrechnungsperiode.GetNewAbrechnungsperiodeAktuell(0, false)
+                UmlagekeyId = UmlageschlüsselIds.HeizkostenVerbrauchseinheiten, _abrechnungsperiodeNebenkosten = Abrechnungsperiode.GetNewAbrechnungsperiodeAktuell(0, false)
             };
             // Constructed runs only after all initial values are set.
             gebäude.Constructed();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Lib.Annotations;
+using Lib.Constants;
 using Lib.Helpers;
 using Lib.Manager;
 using Lib.Parameters;
@@ -438,8 +439,8 @@ namespace Lib.Model
 				IstNebenkosten = true,
 				MwstTypId = SteuertypManager.KeineMwstId,
 				SteuerkategorieId = 1,
-				UmlageschlüsselId1 = 1,
-				UmlageschlüsselId2 = 1
+				UmlageschlüsselId1 = UmlageschlüsselIds.Keiner,
+				UmlageschlüsselId2 = UmlageschlüsselIds.Keiner
 			};
 			konto.Constructed();
 			return konto;

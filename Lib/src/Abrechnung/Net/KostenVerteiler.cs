@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Lib.Constants;
 using Lib.Enums;
 using Lib.Helpers;
 using Lib.Model;
@@ -293,23 +294,23 @@ public class KostenVerteiler
     {
         switch (umlageschlüsselId)
         {
-            case 9:
+            case UmlageschlüsselIds.Personentage:
                 return WohnungszahlTyp.Personentage;
-            case 10:
+            case UmlageschlüsselIds.Wohnfläche:
                 return WohnungszahlTyp.Wohnfläche;
-            case 5:
+            case UmlageschlüsselIds.BeheizteFläche:
                 return WohnungszahlTyp.BeheizteFläche;
-            case 12:
+            case UmlageschlüsselIds.UmbauterRaum:
                 return WohnungszahlTyp.UmbauterRaum;
-            case 8:
+            case UmlageschlüsselIds.Miteigentumsanteil:
                 return WohnungszahlTyp.Miteigentumsanteil;
-            case 4:
+            case UmlageschlüsselIds.Aufzugnutzer:
                 return WohnungszahlTyp.Aufzug;
-            case 7:
+            case UmlageschlüsselIds.AnzahlHkvZähler:
                 return WohnungszahlTyp.AnzahlHkvZähler;
-            case 2:
+            case UmlageschlüsselIds.AnzahlWasserzähler:
                 return WohnungszahlTyp.AnzahlWasserzähler;
-            case 3:
+            case UmlageschlüsselIds.AnzahlWohnungen:
                 return WohnungszahlTyp.AnzahlWohnungen;
             default:
                 return WohnungszahlTyp.Kein;
@@ -490,10 +491,10 @@ public class KostenVerteiler
     private static UmlageschlüsselVerbrauch GetZählerVerbrauchWwGesamt(List<UmlageschlüsselVerbrauch> zählerVerbräuche)
     {
         //Warmwasser gesamt
-        var verbrauch = zählerVerbräuche.FindAll(x => x.UmlageschlüsselId is 16 or 15).Sum(x => x.Verbrauch);
+        var verbrauch = zählerVerbräuche.FindAll(x => x.UmlageschlüsselId is UmlageschlüsselIds.WasserverbrauchWarm or UmlageschlüsselIds.WasserverbrauchKalt).Sum(x => x.Verbrauch);
         var umlageschlüsselVerbrauch = new UmlageschlüsselVerbrauch
                                        {
-                                           UmlageschlüsselId = 14,
+                                           UmlageschlüsselId = UmlageschlüsselIds.WasserverbrauchGesamt,
                                            Verbrauch = verbrauch
                                        };
         return umlageschlüsselVerbrauch;
@@ -534,14 +535,14 @@ public class KostenVerteiler
     {
         switch (umlageschlüsselId)
         {
-            case 2:
-            case 3:
-            case 4:
-            case 5:
-            case 7:
-            case 8:
-            case 10:
-            case 12:
+            case UmlageschlüsselIds.AnzahlWasserzähler:
+            case UmlageschlüsselIds.AnzahlWohnungen:
+            case UmlageschlüsselIds.Aufzugnutzer:
+            case UmlageschlüsselIds.BeheizteFläche:
+            case UmlageschlüsselIds.AnzahlHkvZähler:
+            case UmlageschlüsselIds.Miteigentumsanteil:
+            case UmlageschlüsselIds.Wohnfläche:
+            case UmlageschlüsselIds.UmbauterRaum:
                 return true;
             default:
                 return false;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Lib.Abrechnung.Net;
+using Lib.Constants;
 using Lib.Enums;
 using Lib.Helpers;
 using Lib.Model;
@@ -62,25 +63,25 @@ namespace Lib.Abrechnung.Net
             var anzahlVerteilt = wohnung.IstWohnung ? 1 : 0;
             // Key 3 takes the active days as the share and 1 per flat as the one-day share. A flat
             // active for 365 days adds 365 and 1.
-            wohnungSimple.AddUmlage(3, tageVerteilt, anzahlVerteilt);
+            wohnungSimple.AddUmlage(UmlageschlüsselIds.AnzahlWohnungen, tageVerteilt, anzahlVerteilt);
 
             // The key ids are fixed numbers that pair each flat figure type with its distribution
             // key. Changing a pair moves costs to another key.
-            AddUmlage(wohnungSimple, 5, wohnung.Wohnungszahlen,
+            AddUmlage(wohnungSimple, UmlageschlüsselIds.BeheizteFläche, wohnung.Wohnungszahlen,
                 WohnungszahlTyp.BeheizteFläche, wohnung.AktivePeriode, abrPeriode);
-            AddUmlage(wohnungSimple, 8, wohnung.Wohnungszahlen,
+            AddUmlage(wohnungSimple, UmlageschlüsselIds.Miteigentumsanteil, wohnung.Wohnungszahlen,
                 WohnungszahlTyp.Miteigentumsanteil, wohnung.AktivePeriode, abrPeriode);
-            AddUmlage(wohnungSimple, 10, wohnung.Wohnungszahlen,
+            AddUmlage(wohnungSimple, UmlageschlüsselIds.Wohnfläche, wohnung.Wohnungszahlen,
                 WohnungszahlTyp.Wohnfläche, wohnung.AktivePeriode, abrPeriode);
-            AddUmlage(wohnungSimple, 12, wohnung.Wohnungszahlen,
+            AddUmlage(wohnungSimple, UmlageschlüsselIds.UmbauterRaum, wohnung.Wohnungszahlen,
                 WohnungszahlTyp.UmbauterRaum, wohnung.AktivePeriode, abrPeriode);
-            AddUmlage(wohnungSimple, 7, wohnung.Wohnungszahlen,
+            AddUmlage(wohnungSimple, UmlageschlüsselIds.AnzahlHkvZähler, wohnung.Wohnungszahlen,
                 WohnungszahlTyp.AnzahlHkvZähler, wohnung.AktivePeriode, abrPeriode);
-            AddUmlage(wohnungSimple, 2, wohnung.Wohnungszahlen,
+            AddUmlage(wohnungSimple, UmlageschlüsselIds.AnzahlWasserzähler, wohnung.Wohnungszahlen,
                 WohnungszahlTyp.AnzahlWasserzähler, wohnung.AktivePeriode, abrPeriode);
-            AddUmlage(wohnungSimple, 4, wohnung.Wohnungszahlen,
+            AddUmlage(wohnungSimple, UmlageschlüsselIds.Aufzugnutzer, wohnung.Wohnungszahlen,
                 WohnungszahlTyp.Aufzug, wohnung.AktivePeriode, abrPeriode);
-            AddUmlage(wohnungSimple, 9, wohnung.Wohnungszahlen,
+            AddUmlage(wohnungSimple, UmlageschlüsselIds.Personentage, wohnung.Wohnungszahlen,
                 WohnungszahlTyp.Personentage, wohnung.AktivePeriode, abrPeriode);
         }
         

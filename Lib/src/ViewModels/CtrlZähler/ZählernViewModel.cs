@@ -1,4 +1,5 @@
 using Lib.Annotations;
+using Lib.Constants;
 using Lib.DB;
 using Lib.Enums;
 using Lib.Manager;
@@ -413,7 +414,7 @@ namespace Lib.ViewModels.CtrlZähler
             // calibration period has run out do not count.
             var manager = new ZählerManager(_database);
             var list = manager.SelectByGebäude(Gebäude.Id).FindAll(x => x != null
-                                                     && x.UmlageschlüsselId == 13
+                                                     && x.UmlageschlüsselId == UmlageschlüsselIds.Wärmezähler
                                                      && !x.EichfristAbgelafuen);
             // With a global heat meter only entries without a flat count; otherwise only those of
             // the selected flat.
@@ -505,20 +506,20 @@ namespace Lib.ViewModels.CtrlZähler
                     Gebäude.WwVerteilungTyp != WwVerteilungDb.WärmezählerProWohnung))
                 {
                     // Kostenumlage
-                    zählerList = zählerList.FindAll(x => x != null && x.UmlageschlüsselId != 13);
+                    zählerList = zählerList.FindAll(x => x != null && x.UmlageschlüsselId != UmlageschlüsselIds.Wärmezähler);
                 }
                 else if (Gebäude.WwVerteilungTyp == WwVerteilungDb.WärmezählerGlobal)
                 {
                     // Kostenumlage && Wärmezähler Global
                     zählerList =
                         zählerList.FindAll(x =>
-                                               x != null && ((x.UmlageschlüsselId != 13) ||
-                                               (x.UmlageschlüsselId == 13 && x.WohnungId == null)));
+                                               x != null && ((x.UmlageschlüsselId != UmlageschlüsselIds.Wärmezähler) ||
+                                               (x.UmlageschlüsselId == UmlageschlüsselIds.Wärmezähler && x.WohnungId == null)));
                 }
                 else if (Gebäude.WwVerteilungTyp == WwVerteilungDb.WärmezählerProWohnung)
                 {
                     // Kostenumlage && Wärmezähler
-                    zählerList = zählerList.FindAll(x => x != null && ((x.UmlageschlüsselId != 13) || (x.WohnungId != null)));
+                    zählerList = zählerList.FindAll(x => x != null && ((x.UmlageschlüsselId != UmlageschlüsselIds.Wärmezähler) || (x.WohnungId != null)));
                 }
 
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Lib;
 using Lib.Annotations;
+using Lib.Constants;
 using Lib.DB;
 using Lib.Helpers;
 using Lib.Manager;
@@ -42,10 +43,10 @@ namespace Lib.ViewModels.FrmSonderumlagen
       UmlageschlüsselList = new UmlageschlüsselManager( _database ).Select().FindAll(x => 
         x != null
         && (x.IstStandard || !x.GebäudeId.HasValue || x.GebäudeId == gebäudeId) 
-        && x.Id != 9 
-        && x.Id != 6 
-        && x.Id != 7 
-        && x.Id != 1 );
+        && x.Id != UmlageschlüsselIds.Personentage 
+        && x.Id != UmlageschlüsselIds.HeizkostenVerbrauchseinheiten 
+        && x.Id != UmlageschlüsselIds.AnzahlHkvZähler 
+        && x.Id != UmlageschlüsselIds.Keiner );
 
       _zählerverbrauchHelper = GetZählerverbrauchHelper();
 
@@ -145,30 +146,30 @@ namespace Lib.ViewModels.FrmSonderumlagen
       if (wohnung.Verbräuche == null) throw new NullReferenceException("wohnung.Verbräuche");
       switch (umlageschlüsselId)
       {
-        case 8:
+        case UmlageschlüsselIds.Miteigentumsanteil:
           return wohnung.GetMiteigentumsanteilAktuell();
-        case 2:
+        case UmlageschlüsselIds.AnzahlWasserzähler:
           return wohnung.GetAnzahlWasserzählerAktuell();
-        case 3:
+        case UmlageschlüsselIds.AnzahlWohnungen:
           return wohnung.IstWohnung ? 1 : 0;
-        case 4:
+        case UmlageschlüsselIds.Aufzugnutzer:
           return wohnung.GetAufzugAktuell();
-        case 5:
+        case UmlageschlüsselIds.BeheizteFläche:
           return wohnung.GetFlächeBeheiztAktuell();
-        case 10:
+        case UmlageschlüsselIds.Wohnfläche:
           return wohnung.GetFlächeAktuell();
-        case 12:
+        case UmlageschlüsselIds.UmbauterRaum:
           return wohnung.GetUmbauterRaumAktuell();
         case 13:
           return wohnung.GetAnzahlHkvZählerAktuell();
         // Key 14 adds up the consumptions booked under keys 15 and 16, both the assigned ones and
         // the metered ones.
-        case 14:
+        case UmlageschlüsselIds.WasserverbrauchGesamt:
           {
-            double summeZugewiesen = wohnung.Verbräuche.FindAll( x => x?.UmlageschlüsselId == 15 || x?.UmlageschlüsselId == 16 ).Sum( x => x.Verbrauch );
+            double summeZugewiesen = wohnung.Verbräuche.FindAll( x => x?.UmlageschlüsselId == UmlageschlüsselIds.WasserverbrauchKalt || x?.UmlageschlüsselId == UmlageschlüsselIds.WasserverbrauchWarm ).Sum( x => x.Verbrauch );
             // The meter readings are taken over an unbounded period, so they do not depend on the
             // billing period.
-            double summeZähler = _zählerverbrauchHelper.GetVerbräuche( wohnung.Id, new Periode( DateTime.MinValue, DateTime.MaxValue ), false ).FindAll( x => x?.UmlageschlüsselId == 15 || x?.UmlageschlüsselId == 16 ).Sum( x => x.Verbrauch );
+            double summeZähler = _zählerverbrauchHelper.GetVerbräuche( wohnung.Id, new Periode( DateTime.MinValue, DateTime.MaxValue ), false ).FindAll( x => x?.UmlageschlüsselId == UmlageschlüsselIds.WasserverbrauchKalt || x?.UmlageschlüsselId == UmlageschlüsselIds.WasserverbrauchWarm ).Sum( x => x.Verbrauch );
             return summeZugewiesen + summeZähler;
           }
         // Any other key is the sum of the assigned consumption for that key and the metered
