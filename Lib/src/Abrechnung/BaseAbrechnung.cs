@@ -68,7 +68,7 @@ namespace Lib.Abrechnung
             MwstsPeriode = GetMwstPerioden(MwstsAlle, Periode);
             // Keeps only the clipped rates whose MwstTypId is 3; the set is empty when no such
             // rate overlaps the period.
-            MwstsMaxPeriode = MwstsPeriode.FindAll(x => x.MwstTypId == 3);
+            MwstsMaxPeriode = MwstsPeriode.FindAll(x => x.MwstTypId == (int)MwstTypen.Voll);
         }
         #endregion
 

@@ -382,7 +382,7 @@ namespace Lib.Abrechnung
             var bestände = new List<Lib.Parameters.Bestand>();
             // Only tax periods with MwstTypId 3 are summed. Each period with at least one booking
             // yields one Bestand, dated to the start of that period.
-            foreach (var mwstp in MwstsPeriode.FindAll(x => x != null && x.MwstTypId == 3))
+            foreach (var mwstp in MwstsPeriode.FindAll(x => x != null && x.MwstTypId == (int)MwstTypen.Voll))
             {
                 var bList = MwstPeriodenHelper.GetPeriodeBuchungen(buchungen, mwstp.Periode, istErfassung);
                 var summi = GetSummierteBestand(bList, mwstp.Von);

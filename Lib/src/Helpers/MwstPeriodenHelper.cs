@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Lib.Enums;
 using Lib.Model;
 using Lib.Parameters;
 
@@ -54,7 +55,7 @@ namespace Lib.Helpers
             var mwstPerioden = new List<MwstPeriode>();
             // Type 3 periods set the split; with none, the list stays empty and the saldos come
             // out as 0.
-            foreach (var mwstMax in perioden.FindAll(x => x?.MwstTypId == 3))
+            foreach (var mwstMax in perioden.FindAll(x => x?.MwstTypId == (int)MwstTypen.Voll))
             {
                 var periode = perioden.Find(x => x != null && x.MwstTypId == umlagekonto.MwstTypId && x.Von <= mwstMax.Von && x.Bis >= mwstMax.Bis);
                 // Every split period needs a covering rate for the account's type, otherwise the

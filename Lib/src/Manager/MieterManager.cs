@@ -263,7 +263,7 @@ namespace Lib.Manager
             // Only rates of type 3 are used. Each booking must fall within a rate's Von..Bis (both
             // ends inclusive), or an exception is thrown and the rest of the bookings stay without
             // a rate.
-            List<Mwst> listMwst3 = mwstList.FindAll(x => x != null && x.MwstTypId == 3);
+            List<Mwst> listMwst3 = mwstList.FindAll(x => x != null && x.MwstTypId == (int)MwstTypen.Voll);
             foreach (Mieter mieter in mieters)
             {
                 if (mieter != null)

@@ -24,7 +24,7 @@ namespace Lib.Model {
         /// </summary>
         public static Gebäude GetNewGebäude() {
             var gebäude = new Gebäude {
-                Baujahr = 1900, Brauchwassertemperatur = 60, MwstTypId = 3,
+                Baujahr = 1900, Brauchwassertemperatur = 60, MwstTypId = (int)MwstTypen.Voll,
                 UmlagekeyId = UmlageschlüsselIds.HeizkostenVerbrauchseinheiten, _abrechnungsperiodeNebenkosten = Abrechnungsperiode.GetNewAbrechnungsperiodeAktuell(0, false)
             };
             // Constructed runs only after all initial values are set.

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using Lib.Annotations;
+using Lib.Enums;
 using Lib.Model;
 
 namespace Lib.ViewModels.DataOverview
@@ -51,10 +52,10 @@ namespace Lib.ViewModels.DataOverview
             if (_umlagekonto.MwstTypId == null || _umlagekonto.MwstTypId == 0)
                 return "<null>";
 
-            if (_umlagekonto.MwstTypId == 1)
+            if (_umlagekonto.MwstTypId == (int)MwstTypen.Keine)
                 return "keine MwSt";
 
-            if (_umlagekonto.MwstTypId == 2)
+            if (_umlagekonto.MwstTypId == (int)MwstTypen.Reduziert)
                 return "reduzierter MwSt-Satz";
 
             return "voller MwSt-Satz";
