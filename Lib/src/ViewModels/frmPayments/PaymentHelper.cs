@@ -82,7 +82,7 @@ namespace Lib.ViewModels.frmPayments
                 
                 // Only positive open items with ZahlungsartId 3 become direct debits; other
                 // positive items produce no payment here.
-                zahlungs = sepaZahlungs.FindAll(x => x is not null && x.GebäudeId == gebäude.Id && x.OffenePosten.Betrag > 0 && x.ZahlungsartId == 3);
+                zahlungs = sepaZahlungs.FindAll(x => x is not null && x.GebäudeId == gebäude.Id && x.OffenePosten.Betrag > 0 && x.ZahlungsartId == (int)ZahlungsartEnum.Lastschrift);
                 res[2].KontoPayments.AddRange(GetPaymentsAusZahlungen(zahlungs, gebäude, bk, PaymentTyp.Lastschrift));
             }
 

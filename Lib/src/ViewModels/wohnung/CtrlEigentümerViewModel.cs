@@ -134,7 +134,7 @@ namespace Lib.ViewModels.wohnung
             {
                 // Only the selected owner is checked: ZahlungsartId 3 without a bank account is
                 // rejected.
-                if (Eigentümer.BankkontoId == null && Eigentümer.ZahlungsartId == 3)
+                if (Eigentümer.BankkontoId == null && Eigentümer.ZahlungsartId == (int)ZahlungsartEnum.Lastschrift)
                 {
                     throw new ApplicationException("Die Zahlungsart 'Lastschrift' kann bei einem Eigentümer nur gewählt werden, wenn zuvor eine Bankverbindung ausgewählt wurde.");
                 }
@@ -337,7 +337,7 @@ namespace Lib.ViewModels.wohnung
                     throw new ApplicationException("Bitte wählen Sie ein Bankkonto aus!");
                 }
 
-                if (eigentümer.ZahlungsartId != 3)
+                if (eigentümer.ZahlungsartId != (int)ZahlungsartEnum.Lastschrift)
                 {
                     throw new ApplicationException("Das Anlegen eines SEPA-Mandats setzt die Zahlungsart 'Lastschrift' voraus.");
                 }
