@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Lib.Annotations;
+using Lib.Constants;
 using Lib.DB;
 using Lib.Enums;
 using Lib.Model;
@@ -115,7 +116,7 @@ namespace Lib.Manager {
 
         // Categories 5 and above are grouped: any id of 5 or more selects all rows with
         // DokumentKategorieId >= 5, so 7 returns the same list as 5.
-        if( kategorie < 5 ) {
+        if( kategorie < DokumentKategorieIds.Sonstige ) {
           sql = $"{sql} WHERE DokumentKategorieId={dokumentKategorieId}";
         } else {
           sql = $"{sql} WHERE DokumentKategorieId >= 5";

@@ -1,5 +1,6 @@
 using System;
 using Lib.Annotations;
+using Lib.Constants;
 using Lib.Enums;
 using Lib.ViewModels;
 
@@ -84,7 +85,7 @@ namespace Lib.Model
         /// <summary>
         /// A null category gives false.
         /// </summary>
-        public bool IstSonstige => _dokumentKategorieId > 4; 
+        public bool IstSonstige => _dokumentKategorieId >= DokumentKategorieIds.Sonstige; 
 
         /// <summary>
         /// Shallow copy marked Unchanged, after which Constructed() is called on it. Reference
