@@ -1,4 +1,5 @@
 using Lib.Annotations;
+using Lib.Constants;
 using Lib.DB;
 using Lib.Enums;
 using Lib.Events;
@@ -67,7 +68,7 @@ namespace Lib.Abrechnung
             MwstsPeriode = GetMwstPerioden(MwstsAlle, Periode);
             // Keeps only the clipped rates whose MwstTypId is 3; the set is empty when no such
             // rate overlaps the period.
-            MwstsMaxPeriode = MwstsPeriode.FindAll(x => x.MwstTypId == 3);
+            MwstsMaxPeriode = MwstsPeriode.FindAll(x => x.MwstTypId == (int)MwstTypen.Voll);
         }
         #endregion
 
@@ -322,8 +323,8 @@ namespace Lib.Abrechnung
                                     x != null
                                     && x.Buchungen.Count > 0
                                     && !x.GehörtZuHeizanlage
-                                    && (x.UmlageschlüsselId1 == 1 || x.Umlageschlüssel1 == null)
-                                    && (x.UmlageschlüsselId2 == 1 || x.Umlageschlüssel2 == null));
+                                    && (x.UmlageschlüsselId1 == UmlageschlüsselIds.Keiner || x.Umlageschlüssel1 == null)
+                                    && (x.UmlageschlüsselId2 == UmlageschlüsselIds.Keiner || x.Umlageschlüssel2 == null));
 
             if (liste.Count > 0)
             {
