@@ -308,7 +308,7 @@ namespace WpfControls.Forms
 
       private void FillGrid()
       {
-        this.Anreden = new ObservableCollection<Anrede>((IEnumerable<Anrede>) new AnredenManager(this._database).SelectSortiert());
+        this.Anreden = new ObservableCollection<Anrede>(new AnredenManager(this._database).SelectSortiert());
       }
     }
   }

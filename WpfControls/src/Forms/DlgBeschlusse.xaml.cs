@@ -151,7 +151,7 @@ namespace WpfControls.Forms
       List<Beschluss> beschlusseSortiert = new List<Beschluss>();
       if (this.DataGrid?.ViewableRecords != null)
       {
-        foreach (DataRecord viewableRecord in (IEnumerable<Record>) this.DataGrid.ViewableRecords)
+        foreach (DataRecord viewableRecord in this.DataGrid.ViewableRecords)
         {
           if (viewableRecord.IsSelected && viewableRecord.DataItem is Beschluss dataItem)
             beschlusseSortiert.Add(dataItem);
