@@ -990,7 +990,7 @@ internal partial class Module1
                     catch (OutOfMemoryException)
                     {
                         // If the large reallocation fails, fall back to a minimal growth of 8
-                        // bytes beyond the current size before giving up.
+                        // bytes (two slots) beyond the current size before giving up.
                         IntPtr newSize = new IntPtr((int)(*__pexit_list_size * 4 + 8));
                         IntPtr oldBlock = new IntPtr(begin);
                         IntPtr newBlock = Marshal.ReAllocHGlobal(oldBlock, newSize);
@@ -998,7 +998,7 @@ internal partial class Module1
                         // block may have moved.
                         end = (delegate*<void>*)((byte*)newBlock.ToPointer() + ((byte*)end - (byte*)begin));
                         begin = (delegate*<void>*)newBlock.ToPointer();
-                        *__pexit_list_size += 4;
+                        *__pexit_list_size += 2;
                     }
                 }
                 *end = func;
