@@ -702,25 +702,33 @@ namespace Lib.ViewModels.frmZahlunsverkehr
                         var kontoauszugpositionen = KontoauszugpositionManager.StatementsAufPeriodeBegrenzen(GetStatements(bacSwiftStatement.StatementLines), kontoauszug.Von, kontoauszug.Bis);
 
                         // The statement header is saved first so that its Id exists before the
-                        // positions are linked to it. Both writes happen inside one transaction.
+                        // positions are linked to it. Both writes happen inside one transaction,
+                        // which is rolled back when either of them fails.
                         _database.BeginTransaction();
-
-                        // Example: 12 lines returned → AnzahlGesamt 12. AnzahlGebucht starts at 0
-                        // because nothing has been booked from this statement yet.
-                        kontoauszug.AnzahlGesamt = kontoauszugpositionen.Count;
-                        kontoauszug.AnzahlGebucht = 0;
-                        kontoauszug.KontostandAlt = Convert.ToDouble(bacSwiftStatement.OpeningBalanceAmount);
-                        kontoauszug.KontostandNeu = Convert.ToDouble(bacSwiftStatement.ClosingBalanceAmount);
-                        new KontoauszugManager(_database).Update(kontoauszug);
-
-                        foreach (var position in kontoauszugpositionen)
+                        try
                         {
-                            position.KontoauszugId = kontoauszug.Id;
+                            // Example: 12 lines returned → AnzahlGesamt 12. AnzahlGebucht starts at 0
+                            // because nothing has been booked from this statement yet.
+                            kontoauszug.AnzahlGesamt = kontoauszugpositionen.Count;
+                            kontoauszug.AnzahlGebucht = 0;
+                            kontoauszug.KontostandAlt = Convert.ToDouble(bacSwiftStatement.OpeningBalanceAmount);
+                            kontoauszug.KontostandNeu = Convert.ToDouble(bacSwiftStatement.ClosingBalanceAmount);
+                            new KontoauszugManager(_database).Update(kontoauszug);
+
+                            foreach (var position in kontoauszugpositionen)
+                            {
+                                position.KontoauszugId = kontoauszug.Id;
+                            }
+
+                            new KontoauszugpositionManager(_database).Update(kontoauszugpositionen);
+
+                            _database.Commit();
                         }
-
-                        new KontoauszugpositionManager(_database).Update(kontoauszugpositionen);
-
-                        _database.Commit();
+                        catch
+                        {
+                            _database.Rollback();
+                            throw;
+                        }
                     }
                     else
                     {
