@@ -832,6 +832,7 @@ namespace Lib.ViewModels.frmZahlunsverkehr
             if (account?.Contact != null)
             {
                 Ddbac.IbacSecurity = account.Contact.AuthenticateUI(Global.MainHandler);
+                Ddbac.KontaktId = account.Contact.CustomerSystemID;
             }
             else
             {
