@@ -114,5 +114,32 @@ namespace Tests
 			Assert.All(zahlungen, x => Assert.Equal("ZV", x.Beleg));
 			Assert.Equal(570, new BankkontenManager(f.Db).Select(f.Bankkonto.Id).Saldo);
 		}
+
+		[Fact]
+		public void LastschriftDateiDesErstenTagesScheitertDannMeldetXmlErzeugenKeinenErfolg()
+		{
+			var f = GeldFixture.Anlegen();
+			Mandat(f);
+			GeldOffenePostenTests.Fordern(f, new DateTime(2024, 1, 1), -80);
+			GeldOffenePostenTests.Fordern(f, new DateTime(2024, 2, 1), 650);
+			GeldOffenePostenTests.Fordern(f, new DateTime(2024, 3, 1), 650);
+
+			var vm = new ZahlungsverkehrViewModel();
+			vm.IniOrAktiviereGebäude(f.Gebäude.Id);
+			foreach (var lastschrift in vm.PaymentsLastschriften.Single().KontoPayments.Single().Payments)
+				lastschrift.Ausgewählt = true;
+			vm.PaymentsÜberweisungen[0].KontoPayments.Single().Payments.Single().Ausgewählt = true;
+			// jede Lastschrift ein eigener Auftrag, an ihrem eigenen Tag
+			vm.SammelbuchungenProKonto = false;
+			var transfer = vm.AufträgeErzeugenSepa();
+			Assert.Equal(new[] { new DateTime(2024, 2, 3), new DateTime(2024, 3, 3) }, transfer.Lastschriften.Select(x => x.Ausführungsdatum).OrderBy(x => x));
+			// wo die Datei für den ersten Tag hin soll, liegt schon ein Ordner: sie kann nicht angelegt werden
+			Directory.CreateDirectory($"{f.Ordner}\\LASTSCHRIFTEN_IBAN_{GeldFixture.Iban}_fuer_den_{transfer.Lastschriften[0].Ausführungsdatum:dd.MM.yyyy}_SEPACode_CORE_SEPASeqType_FRST.xml");
+
+			Assert.False(vm.XmlErzeugen(new DtaOptionen { SelectedPath = f.Ordner }, transfer));
+			vm.SammelbuchungenProKonto = true;
+			vm.Dispose();
+			Assert.False(File.Exists($"{f.Ordner}\\GUTSCHRIFTEN_IBAN_{GeldFixture.Iban}_fuer_den_{DateTime.Today.AddDays(1):dd.MM.yyyy}.xml"));
+		}
 	}
 }
