@@ -571,12 +571,15 @@ namespace Lib.ViewModels.frmZahlunsverkehr
             string path = dtaOptionen.SelectedPath;
             foreach (Bankkonto bankkonto in GetBankkonten(transfer))
             {
+                // The first failed file ends the run, so a later success can't hide it.
+                if (!res) break;
                 // One file is created per account and per execution date.
                 List<TransferInfo> stafus = transfer.Lastschriften.FindAll(x => x?.Bankkonto != null && x.Bankkonto.Id == bankkonto.Id);
                 List<DateTime> daten = stafus.Select(x => x.Ausführungsdatum).Distinct().ToList();
                 bool printBegleitzettel = dtaOptionen.PrintLastschriftenBegleitzettel;
                 foreach (DateTime datum in daten)
                 {
+                    if (!res) break;
                     List<TransferInfo>stafusDatum = stafus.FindAll(x => x != null && x.Ausführungsdatum == datum);
                     // For Sepacore.CoreAlt, sequence type 0 and 1 go into separate files, and
                     // type 1 is written only if type 0 succeeded. Other types write all entries of
@@ -702,25 +705,33 @@ namespace Lib.ViewModels.frmZahlunsverkehr
                         var kontoauszugpositionen = KontoauszugpositionManager.StatementsAufPeriodeBegrenzen(GetStatements(bacSwiftStatement.StatementLines), kontoauszug.Von, kontoauszug.Bis);
 
                         // The statement header is saved first so that its Id exists before the
-                        // positions are linked to it. Both writes happen inside one transaction.
+                        // positions are linked to it. Both writes happen inside one transaction,
+                        // which is rolled back when either of them fails.
                         _database.BeginTransaction();
-
-                        // Example: 12 lines returned → AnzahlGesamt 12. AnzahlGebucht starts at 0
-                        // because nothing has been booked from this statement yet.
-                        kontoauszug.AnzahlGesamt = kontoauszugpositionen.Count;
-                        kontoauszug.AnzahlGebucht = 0;
-                        kontoauszug.KontostandAlt = Convert.ToDouble(bacSwiftStatement.OpeningBalanceAmount);
-                        kontoauszug.KontostandNeu = Convert.ToDouble(bacSwiftStatement.ClosingBalanceAmount);
-                        new KontoauszugManager(_database).Update(kontoauszug);
-
-                        foreach (var position in kontoauszugpositionen)
+                        try
                         {
-                            position.KontoauszugId = kontoauszug.Id;
+                            // Example: 12 lines returned → AnzahlGesamt 12. AnzahlGebucht starts at 0
+                            // because nothing has been booked from this statement yet.
+                            kontoauszug.AnzahlGesamt = kontoauszugpositionen.Count;
+                            kontoauszug.AnzahlGebucht = 0;
+                            kontoauszug.KontostandAlt = Convert.ToDouble(bacSwiftStatement.OpeningBalanceAmount);
+                            kontoauszug.KontostandNeu = Convert.ToDouble(bacSwiftStatement.ClosingBalanceAmount);
+                            new KontoauszugManager(_database).Update(kontoauszug);
+
+                            foreach (var position in kontoauszugpositionen)
+                            {
+                                position.KontoauszugId = kontoauszug.Id;
+                            }
+
+                            new KontoauszugpositionManager(_database).Update(kontoauszugpositionen);
+
+                            _database.Commit();
                         }
-
-                        new KontoauszugpositionManager(_database).Update(kontoauszugpositionen);
-
-                        _database.Commit();
+                        catch
+                        {
+                            _database.Rollback();
+                            throw;
+                        }
                     }
                     else
                     {
@@ -824,6 +835,7 @@ namespace Lib.ViewModels.frmZahlunsverkehr
             if (account?.Contact != null)
             {
                 Ddbac.IbacSecurity = account.Contact.AuthenticateUI(Global.MainHandler);
+                Ddbac.KontaktId = account.Contact.CustomerSystemID;
             }
             else
             {
