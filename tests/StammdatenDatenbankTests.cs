@@ -1,4 +1,8 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
 using Lib;
+using Lib.DB;
 using Lib.Enums;
 using Lib.Manager;
 using Lib.Model;
@@ -45,6 +49,19 @@ namespace Tests
 			var zurück = adressen.Select(bestehend.Id);
 			Assert.Equal("Bleibt", zurück.Nachname);
 			Assert.Null(zurück.Ort1);
+		}
+
+		[Fact]
+		public async Task NachFehlgeschlagenemÖffnenLässtSichDieDateiWiederWechseln()
+		{
+			var pfad = TestDatenbank.Öffnen();
+			var kaputt = Path.Combine(Path.GetDirectoryName(pfad), "Kaputt.hv");
+			File.WriteAllText(kaputt, new string('x', 4096));
+			Assert.ThrowsAny<Exception>(() => DatabaseFactory.ChangeDatabase(kaputt));
+			Assert.Equal(pfad, DatabaseFactory.DbPath);
+
+			var wechsel = Task.Run(() => TestDatenbank.Öffnen());
+			Assert.Same(wechsel, await Task.WhenAny(wechsel, Task.Delay(TimeSpan.FromSeconds(30))));
 		}
 	}
 }

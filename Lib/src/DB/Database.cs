@@ -637,10 +637,11 @@ namespace Lib.DB
 			Logger.Log("DatabaseFactory.CreateDatabaseKonstant(" + pathToDatabase + ")");
 			Logger.IndentLevel++;
 			Database db = CreateDatabase(pathToDatabase);
-			db.Open();
 
 			try
 			{
+				// Inside the try, so a file that fails to open is disposed and unregistered again.
+				db.Open();
 				if (DoDbUpdate(db))
 				{
 					// Compaction needs exclusive access, so this handle and every other registered
