@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Lib;
 using Lib.DB;
@@ -50,6 +51,36 @@ namespace Tests
 			Assert.Equal("Bleibt", zurück.Nachname);
 			Assert.Null(zurück.Ort1);
 		}
+
+		[Fact]
+		public void ManagerMeldetSeineTransaktionUndWirdOhneÄnderungFreigegeben()
+		{
+			TestDatenbank.Öffnen();
+			var db = Global.Database;
+			var gemeldet = 0;
+			EventHandler<EventArgs> zählen = (s, e) => gemeldet++;
+			AdressenManager.UpdateTransactionBeendet += zählen;
+			try
+			{
+				db.BeginTransaction();
+				new AdressenManager(db).Update(new Adresse { Nachname = "Neu" });
+				db.Commit();
+			}
+			finally
+			{
+				AdressenManager.UpdateTransactionBeendet -= zählen;
+			}
+			Assert.Equal(1, gemeldet);
+
+			var unbenutzt = UnbenutzterManager(db);
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			GC.Collect();
+			Assert.False(unbenutzt.IsAlive);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static WeakReference UnbenutzterManager(Database db) => new WeakReference(new AdressenManager(db));
 
 		[Fact]
 		public async Task NachFehlgeschlagenemÖffnenLässtSichDieDateiWiederWechseln()

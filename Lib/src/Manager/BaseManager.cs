@@ -41,10 +41,8 @@ namespace Lib.Manager
         {
             Db = db ?? throw new ArgumentNullException(nameof(db));
 
-            // These subscriptions to the static Database events keep the manager alive until the
-            // finalizer runs. In the meantime every instance reacts to every transaction.
-            Database.TransactionBegin += DatabaseOnTransactionBegin;
-            Database.TransactionCommit += DatabaseOnTransactionCommit;
+            // The static Database events are subscribed only by Update, once this instance writes,
+            // and given up at the next transaction begin, so they do not keep every manager alive.
             Id = ++_zähler;
         }
 
@@ -76,6 +74,8 @@ namespace Lib.Manager
         private void DatabaseOnTransactionBegin(object? sender, EventArgs eventArgs)
         {
             DataChanged = false;
+            Database.TransactionBegin -= DatabaseOnTransactionBegin;
+            Database.TransactionCommit -= DatabaseOnTransactionCommit;
         }
 
         [NotNull]
@@ -390,6 +390,11 @@ namespace Lib.Manager
             }
             // The change is marked and the events raised before the zero-row check, so subscribers
             // are notified even when the exception below follows.
+            if (!DataChanged)
+            {
+                Database.TransactionBegin += DatabaseOnTransactionBegin;
+                Database.TransactionCommit += DatabaseOnTransactionCommit;
+            }
             DataChanged = true;
             PublishEvent(model);
             // Zero affected rows, for example an update or delete of an id that does not exist,
