@@ -61,6 +61,39 @@ namespace Tests
 		}
 
 		[Fact]
+		public void MandatsfensterOhneSepaKontoHörtNachDemFehlerNichtWeiterMit()
+		{
+			var f = GeldFixture.Anlegen();
+			// das Konto der Mieterin gehört keiner Adresse mehr: sie hat kein eigenes Konto
+			var konten = new BankkontenManager(f.Db);
+			var konto = konten.Select(f.MieterBankkonto.Id);
+			konto.AdresseId = null;
+			konten.Update(konto);
+			Assert.Throws<ApplicationException>(() => new SepamandateViewModel(f.Mieter.Id, true));
+
+			// nach dem Wechsel der Datei legt ein anderer Dialog ein Mandat an
+			var g = GeldFixture.Anlegen();
+			var mandat = Mandat(g);
+			Assert.Equal(mandat.Id, Assert.Single(new SepamandateManager(g.Db).SelectByVertrag(g.Mieter.Id, true)).Id);
+		}
+
+		[Fact]
+		public void UnzugeordnetesMandatsfensterStörtDasSpeichernAndererMandateNicht()
+		{
+			var f = GeldFixture.Anlegen();
+			var vm = new SepamandateViewModel(0, true);
+			try
+			{
+				var mandat = Mandat(f);
+				Assert.Equal(mandat.Id, Assert.Single(new SepamandateManager(f.Db).SelectByVertrag(f.Mieter.Id, true)).Id);
+			}
+			finally
+			{
+				vm.Dispose();
+			}
+		}
+
+		[Fact]
 		public async Task LastschriftUndÜberweisungWerdenAlsSepaDateiGeschriebenUndGebucht()
 		{
 			var f = GeldFixture.Anlegen();

@@ -275,13 +275,9 @@ namespace Lib.ViewModels.frmSepaMandate
 
         private void Ini()
         {
-            // Runs before the Zugeordnet check, so the manager record and the event subscriptions
-            // exist even for an unassigned model.
+            // Runs before the Zugeordnet check, so the manager record exists even for an
+            // unassigned model.
             _verwalter = new VerwalterManager(_database).SelectById();
-
-            // Subscribes to static manager events; Dispose must be called, or the static events
-            // keep this instance alive and keep refreshing it.
-            AddEvents();
 
             NichtZugeordnet = _vertragId == 0;
 
@@ -307,6 +303,11 @@ namespace Lib.ViewModels.frmSepaMandate
                 // Loads the mandate list last, because selecting a mandate looks up its payer
                 // account in BankkontenZahler.
                 Refresh();
+
+                // Subscribes to static manager events only once nothing above has thrown, and only
+                // for an assigned model, which has a list to refresh; Dispose must be called, or
+                // the static events keep this instance alive and keep refreshing it.
+                AddEvents();
             }
         }
 
