@@ -1,4 +1,9 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using Lib;
+using Lib.DB;
 using Lib.Enums;
 using Lib.Manager;
 using Lib.Model;
@@ -45,6 +50,49 @@ namespace Tests
 			var zurück = adressen.Select(bestehend.Id);
 			Assert.Equal("Bleibt", zurück.Nachname);
 			Assert.Null(zurück.Ort1);
+		}
+
+		[Fact]
+		public void ManagerMeldetSeineTransaktionUndWirdOhneÄnderungFreigegeben()
+		{
+			TestDatenbank.Öffnen();
+			var db = Global.Database;
+			var gemeldet = 0;
+			EventHandler<EventArgs> zählen = (s, e) => gemeldet++;
+			AdressenManager.UpdateTransactionBeendet += zählen;
+			try
+			{
+				db.BeginTransaction();
+				new AdressenManager(db).Update(new Adresse { Nachname = "Neu" });
+				db.Commit();
+			}
+			finally
+			{
+				AdressenManager.UpdateTransactionBeendet -= zählen;
+			}
+			Assert.Equal(1, gemeldet);
+
+			var unbenutzt = UnbenutzterManager(db);
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			GC.Collect();
+			Assert.False(unbenutzt.IsAlive);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static WeakReference UnbenutzterManager(Database db) => new WeakReference(new AdressenManager(db));
+
+		[Fact]
+		public async Task NachFehlgeschlagenemÖffnenLässtSichDieDateiWiederWechseln()
+		{
+			var pfad = TestDatenbank.Öffnen();
+			var kaputt = Path.Combine(Path.GetDirectoryName(pfad), "Kaputt.hv");
+			File.WriteAllText(kaputt, new string('x', 4096));
+			Assert.ThrowsAny<Exception>(() => DatabaseFactory.ChangeDatabase(kaputt));
+			Assert.Equal(pfad, DatabaseFactory.DbPath);
+
+			var wechsel = Task.Run(() => TestDatenbank.Öffnen());
+			Assert.Same(wechsel, await Task.WhenAny(wechsel, Task.Delay(TimeSpan.FromSeconds(30))));
 		}
 	}
 }
