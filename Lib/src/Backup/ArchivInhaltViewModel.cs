@@ -142,8 +142,8 @@ namespace Lib.Backup
         }
 
         /// <summary>
-        /// Depth-first search of the whole subtree, so a folder name matching a deeper node reuses
-        /// that node, even in another branch.
+        /// Searches only the direct children of parent, so a folder name is never matched by a
+        /// deeper node of another branch.
         /// </summary>
         private ArchivItem GetItemByBezeichnung([NotNull] ArchivItem parent, string bezeichnung)
         {
@@ -151,10 +151,6 @@ namespace Lib.Backup
             {
                 if (item.Bezeichnung == bezeichnung)
                     return item;
-
-                var result = GetItemByBezeichnung(item, bezeichnung);
-                if (result != null)
-                    return result;
             }
 
             return null;
