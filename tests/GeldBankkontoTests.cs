@@ -83,5 +83,19 @@ namespace Tests
 			vm.Kontoinhaber = "Anna Schmidt";
 			Assert.True(vm.Speichern(false));
 		}
+
+		[Fact]
+		public void ManuelleBanktageMitMinGrößerMaxWerdenNichtGespeichert()
+		{
+			var f = GeldFixture.Anlegen();
+			var vm = new CtrlBankkontoViewModel();
+			vm.Init(true, true);
+			vm.LoadData(f.Bankkonto.Id, null);
+			vm.BanktageManuell = true;
+			vm.BanktageMin = 5;
+			vm.BanktageMax = 2;
+			Assert.Contains("Min-Tage", Assert.Throws<ApplicationException>(() => vm.Speichern(false)).Message);
+			Assert.False(new BankkontenManager(f.Db).Select(f.Bankkonto.Id).BanktageManuell);
+		}
 	}
 }

@@ -96,21 +96,21 @@ namespace Lib.ViewModels
 
         public bool DataOk()
         {
-            // An unchanged account skips IBAN checks and only validates the manual banking-day
-            // range, and only when that range is shown and enabled.
+            // The manual banking-day range is validated only when it is shown and enabled; an
+            // unchanged account then skips the IBAN checks.
+            if (ShowAll && BanktageManuell)
+            {
+                var min = BanktageMin;
+                var max = BanktageMax;
+                // With nullable ints, the comparison is false if either bound is null, so a
+                // missing min or max passes.
+                if (min > max )
+                {
+                    throw new ApplicationException("Min-Tage dürfen nicht größer als Max-Tage sein!");
+                }
+            }
             if (Bankkonto.EditState == EditState.Unchanged)
             {
-                if (ShowAll && BanktageManuell)
-                {
-                    var min = BanktageMin;
-                    var max = BanktageMax;
-                    // With nullable ints, the comparison is false if either bound is null, so a
-                    // missing min or max passes.
-                    if (min > max )
-                    {
-                        throw new ApplicationException("Min-Tage dürfen nicht größer als Max-Tage sein!");
-                    }
-                }
                 return true;
             }
             
