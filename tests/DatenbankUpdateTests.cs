@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.Reflection;
+using System.Runtime.Serialization;
 using Lib;
 using Lib.DB;
 using Lib.Manager;
@@ -57,6 +59,20 @@ namespace Tests
 			Assert.False(def.RelationExists("FK_MieteradressenAdressen"));
 			// die auf Mieter zeigende Beziehung einer anderen Tabelle bleibt
 			Assert.True(def.RelationExists("FK_BuchungenMieter"));
+		}
+
+		[Fact]
+		public void Update2019OrdnetHackschnitzelIhrenBrennstoffZu()
+		{
+			// UpdateHelper2019 leitet den Brennstoff eines Gebäudes aus der Verbrauchseinheit des Kontos 4500 ab
+			var typ = typeof(Database).Assembly.GetType("Lib.DB.Update._2019.UpdateHelper2019");
+			var helper = FormatterServices.GetUninitializedObject(typ);
+			var methode = typ.GetMethod("GetBrennstoffId", BindingFlags.NonPublic | BindingFlags.Instance);
+			int Brennstoff(string einheit) => (int)methode.Invoke(helper, new object[] { einheit });
+			Assert.Equal(11, Brennstoff("srm hackschnitzel"));
+			Assert.Equal(2, Brennstoff("liter"));
+			Assert.Equal(10, Brennstoff("kg"));
+			Assert.Equal(3, Brennstoff(""));
 		}
 	}
 }

@@ -183,11 +183,11 @@ namespace Lib.DB.Update._2019
             var r = 3;
             if (einheit != null)
             {
-                // Order matters: any unit containing "l" wins first. Because "k" is tested before
-                // "hack", a unit containing "hack" gets 10 unless it also contains "l".
-                if (einheit.IndexOf("l", StringComparison.Ordinal) >= 0) r = 2;
+                // Order matters: "hack" is tested first, since such a unit also contains "k" and
+                // often "l"; then any unit containing "l" wins before "k".
+                if (einheit.IndexOf("hack", StringComparison.Ordinal) >= 0) r = 11;
+                else if (einheit.IndexOf("l", StringComparison.Ordinal) >= 0) r = 2;
                 else if (einheit.IndexOf("k", StringComparison.Ordinal) >= 0) r = 10;
-                else if (einheit.IndexOf("hack", StringComparison.Ordinal) >= 0) r = 11;
             }
             return r;
         }
