@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Lib;
 using Lib.Enums;
@@ -50,6 +51,30 @@ namespace Tests
 			Assert.NotNull(new AdressenManager(db).Select(daten.AdresseId));
 			Assert.Single(new MieteradressenManager(db).SelectByAdresse(daten.AdresseId));
 			Assert.Empty(vm.Adressen);
+		}
+
+		[Fact]
+		public void LöschenEntferntAlleDokumenteDerAdresse()
+		{
+			var pfad = TestDatenbank.Öffnen();
+			var db = Global.Database;
+			var adresse = new Adresse { Vorname = "Anna", Nachname = "Alt" };
+			new AdressenManager(db).UpdateTrans(adresse);
+			var dateien = new[] { "Brief.pdf", "Vertrag.pdf" }.Select(x => Path.Combine(Path.GetDirectoryName(pfad), x)).ToList();
+			foreach (var datei in dateien)
+			{
+				File.WriteAllText(datei, "pdf");
+				new DokumentenManager(db).UpdateTrans(new Dokument { AdresseId = adresse.Id, Bezeichnung = Path.GetFileName(datei), Pfad = datei });
+			}
+
+			// DlgDatenschutzLöschen: Adressen ohne Vertrag, die grünen sind vorausgewählt
+			var vm = new DatenschutzlöschenViewModel { FilterOhneVertrag = true };
+			Assert.Equal(Tuple.Create(0, 1), vm.GetVerträgeAdressenZuLöschen());
+			vm.LöscheDaten();
+
+			Assert.Null(new AdressenManager(db).Select(adresse.Id));
+			Assert.Empty(new DokumentenManager(db).SelectByParent(InfoTyp.Adresse, adresse.Id));
+			Assert.All(dateien, x => Assert.False(File.Exists(x)));
 		}
 	}
 }

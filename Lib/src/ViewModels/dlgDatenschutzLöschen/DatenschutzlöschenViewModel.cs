@@ -319,9 +319,9 @@ public class DatenschutzlöschenViewModel : INotifyPropertyChanged
                     System.IO.File.Delete(dokument.Pfad);
                 }
             }
-
-            dm.DeleteByParent(InfoTyp.Adresse, adresse.Id);
         }
+
+        dm.DeleteByParent(InfoTyp.Adresse, adresse.Id);
 
         adresse.EditState = EditState.Deleted;
         adressenManager.Update(adresse);
