@@ -46,14 +46,13 @@ namespace WpfControls.Controls {
     }
 
     /// <summary>
-    /// SaveData_ already saves once, and the model is saved a second time at the end whether or not
-    /// the first save failed. With mitLoad, data is reloaded only after a successful first save.
+    /// The model is saved once, through SaveData_. With mitLoad, data is reloaded only after a
+    /// successful save.
     /// </summary>
     public void SaveData(int gebäudeId, bool mitLoad) {
       if(this.SaveData_(gebäudeId))
         if(mitLoad)
           this._model.LoadData(gebäudeId);
-      this._model.SaveData(gebäudeId);
     }
 
     /// <summary>
