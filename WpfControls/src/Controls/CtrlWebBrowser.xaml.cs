@@ -34,8 +34,8 @@ namespace WpfControls.Controls {
       public void SetHtml(string htmlName, HilfeId hilfeId) {
          try {
             _hilfeId = hilfeId;
-            string currentDirectory = Directory.GetCurrentDirectory();
-            Uri         path             = new Uri("file:///" + currentDirectory + "/Sites/" + htmlName);
+            string applicationPath = Global.ApplicationPath;
+            Uri         path             = new Uri("file:///" + applicationPath + "/Sites/" + htmlName);
             if (Browser != null) Browser.Source = path;
          } catch (Exception ex) {
             ShowException(ex);
