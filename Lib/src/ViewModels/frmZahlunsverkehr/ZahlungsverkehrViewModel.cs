@@ -571,14 +571,14 @@ namespace Lib.ViewModels.frmZahlunsverkehr
             string path = dtaOptionen.SelectedPath;
             foreach (Bankkonto bankkonto in GetBankkonten(transfer))
             {
-                // The first failed file ends the run, so a later success can't hide it.
-                if (!res) break;
                 // One file is created per account and per execution date.
                 List<TransferInfo> stafus = transfer.Lastschriften.FindAll(x => x?.Bankkonto != null && x.Bankkonto.Id == bankkonto.Id);
                 List<DateTime> daten = stafus.Select(x => x.Ausführungsdatum).Distinct().ToList();
                 bool printBegleitzettel = dtaOptionen.PrintLastschriftenBegleitzettel;
                 foreach (DateTime datum in daten)
                 {
+                    // The first failed file ends the run, also for later accounts, so a later
+                    // success can't hide it.
                     if (!res) break;
                     List<TransferInfo>stafusDatum = stafus.FindAll(x => x != null && x.Ausführungsdatum == datum);
                     // For Sepacore.CoreAlt, sequence type 0 and 1 go into separate files, and
